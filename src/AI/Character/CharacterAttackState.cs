@@ -1,0 +1,102 @@
+using Assets.Scripts.Models;
+using Assets.Scripts.Services.Events;
+using UnityEngine;
+
+namespace Assets.Scripts.AI.Character
+{
+    public class CharacterAttackState : BaseState<CharacterContext>
+    {
+        private object _target;
+        private int _attacksCount;
+
+        public CharacterAttackState(StateMachine<CharacterContext> stateMachine)
+            : base(stateMachine)
+        {
+        }
+
+        /// <summary>
+        /// If the parameter is null the state exits but still runs the rest of OnStart.
+        /// </summary>
+        public override void OnStart(object parameter)
+        {
+            if (parameter == null)
+                ExitState((int)ECharacterAnimationName.IDLE);
+            _target = parameter;
+            if (Context.Data.WeaponController.IsCooldownElapsed())
+            {
+                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.IDLE);
+            }
+            _attacksCount = 0;
+        }
+
+        /// <summary>
+        /// Damage is dealt once the attack animation passes the weapon's delay; looping back to
+        /// READY lets the next cooldown gate the following swing.
+        /// </summary>
+        public override void OnUpdate()
+        {
+            if (Context.Data.WeaponController.IsCooldownElapsed())
+            {
+                if (!Context.CharacterView.IsAnimationActive("Attack"))
+                {
+                    Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.ATTACK_BEGIN);
+                }
+                else if (Context.CharacterView.AnimationTime > Context.Data.WeaponController.GetAnimationDelay())
+                {
+                    attack();
+                }
+            }
+            // One-shot weapons leave the state after one full attack animation; READY is still
+            // played afterwards.
+            if (Context.CharacterView.IsAnimationActive("Attack") && Context.CharacterView.AnimationTime >= 1.0f)
+            {
+                if (Context.Data.WeaponController.HasWeaponOneShot())
+                {
+                    ExitState((int)ECharacterAnimationName.IDLE);
+                }
+                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.READY);
+            }
+        }
+
+        /// <summary>
+        /// A target searcher is asked for a fresh target each swing; if it finds none, a plain
+        /// GameObject target is tried, else the state ends.
+        /// </summary>
+        private void attack()
+        {
+            _attacksCount++;
+            var targetSearcher = _target as TargetSearcherFactory.ITargetSearcher;
+            if (targetSearcher != null)
+            {
+                var gameObject = targetSearcher.FindNextTarget();
+                if (gameObject != null)
+                {
+                    Context.Data.WeaponController.Attack(Context.CharacterView, gameObject);
+                    checkChangeTargetByAttacks();
+                    return;
+                }
+            }
+            var targetGameObject = _target as GameObject;
+            if (targetGameObject != null)
+            {
+                Context.Data.WeaponController.Attack(Context.CharacterView, targetGameObject);
+                checkChangeTargetByAttacks();
+            }
+            else
+            {
+                ExitState((int)ECharacterAnimationName.IDLE);
+            }
+        }
+
+        private void checkChangeTargetByAttacks()
+        {
+            if(Context.Data.WeaponController.CanChangeTargetByAttacks(_attacksCount))
+            {
+                Context.CharacterView.ChangeTargetByAttacks();
+                // Reset before exiting, so the count starts again for the next target.
+                _attacksCount = 0;
+                ExitState((int)ECharacterAnimationName.IDLE);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Interfaces
+{
+    /// <summary>
+    /// Active has a setter; DeltaTime is read-only.
+    /// </summary>
+    public interface ITimeService
+    {
+        bool Active { get; set; }
+        float DeltaTime { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Assets.Scripts.Models
+{
+    /// <summary>
+    /// None is zero, so it is the default value.
+    /// </summary>
+    public enum ESpecialDamageType
+    {
+        None,
+        Fire,
+        Ice,
+        Poison
+    }
+}

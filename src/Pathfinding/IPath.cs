@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Pathfinding
+{
+    /// <summary>
+    /// Returns a WalkingPath between two world positions.
+    /// </summary>
+    public interface IPath
+    {
+        WalkingPath BuildPath(Vector3 from_, Vector3 to_);
+    }
+}

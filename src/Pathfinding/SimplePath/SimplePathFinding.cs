@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Assets.Scripts.Pathfinding.SimplePath
+{
+    public class SimplePathFinding : IPath
+    {
+        public SimplePathFinding()
+        {
+            
+        }
+
+        /// <summary>
+        /// Builds one ground waypoint per whole cell of horizontal distance, plus one; only X is
+        /// set, Y and target height are ignored.
+        /// </summary>
+        public WalkingPath BuildPath(Vector3 from, Vector3 to)
+        {
+            List<Waypoint> points = new List<Waypoint>();
+            float distance = Mathf.Abs(to.x - @from.x);
+            //count points
+            int pointsCount = (int) ((distance - distance % GridDimensions.X_SIZE) / GridDimensions.X_SIZE) + 1;
+            
+            int direction = 1; //to the right
+            if (to.x < @from.x)
+            {
+                direction = -1;
+            }
+            for (int i = 0; i < pointsCount; i++)
+            {
+                var idx = new GridCoordinates
+                {
+                    X = Mathf.FloorToInt(@from.x/(float)GridDimensions.X_SIZE) + direction + i*direction
+                };
+
+                Waypoint pth = new Waypoint(idx, false); //ground point
+                points.Add(pth);
+            }
+            
+            //fix 1-point paths
+            if (pointsCount == 1 && !points[0].PortalPoint)
+            {
+                points.Add(points[0]);
+            }
+            
+
+            WalkingPath path = new WalkingPath(points, to);
+            return path;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Handler signature that receives a configuration object.
+/// </summary>
+public delegate void ConfigUpdateHandler(YandexAppMetricaConfig config);
