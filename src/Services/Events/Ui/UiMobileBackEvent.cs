@@ -1,0 +1,6 @@
+namespace Assets.Scripts.Services.Events.Ui
+{
+    public class UiMobileBackEvent
+    {
+    }
+}
