@@ -23,9 +23,6 @@ namespace UnityEngine
         /// <summary>While a scene is being laid out, no Awake or OnEnable runs.</summary>
         public static bool Loading { get; private set; }
 
-        /// <summary>Runs each physics step, after FixedUpdate (the physics stand-in hooks in here).</summary>
-        public static event Action PhysicsStep;
-
         /// <summary>Empties the scene, the coroutines and the clocks (for a new run in the same process).</summary>
         public static void Reset()
         {
@@ -64,12 +61,13 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.Advance(Step);
+            Input.NextFrame();
             runStarts();
             if (Time.timeScale > 0)
             {
                 foreach (var b in liveBehaviours())
                     Invoke(b, "FixedUpdate", null, false);
-                PhysicsStep?.Invoke();
+                Physics2D.Step(Time.fixedDeltaTime);
             }
             runStarts();
             foreach (var b in liveBehaviours())

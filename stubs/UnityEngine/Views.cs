@@ -152,6 +152,12 @@ namespace UnityEngine
                 var c32 = new Color32(b(0), b(1), b(2), b(3));
                 return type == typeof(Color32) ? (object)c32 : (Color)c32;
             }
+            if (typeof(Events.UnityEvent).IsAssignableFrom(type))
+            {
+                var unityEvent = (Events.UnityEvent)Activator.CreateInstance(type);
+                unityEvent.persistent = (List<Events.PersistentCall>)Convert(token, typeof(List<Events.PersistentCall>), root);
+                return unityEvent;
+            }
             if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
             {
                 var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
