@@ -69,5 +69,8 @@ namespace Assets.Scripts.AI
         public const int READY = 8;
         public const int SPECIAL = 9;
         public const int SPECIAL_SKILL = 10;
+
+        // box: a warning played with the box
+        public const int WARNING_WITH_BOX = 11;
     }
 }

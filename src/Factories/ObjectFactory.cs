@@ -58,7 +58,7 @@ namespace Assets.Scripts.Factories
 
             if (description.Position != null)
             {
-                if (description.PositionSettings == EPositionSettings.UseLocalPosition)
+                if (description.PositionSettings == EPositionSettings.OverridePosition)
                     obj.transform.localPosition = description.Position.Value;
                 else
                     obj.transform.position = description.Position.Value;

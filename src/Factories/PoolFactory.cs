@@ -122,7 +122,7 @@ namespace Assets.Scripts.Factories
         /// </summary>
         private bool handleBattleStateChangeEvent(BattleStateChangeEvent e)
         {
-            if (e.State != EBattleState.InProgress)
+            if (e.State != EBattleState.Started)
             {
                 Clear();
             }

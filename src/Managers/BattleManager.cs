@@ -317,7 +317,7 @@ namespace Assets.Scripts.Managers
             {
                 Transform trailMarker = effect.transform.Find("trailMarker");
 
-                if (weaponModel.ZoneType != EZone.None && trailMarker != null)
+                if (trailMarker != null)
                 {
                     string kindElementalTrace = "trail_" + weaponModel.BulletKind + "_" + "None";
                     FactoryDescriptionBuilder builderTrace = FactoryDescriptionBuilder.Object(EFactoryType.FX)
@@ -336,7 +336,7 @@ namespace Assets.Scripts.Managers
         private bool handleBattleStateChanged(BattleStateChangeEvent e)
         {
             // Any non-Active state ends the battle: Won, Leave, or any other value.
-            if (EBattleState.Active != e.State)
+            if (EBattleState.Started != e.State)
             {
                 // Defenders are persisted before the wounded are cleaned and saved, while
                 // _characters still holds them; it is cleared at the end.

@@ -212,7 +212,7 @@ namespace Assets.Scripts.Managers
 
         private bool handleBattleStateChange(BattleStateChangeEvent e)
         {
-            if (EBattleState.Active == e.State)
+            if (EBattleState.Started == e.State)
             {
                 stopAll();
             }

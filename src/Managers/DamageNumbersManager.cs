@@ -78,7 +78,7 @@ namespace Assets.Scripts.Managers
         {
             // Every state other than Begin drops all per-character managers, so numbers do not
             // carry over between battles.
-            if (e.State != EBattleState.Begin)
+            if (e.State != EBattleState.Started)
                 _numbersManagers.Clear();
             return true;
         }

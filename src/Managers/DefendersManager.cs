@@ -299,7 +299,7 @@ namespace Assets.Scripts.Managers
         {
             // No healing refresh during battle; Initialize creates a new timer after the next
             // persistents update.
-            if (e.State == EBattleState.Begin)
+            if (e.State == EBattleState.Started)
                 _timer = null;
             return true;
         }

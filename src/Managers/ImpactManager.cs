@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.AI.Armory;
 using Assets.Scripts.AI.Character;
-using Assets.Scripts.AI.Character.TargetSearcherFactory;
+using static Assets.Scripts.AI.Character.TargetSearcherFactory;
 using Assets.Scripts.AI.Impacts;
 using Assets.Scripts.Models;
 using Assets.Scripts.Services;

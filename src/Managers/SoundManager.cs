@@ -166,7 +166,7 @@ namespace Assets.Scripts.Managers
 
             switch (battleState)
             {
-                case EBattleState.Battle:
+                case EBattleState.Started:
                     {
                         SetMusicSetup(EMusicSetup.Battle);
                     }

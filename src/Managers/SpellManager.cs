@@ -351,7 +351,7 @@ namespace Assets.Scripts.Managers
 
         private bool handleBattleStateChanged(BattleStateChangeEvent e)
         {
-            if (e.State == EBattleState.Battle)
+            if (e.State == EBattleState.Started)
             {
                 // No replenish timers run during battle; leaving battle uploads local counts and
                 // the reply restarts timers.

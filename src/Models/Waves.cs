@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Scripts.Factories;
 
 namespace Assets.Scripts.Models
 {

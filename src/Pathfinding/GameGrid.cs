@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Utils;
 using UnityEngine;
 
 namespace Assets.Scripts.Pathfinding {

@@ -4,7 +4,6 @@ using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Services.Events.Ui;
 using Assets.Scripts.UI;
-using Assets.Scripts.Utils;
 using Assets.Scripts.Zones;
 using UnityEngine;
 using Zenject;

@@ -206,7 +206,7 @@ namespace Assets.Scripts.Town
         {
             switch (e.State)
             {
-                case Services.Events.EBattleState.Start:
+                case Services.Events.EBattleState.Started:
                     disableImage();
                     break;
             }

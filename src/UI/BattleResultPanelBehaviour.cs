@@ -141,7 +141,7 @@ namespace Assets.Scripts.UI
                         break;
                     case "Scroll":
                         properties.Scrolls += reward.Count;
-                        _eventService.SendMessage(new UIMainResourcesChangeEvent(scroll: properties.Scrolls));
+                        _eventService.SendMessage(new UIMainResourcesChangeEvent(scrolls: properties.Scrolls));
                         break;
                 }
             }

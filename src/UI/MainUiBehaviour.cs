@@ -78,7 +78,7 @@ namespace Assets.Scripts.UI
         {
             if (_uiService.Level == 0)
             {
-                var parameter = new RosterParams();
+                var parameter = new RosterParams(false, -1);
                 _uiService.AddToBackstack("TowerMenu\\Roster", parameter);
                 _eventService.SendMessage(new UiMenuOpenedEvent());
             }
@@ -108,9 +108,9 @@ namespace Assets.Scripts.UI
         {
             switch (battleStateChangeEvent.State)
             {
-                // After a battle finishes the main controls stay hidden until a menu-closed event
+                // While a battle runs the main controls stay hidden until a menu-closed event
                 // shows them again.
-                case EBattleState.Finished:
+                case EBattleState.Started:
                     MapButton.SetActive(false);
                     ShopButton.SetActive(false);
                     ResourcesBar.SetActive(false);

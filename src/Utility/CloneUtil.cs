@@ -9,7 +9,7 @@ namespace Assets.Scripts.Utility
         /// Copies by serialising and reading back. Every type in the object graph must be marked
         /// [Serializable], or Serialize throws.
         /// </summary>
-        public static T DeepClone<T>(T obj)
+        public static T DeepClone<T>(this T obj)
         {
             using (var stream = new MemoryStream())
             {

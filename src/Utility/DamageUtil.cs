@@ -8,7 +8,7 @@ namespace Assets.Scripts.Utility
         /// 999 stays "999", 1500 gives "1.5k" and 2500000 gives "2.5M". Separators follow the
         /// current culture.
         /// </summary>
-        public static string DamageToString(int damage)
+        public static string DamageToString(this int damage)
         {
             if (damage < 1000)
             {

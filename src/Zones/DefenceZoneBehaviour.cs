@@ -7,9 +7,8 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
-using Assets.Scripts.UI.BattleUI;
+using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Utility;
-using UniRx;
 using UnityEngine;
 using Zenject;
 
@@ -205,7 +204,7 @@ namespace Assets.Scripts.Zones
         private bool handleSpellTargetEvent(SpellSearchTargetEvent e)
         {
             // The spell marker belongs to the lobby only.
-            if (e.Tower != Floor.LOBBY)
+            if (e.Tower != ESpellTargetType.TowerRooms)
             {
                 return true;
             }
@@ -331,7 +330,7 @@ namespace Assets.Scripts.Zones
         {
             // A battle start rebuilds the defenders from the model, then begins with no target.
             // Any other battle state puts the zone into Idle.
-            if (battleStateChangeEvent.State == EBattleState.StartBattle)
+            if (battleStateChangeEvent.State == EBattleState.Started)
             {
                 updateDefenders();
                 resetTarget();
@@ -409,7 +408,7 @@ namespace Assets.Scripts.Zones
             {
                 var calculatePointInfo = new PointInfo();
 
-                if (TowerZone.ZoneType == Floor.LOBBY)
+                if (TowerZone.ZoneType == EZoneType.Bow)
                 {
                     float x = 0f;
                     // Lobby slots leave a gap after the first two. With a step of 26, slots 0 and

@@ -17,7 +17,7 @@ namespace Assets.Scripts.Zones
 {
     /// <summary>
     /// Builds the tower for the player's level from the JSON templates, rebuilds it on
-    /// TowerUpgradedEvent, and refills tower health on every battle state except PRELAUCNH.
+    /// TowerUpgradedEvent, and refills tower health on every battle state except Started.
     /// </summary>
     public class TowerControllerBehaviour : MonoBehaviour
     {
@@ -284,9 +284,9 @@ namespace Assets.Scripts.Zones
 
         private bool handleBattleStateChange(BattleStateChangeEvent e)
         {
-            // Any state change other than PRELAUCNH refills health to its maximum and broadcasts
+            // Any state change other than Started refills health to its maximum and broadcasts
             // the new value.
-            if (e.State != BattleStateChangeEvent.BattleState.PRELAUCNH)
+            if (e.State != EBattleState.Started)
             {
                 var playerProperties = _gameModelService.PlayerModel.Properties;
                 playerProperties.Health.Value = playerProperties.Health.MaxValue;

@@ -61,7 +61,7 @@ namespace Assets.Scripts.Zones
 
         protected override bool handleBattleStateChange(BattleStateChangeEvent battleStateChangeEvent)
         {
-            if (battleStateChangeEvent.State == BattleStateChangeEvent.BattleState.PRELAUCNH)
+            if (battleStateChangeEvent.State == EBattleState.Started)
             {
                 _battle = true;
                 _isLastDefender = false;
@@ -205,19 +205,19 @@ namespace Assets.Scripts.Zones
                     defender.Move(new Vector3(StoreMarker.position.x, 0, 0));
                     break;
                 case EMoveDirection.EmptyHide:
-                    defender.SetBoxState(AITowerState.Hide, bringBox: false);
+                    defender.SetBoxState(AITowerState.Hide, withBox: false);
                     break;
                 case EMoveDirection.BoxShow:
-                    defender.SetBoxState(AITowerState.Show, bringBox: true);
+                    defender.SetBoxState(AITowerState.Show, withBox: true);
                     break;
                 case EMoveDirection.BringBox:
                     defender.Move(new Vector3(TowerWeapon.position.x, 0, 0));
                     break;
                 case EMoveDirection.BoxHide:
-                    defender.SetBoxState(AITowerState.Hide, bringBox: true);
+                    defender.SetBoxState(AITowerState.Hide, withBox: true);
                     break;
                 case EMoveDirection.EmptyShow:
-                    defender.SetBoxState(AITowerState.Show, bringBox: false);
+                    defender.SetBoxState(AITowerState.Show, withBox: false);
                     break;
                 case EMoveDirection.ReturnToPlace:
                     defender.Move(new Vector3(_rememberPositions[_currentWalkerIndex], 0, 0));

@@ -20,11 +20,11 @@ namespace Assets.Scripts.AI.Character
         public override void OnStart(object parameter)
         {
             if (parameter == null)
-                ExitState((int)ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
             _target = parameter;
             if (Context.Data.WeaponController.IsCooldownElapsed())
             {
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.IDLE);
+                Context.CharacterView.PlayAnimation(AnimationStates.IDLE);
             }
             _attacksCount = 0;
         }
@@ -39,7 +39,7 @@ namespace Assets.Scripts.AI.Character
             {
                 if (!Context.CharacterView.IsAnimationActive("Attack"))
                 {
-                    Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.ATTACK_BEGIN);
+                    Context.CharacterView.PlayAnimation(AnimationStates.ATTACK);
                 }
                 else if (Context.CharacterView.AnimationTime > Context.Data.WeaponController.GetAnimationDelay())
                 {
@@ -52,9 +52,9 @@ namespace Assets.Scripts.AI.Character
             {
                 if (Context.Data.WeaponController.HasWeaponOneShot())
                 {
-                    ExitState((int)ECharacterAnimationName.IDLE);
+                    ExitState(AnimationStates.IDLE);
                 }
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.READY);
+                Context.CharacterView.PlayAnimation(AnimationStates.READY);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Assets.Scripts.AI.Character
             }
             else
             {
-                ExitState((int)ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
 
@@ -95,7 +95,7 @@ namespace Assets.Scripts.AI.Character
                 Context.CharacterView.ChangeTargetByAttacks();
                 // Reset before exiting, so the count starts again for the next target.
                 _attacksCount = 0;
-                ExitState((int)ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

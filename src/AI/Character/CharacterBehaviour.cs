@@ -373,7 +373,7 @@ namespace Assets.Scripts.AI.Character
                     if (enemyModel != null && enemyModel.Type == EEnemyType.Chargable)
                     {
                         _context.Data.WeaponController.ActivateCooldown();
-                        _context.CharacterView.PlayAnimation((int)ECharacterAnimationName.READY);
+                        _context.CharacterView.PlayAnimation(AnimationStates.READY);
                     }
                 }
                 var spriteRenderer = GetComponent<SpriteRenderer>();

@@ -15,11 +15,11 @@ namespace Assets.Scripts.AI.Character
         {
             // The parameter must be a TowerPatrolAnimation; any other value throws on the cast.
             _stateStruct = (TowerPatrolAnimation)parameter;
-            Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.IDLE);
+            Context.CharacterView.PlayAnimation(AnimationStates.IDLE);
             Context.CharacterView.PlayBoxAnimation(_stateStruct.WithBox, _stateStruct.AnimationState);
             // The warning animation plays facing the other way; the flip is kept after the state
             // ends.
-            if (_stateStruct.AnimationState == (int) ECharacterAnimationName.WARNING_WITH_BOX)
+            if (_stateStruct.AnimationState == AnimationStates.WARNING_WITH_BOX)
             {
                 Context.CharacterView.Flip();
             }
@@ -32,12 +32,12 @@ namespace Assets.Scripts.AI.Character
                     System.Enum.GetName(typeof (ECharacterAnimationName), _stateStruct.AnimationState))
                 && Context.CharacterView.BoxAnimationTime >= 1.0f)
             {
-                if (_stateStruct.AnimationState == (int) ECharacterAnimationName.WARNING_WITH_BOX)
+                if (_stateStruct.AnimationState == AnimationStates.WARNING_WITH_BOX)
                 {
-                    Context.CharacterView.PlayBoxAnimation(_stateStruct.WithBox, (int) ECharacterAnimationName.IDLE);
+                    Context.CharacterView.PlayBoxAnimation(_stateStruct.WithBox, AnimationStates.IDLE);
                 }
 
-                ExitState((int) ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

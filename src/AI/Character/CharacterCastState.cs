@@ -16,7 +16,7 @@ namespace Assets.Scripts.AI.Character
         {
             if (!Context.CharacterView.IsAnimationActive("Attack"))
             {
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.ATTACK_BEGIN);
+                Context.CharacterView.PlayAnimation(AnimationStates.ATTACK);
             }
         }
 
@@ -25,8 +25,8 @@ namespace Assets.Scripts.AI.Character
             // Ends after one full attack animation and returns to idle.
             if (Context.CharacterView.IsAnimationActive("Attack") && Context.CharacterView.AnimationTime >= 1.0f)
             {
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.IDLE);
-                ExitState((int)ECharacterAnimationName.IDLE);
+                Context.CharacterView.PlayAnimation(AnimationStates.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

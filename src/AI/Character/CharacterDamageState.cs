@@ -14,7 +14,7 @@ namespace Assets.Scripts.AI.Character
 
         public override void OnStart(object parameter)
         {
-            Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.DAMAGE);
+            Context.CharacterView.PlayAnimation(AnimationStates.DAMAGE);
         }
 
         public override void OnUpdate()
@@ -23,8 +23,8 @@ namespace Assets.Scripts.AI.Character
             // previous state.
             if (Context.CharacterView.IsAnimationActive("Damage") && Context.CharacterView.AnimationTime >= 1.0f)
             {
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.IDLE);
-                ExitState((int)ECharacterAnimationName.IDLE);
+                Context.CharacterView.PlayAnimation(AnimationStates.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

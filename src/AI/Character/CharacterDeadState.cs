@@ -13,7 +13,7 @@ namespace Assets.Scripts.AI.Character
 
         public override void OnStart(object parameter)
         {
-            Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.DEATH);
+            Context.CharacterView.PlayAnimation(AnimationStates.DEAD);
             // The body stays 3 s of game time for the death animation before being destroyed.
             _deadTimer = new GameTimer(Context.TimeService, 3.0f, false);
         }

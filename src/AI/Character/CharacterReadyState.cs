@@ -12,7 +12,7 @@ namespace Assets.Scripts.AI.Character
         /// </summary>
         public override void OnStart(object parameter)
         {
-            Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.READY);
+            Context.CharacterView.PlayAnimation(AnimationStates.READY);
         }
         
     }

@@ -13,7 +13,7 @@ namespace Assets.Scripts.AI.Character
             // Not restarted if already playing, so repeated calls do not reset it.
             if (!Context.CharacterView.IsAnimationActive("SpecialSkill"))
             {
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.SPECIAL_SKILL);
+                Context.CharacterView.PlayAnimation(AnimationStates.SPECIAL_SKILL);
             }
         }
 
@@ -22,8 +22,8 @@ namespace Assets.Scripts.AI.Character
             if (Context.CharacterView.IsAnimationActive("SpecialSkill") && Context.CharacterView.AnimationTime >= 1.0f)
             {
                 // Finishing sends the character to READY, both here and through onStateFinished.
-                Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.READY);
-                ExitState((int)ECharacterAnimationName.IDLE);
+                Context.CharacterView.PlayAnimation(AnimationStates.READY);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

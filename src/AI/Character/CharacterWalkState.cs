@@ -19,11 +19,11 @@ namespace Assets.Scripts.AI.Character
             // caller sets WALK without a path.
             if (parameter == null)
             {
-                ExitState((int)ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
                 return;
             }
             _pathWalker = new PathWalker(Context.TimeService, Context.CharacterView, parameter as WalkingPath);
-            Context.CharacterView.PlayAnimation((int)ECharacterAnimationName.WALK);
+            Context.CharacterView.PlayAnimation(AnimationStates.WALK);
         }
 
         public override void OnUpdate()
@@ -33,7 +33,7 @@ namespace Assets.Scripts.AI.Character
             bool pathFinished = _pathWalker.PerformStep();
             if (pathFinished)
             {
-                ExitState((int)ECharacterAnimationName.IDLE);
+                ExitState(AnimationStates.IDLE);
             }
         }
     }

@@ -140,7 +140,7 @@ namespace Assets.Scripts.AI.Character
             if (stunned != _hasStunned)
             {
                 _hasStunned = stunned;
-                var state = new ProgressbarRechargeStateEvent(_hasStunned ? ERechargeState.Stunned : ERechargeState.FinishStunned, this);
+                var state = new ProgressbarRechargeStateEvent(_hasStunned ? ERechargeState.Pause : ERechargeState.Continue, this);
                 _eventService.SendMessage(state);
             }
             return stunned;

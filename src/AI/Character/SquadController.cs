@@ -400,9 +400,9 @@ namespace Assets.Scripts.AI.Character
                     return true;
                 }
 
-                if (model.Type == EEnemyType.Simple)
+                if (model.Type == EEnemyType.Melee)
                 {
-                    // Simple and AnyOnFloor ranged units pick a new target only when they return
+                    // Melee and AnyOnFloor ranged units pick a new target only when they return
                     // to the Back state.
                     if (characterStateFinishedEvent.StateId == (int)ECharacterState.Back && _targetSearcher != null)
                     {

@@ -122,7 +122,7 @@ namespace Assets.Scripts.AI.Town
                 return;
             }
             var actionStep = _currentAction.ActionSteps[_index];
-            if (actionStep.Type == EActionType.Move)
+            if (actionStep.Type == EActionType.Point)
             {
                 var targetPos = _cityManager.GetPosition(actionStep.Target);
                 _context.View.SetSpecial(actionStep.AnimationSetup);

@@ -92,7 +92,7 @@ namespace Assets.Scripts.UI.Battle
                     showIndicator(false);
                     showCritical(false);
 	                break;
-	            case EBattleState.Start:
+	            case EBattleState.Started:
 	                _battleStarted = true;
 	                // At battle start the indicator appears only if the zone has at least one
 	                // living defender.

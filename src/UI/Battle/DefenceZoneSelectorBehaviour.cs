@@ -231,7 +231,7 @@ namespace Assets.Scripts.UI.Battle {
         }
 
         private bool handleDumbHint(DumbHintEvent e) {
-            if (e.Kind == EHintKind.Add) {
+            if (e.Kind == EHintKind.SelectFloor) {
                 var behaviour = _defenceZone.GetComponent<DefenceZoneBehaviour>();
                 // The hint blinks only floors that can still be chosen: alive and not already
                 // attacking.

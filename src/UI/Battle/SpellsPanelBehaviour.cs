@@ -140,7 +140,7 @@ namespace Assets.Scripts.UI.Battle {
 
             // A touch counts as a target only if the object shows the spell target highlight that
             // the search event turned on.
-            if (Spells[_currentIndex].Model.TargetType == ESpellTargetType.Defenders) {
+            if (Spells[_currentIndex].Model.TargetType == ESpellTargetType.TowerRooms) {
                 var defenceZone = target.GetComponent<DefenceZoneSelectorBehaviour>();
                 if (defenceZone != null) {
                     if (defenceZone.DefenceZone.GetComponent<DefenceZoneBehaviour>().SpellTargetEffect

@@ -9,8 +9,6 @@ using Assets.Scripts.Server;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Services.Events.Ui;
-using Assets.Scripts.UI.Screens;
-using Assets.Scripts.UI.Tutorials;
 using Assets.Scripts.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -257,7 +257,7 @@ namespace Assets.Scripts.UI.TowerMenu
             {
                 // Banners are rebuilt and a fresh 600 s timer starts. Any other state tears the
                 // HUD down.
-                case EBattleState.Start:
+                case EBattleState.Started:
                     _battleStarted = true;
                     destroyBanners();
                     initBanners(battleStateChangeEvent.Waves);

@@ -6,7 +6,6 @@ using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Tabs;
 using Assets.Scripts.Utility;
 using UnityEngine;
 using UnityEngine.Assertions;

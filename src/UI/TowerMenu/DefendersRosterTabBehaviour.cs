@@ -8,7 +8,6 @@ using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Services.Events.Ui;
-using Assets.Scripts.UI.Tabs;
 using Assets.Scripts.Utility;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -138,7 +137,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 var card = _externalPrefabFactory.Create(builder);
                 var behaviour = card.GetComponent<DefenderRosterCardBehaviour>();
                 behaviour.SetModel(defModel);
-                behaviour.SetMode(_quickAssign ? RosterMode.RedRoster : RosterMode.BlueRoster);
+                behaviour.SetMode(_quickAssign ? RosterMode.PurpleRoster : RosterMode.BlueRoster);
                 // The tag wraps the defender id with DEFENDER_ROSTER_KEY so handleCellTouch can
                 // tell roster cells from other buttons.
                 behaviour.Tag = EventIdHelper.WrapId(DEFENDER_ROSTER_KEY, defModel.Id);
@@ -153,7 +152,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 var card = _externalPrefabFactory.Create(builder);
                 var behaviour = card.GetComponent<DefenderRosterCardBehaviour>();
                 behaviour.SetModel(null);
-                behaviour.SetMode(_quickAssign ? RosterMode.RedRoster : RosterMode.BlueRoster);
+                behaviour.SetMode(_quickAssign ? RosterMode.PurpleRoster : RosterMode.BlueRoster);
             } 
             
             // The tutorial trigger waits one frame end so the cards exist and carry their tutorial

@@ -164,7 +164,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 GameObject item = _externalPrefabFactory.Create(builder);
                 var behaviour = item.GetComponent<SpellRosterCardBehaviour>();
                 behaviour.SetModel(_gameModelService.GetSpell(weapon.Kind));
-                behaviour.SetMode(_quickAssign? RosterMode.QuickAssign: RosterMode.Browse);
+                behaviour.SetMode(_quickAssign? RosterMode.PurpleRoster: RosterMode.BlueRoster);
                 behaviour.Tag = EventIdHelper.WrapId(SPELL_ROSTER_KEY, weapon.Kind);
                 behaviour.Enabled = true;
             }
@@ -177,7 +177,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 GameObject item = _externalPrefabFactory.Create(builder);
                 var behaviour = item.GetComponent<SpellRosterCardBehaviour>();
                 behaviour.SetModel(null);
-                behaviour.SetMode(_quickAssign? RosterMode.QuickAssign: RosterMode.Browse);
+                behaviour.SetMode(_quickAssign? RosterMode.PurpleRoster: RosterMode.BlueRoster);
             }
 
             // The tutorial trigger waits one frame end so that the new cards are laid out first.

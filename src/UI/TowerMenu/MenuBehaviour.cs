@@ -8,14 +8,12 @@ using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Services.Events.Ui;
-using Assets.Scripts.UI.Services;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Models;
 using Assets.Scripts.Utility;
-using Assets.Scripts.Stores;
 
 namespace Assets.Scripts.UI.TowerMenu
 {

@@ -1,10 +1,7 @@
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
-using Assets.Scripts.UI.Panels;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
-using Assets.Scripts.UI.Audio;
-using Assets.Scripts.UI.Controls;
 using Assets.Scripts.Utility;
 using UnityEngine;
 

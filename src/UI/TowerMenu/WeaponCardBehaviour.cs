@@ -4,7 +4,6 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Models;
 using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
-using Assets.Scripts.UI.Audio;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Utility;
 using UnityEngine;

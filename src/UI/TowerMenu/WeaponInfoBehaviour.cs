@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Factories;
 using Assets.Scripts.Models;
 using Assets.Scripts.Services;
-using Assets.Scripts.UI.Panels;
-using Assets.Scripts.UI.Audio;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Utility;
 using UnityEngine;

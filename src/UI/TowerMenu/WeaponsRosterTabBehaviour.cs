@@ -7,7 +7,6 @@ namespace Assets.Scripts.UI.TowerMenu
 	using Assets.Scripts.Services.Events;
 	using Assets.Scripts.Services.Events.Ui;
 	using Assets.Scripts.UI.Buildings;
-	using Assets.Scripts.UI.TowerMenu.WeaponInfo;
 	using Assets.Scripts.Utility;
 	using System;
 	using System.Collections;
@@ -135,7 +134,7 @@ namespace Assets.Scripts.UI.TowerMenu
 				var card = this._externalPrefabFactory.Create(builder);
 				var weaponCard = card.GetComponent<WeaponCardBehaviour>();
 				weaponCard.SetModel(this._gameModelService.GetWeapon(weaponKind));
-				weaponCard.SetMode(this._quickAssign ? WeaponCardMode.QuickSimple : WeaponCardMode.Simple);
+				weaponCard.SetMode(this._quickAssign ? WeaponCardMode.PurpleRoster : WeaponCardMode.BlueRoster);
 				weaponCard.Tag = EventIdHelper.WrapId(WEAPON_ROSTER_KEY, weaponKind);
 				weaponCard.Enabled = true;
 			}
@@ -150,7 +149,7 @@ namespace Assets.Scripts.UI.TowerMenu
 				var weaponCard = card.GetComponent<WeaponCardBehaviour>();
 				// Empty cards get no model and no tag, so pressing them opens nothing.
 				weaponCard.SetModel(null);
-				weaponCard.SetMode(this._quickAssign ? WeaponCardMode.QuickSimple : WeaponCardMode.Simple);
+				weaponCard.SetMode(this._quickAssign ? WeaponCardMode.PurpleRoster : WeaponCardMode.BlueRoster);
 			}
 
 			// Waits until the end of the frame so the cards exist and are laid out before the
