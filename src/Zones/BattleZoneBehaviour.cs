@@ -417,10 +417,9 @@ namespace Assets.Scripts.Zones
 
         private void moveSquadToBestSectorForAttack(BattleZoneSectorBehaviour freeSector)
         {
-            // The second OrderBy replaces the priority ordering rather than refining it, so squads
-            // end up sorted by sector index alone. After the Reverse below, the farthest lanes are
-            // handled first.
-            List<SquadController> squads = _squads.Keys.Where(p => p.GetSector() != null).OrderByDescending(p => p.GetModel().Priority).OrderBy(p => p.GetSector().Index).ToList();
+            // Squads are sorted by priority, then by sector index; after the Reverse below, the
+            // lowest priority squads in the farthest lanes are handled first.
+            List<SquadController> squads = _squads.Keys.Where(p => p.GetSector() != null).OrderByDescending(p => p.GetModel().Priority).ThenBy(p => p.GetSector().Index).ToList();
             if (squads.Count <= 0)
             {
                 return;

@@ -402,9 +402,9 @@ namespace Assets.Scripts.AI.Character
 
                 if (model.Type == EEnemyType.Melee)
                 {
-                    // Melee and AnyOnFloor ranged units pick a new target only when they return
-                    // to the Back state.
-                    if (characterStateFinishedEvent.StateId == (int)ECharacterState.Back && _targetSearcher != null)
+                    // Melee and AnyOnFloor ranged units pick a new target only when an attack
+                    // ends.
+                    if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                     {
                         performAttack(cb, _targetSearcher.FindNextTarget());
                     }
@@ -424,7 +424,7 @@ namespace Assets.Scripts.AI.Character
                             break;
 
                         case EEnemyTargetType.AnyOnFloor:
-                            if (characterStateFinishedEvent.StateId == (int)ECharacterState.Back && _targetSearcher != null)
+                            if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                             {
                                 performAttack(cb, _targetSearcher.FindNextTarget());
                             }
@@ -432,7 +432,7 @@ namespace Assets.Scripts.AI.Character
                     }
                 }
             }
-            else if (_state == ESquadState.Move || (_state == ESquadState.Idle && characterStateFinishedEvent.StateId == (int)ECharacterState.Forward))
+            else if (_state == ESquadState.Move || (_state == ESquadState.Idle && characterStateFinishedEvent.StateId == (int)ECharacterState.WALK))
             {
                 if (_targetSearcher != null)
                 {
