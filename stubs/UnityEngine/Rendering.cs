@@ -116,9 +116,11 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
+        /// <summary>Without a time, a state that is already playing goes on.</summary>
         public void Play(string stateName)
         {
-            Play(stateName, -1, 0f);
+            if (_state != stateName)
+                Play(stateName, -1, 0f);
         }
 
         public void Play(string stateName, int layer, float normalizedTime)
