@@ -1,5 +1,5 @@
 // Stand-in for the PlayFab client SDK (namespace PlayFab), written from the game's calls. Nothing goes
-// over a network: every call answers at once, on the caller's stack. Login gives a player id made from
+// over a network: every call answers on the next frame, as a network call would. Login gives a player id made from
 // the device id and, when asked, title data read from the game's own Resources/Balance text assets;
 // user data is kept in memory per player. The game server's cloud scripts and its receipt validation
 // are not rebuilt, so ExecuteCloudScript and ValidateGooglePlayPurchase answer with an error.
@@ -36,7 +36,7 @@ namespace PlayFab
         {
             if (string.IsNullOrEmpty(request.AndroidDeviceId))
             {
-                errorCallback(new PlayFabError("LoginWithAndroidDeviceID: no device id"));
+                PlayerLoop.Post(() => errorCallback(new PlayFabError("LoginWithAndroidDeviceID: no device id")));
                 return;
             }
             var id = PlayerId(request.AndroidDeviceId);
@@ -55,7 +55,7 @@ namespace PlayFab
             }
             if (player == null)
             {
-                errorCallback(new PlayFabError("LoginWithAndroidDeviceID: no account for this device"));
+                PlayerLoop.Post(() => errorCallback(new PlayFabError("LoginWithAndroidDeviceID: no account for this device")));
                 return;
             }
             if (request.InfoRequestParameters != null)
@@ -63,7 +63,7 @@ namespace PlayFab
                 {
                     TitleData = request.InfoRequestParameters.GetTitleData ? TitleData() : null
                 };
-            resultCallback(result);
+            PlayerLoop.Post(() => resultCallback(result));
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -80,19 +80,19 @@ namespace PlayFab
                 }
             }
             if (saved)
-                resultCallback(new UpdateUserDataResult());
+                PlayerLoop.Post(() => resultCallback(new UpdateUserDataResult()));
             else
-                errorCallback(new PlayFabError("UpdateUserData: not logged in"));
+                PlayerLoop.Post(() => errorCallback(new PlayFabError("UpdateUserData: not logged in")));
         }
 
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            errorCallback(new PlayFabError("ExecuteCloudScript " + request.FunctionName + ": " + NoServer));
+            PlayerLoop.Post(() => errorCallback(new PlayFabError("ExecuteCloudScript " + request.FunctionName + ": " + NoServer)));
         }
 
         public static void ValidateGooglePlayPurchase(ValidateGooglePlayPurchaseRequest request, Action<ValidateGooglePlayPurchaseResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            errorCallback(new PlayFabError("ValidateGooglePlayPurchase: " + NoServer));
+            PlayerLoop.Post(() => errorCallback(new PlayFabError("ValidateGooglePlayPurchase: " + NoServer)));
         }
 
         /// <summary>A stable id for a device: 16 hex digits of the SHA-256 of its id.</summary>

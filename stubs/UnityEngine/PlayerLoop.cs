@@ -15,6 +15,7 @@ namespace UnityEngine
         private static readonly List<GameObject> roots = new List<GameObject>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<Object> pendingDestroy = new List<Object>();
+        private static List<Action> posted = new List<Action>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>Seconds of game time one frame takes (before timeScale).</summary>
@@ -31,6 +32,7 @@ namespace UnityEngine
             roots.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
+            posted.Clear();
             Loading = false;
             Time.Reset();
         }
@@ -52,6 +54,12 @@ namespace UnityEngine
                 Refresh(go);
         }
 
+        /// <summary>Runs an action at the start of the next frame (a stand-in answering as a network would).</summary>
+        public static void Post(Action action)
+        {
+            posted.Add(action);
+        }
+
         public static void RunFrames(int count)
         {
             for (var i = 0; i < count; i++)
@@ -62,6 +70,9 @@ namespace UnityEngine
         {
             Time.Advance(Step);
             Input.NextFrame();
+            var answers = posted;
+            posted = new List<Action>();
+            answers.ForEach(a => a());
             runStarts();
             if (Time.timeScale > 0)
             {

@@ -37,6 +37,11 @@ namespace UnityEngine
             return load(path, typeof(Object));
         }
 
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            return load(path, systemTypeInstance);
+        }
+
         public static void UnloadAsset(Object asset)
         {
             foreach (var key in cache.Where(p => p.Value == asset).Select(p => p.Key).ToList())
@@ -85,7 +90,7 @@ namespace UnityEngine
             if (asset == null)
                 return null;
 
-            asset.name = Path.GetFileName(path.Replace('\\', '/'));
+            asset.name = asset.name ?? Path.GetFileName(path.Replace('\\', '/'));
             cache[key] = asset;
             return asset;
         }

@@ -134,9 +134,7 @@ namespace UnityEngine
             if (obj != null && obj["ref"] != null)
                 return resolve(root, (string)obj["ref"], type);
             if (obj != null && obj["asset"] != null)
-                return typeof(Object).IsAssignableFrom(type) && type != typeof(Object)
-                    ? typeof(Resources).GetMethod("Load", new[] { typeof(string) }).MakeGenericMethod(type).Invoke(null, new object[] { (string)obj["asset"] })
-                    : Resources.Load((string)obj["asset"]);
+                return Resources.Load((string)obj["asset"], typeof(Object).IsAssignableFrom(type) ? type : typeof(Object));
             if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector2Int))
             {
                 var v = token.Select(t => (float)t).ToArray();
