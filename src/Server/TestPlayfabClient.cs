@@ -94,7 +94,7 @@ namespace Assets.Scripts.Server
 
         void IBackendClient.ResetReadonlyPlayerData(Action<string> callback)
         {
-
+            callback(null);
         }
 
         void IBackendClient.SaveAssignments(PlayerModel model, Action<string> callback)

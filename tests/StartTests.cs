@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Example;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StartTests : IDisposable
+    {
+        public StartTests()
+        {
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid());
+        }
+
+        public void Dispose()
+        {
+            Application.persistentDataPath = null;
+        }
+
+        [Fact]
+        public void TheTestBackendLogsInLoadsAndReachesTheTownWithItsResources()
+        {
+            using (var host = new Host(false, false, true))
+            {
+                host.Run("frames 150");
+
+                Assert.Null(GameObject.Find("Canvas/LoadingScreen(Clone)"));
+                Assert.Equal("150", GameObject.Find("Canvas/MainUi/ResourcesBar/Gold").GetComponent<Text>().text);
+                Assert.Equal("30", GameObject.Find("Canvas/MainUi/ResourcesBar/Food").GetComponent<Text>().text);
+                Assert.Equal("12", GameObject.Find("Canvas/MainUi/ResourcesBar/Scrolls").GetComponent<Text>().text);
+                Assert.Equal(4, GameObject.Find("Tower").GetComponent<Assets.Scripts.Zones.TowerControllerBehaviour>().GetAllFloors().Count);
+            }
+        }
+    }
+}
