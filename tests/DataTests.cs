@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Assets.Scripts.AI;
+using Assets.Scripts.Interfaces;
+using Assets.Scripts.Models;
+using Assets.Scripts.Server;
+using Assets.Scripts.Services;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The game's data, loaded through the game's own test backend and parsers.</summary>
+    public class DataTests
+    {
+        private readonly IBackendClient _backend = new TestPlayfabClient();
+        private BalanceData _data;
+        private readonly BalanceService _balance = new BalanceService();
+
+        public DataTests()
+        {
+            _backend.LoadBalanceData((error, data) => _data = data);
+            _balance.Init(_data);
+        }
+
+        private static IEnumerable<string> kinds(List<Dictionary<string, object>> rows)
+        {
+            return rows.Select(r => (string)r["Kind"]).Distinct();
+        }
+
+        [Fact]
+        public void EveryKindResolvesAtEveryLevelWithAnUpgradePrice()
+        {
+            foreach (var kind in kinds(_data.DefenderModelCollection))
+                for (var level = 1; level <= _balance.GetDefenderMaxUpgradeLevel(kind); level++)
+                {
+                    Assert.Equal(kind, _balance.GetDefenderModel(kind, level).Kind);
+                    Assert.True(level == 1 || _balance.GetDefenderUpgradePrice(kind, level).Any(), kind + " " + level);
+                }
+            foreach (var kind in kinds(_data.WeaponModelCollection))
+                for (var level = 1; level <= _balance.GetWeaponMaxUpgradeLevel(kind); level++)
+                {
+                    Assert.Equal(kind, _balance.GetWeaponModel(kind, level).Kind);
+                    Assert.True(level == 1 || _balance.GetWeaponUpgradePrice(kind, level).Any(), kind + " " + level);
+                }
+            foreach (var kind in kinds(_data.SpellModelCollection))
+                for (var level = 1; level <= _balance.GetSpellMaxUpgradeLevel(kind); level++)
+                {
+                    Assert.Equal(kind, _balance.GetSpellModel(kind, level).Kind);
+                    Assert.True(level == 1 || _balance.GetSpellUpgradePrice(kind, level).Any(), kind + " " + level);
+                }
+            Assert.True(_balance.CheckoutMaxTowerLevel() >= 3);
+            Assert.All(_data.TowerLevelModel, t => Assert.True(t.Health > 0));
+        }
+
+        [Fact]
+        public void AMissionBecomesWavesScaledByTheCoefficientsOfTheSquadLevel()
+        {
+            MissionsData missions = null;
+            _backend.GetMissions((error, data) => missions = data);
+            var mission = missions.Missions.First(m => m.Waves.Any(w => w.Squads.Any(s => s.Level > 1)));
+
+            var waves = new EnemyWaveGenerator(_balance).GenerateFromMission(mission);
+
+            Assert.Equal(mission.Waves.Select(w => w.Squads.Count), waves.Select(w => w.Squads.Count));
+            var squad = mission.Waves.SelectMany(w => w.Squads).First(s => s.Level > 1);
+            var enemy = waves.SelectMany(w => w.Squads).ElementAt(mission.Waves.SelectMany(w => w.Squads).ToList().IndexOf(squad)).Enemies;
+            var row = _data.EnemyModelCollection.First(e => e.Kind == squad.Kind && e.Level == 1);
+            var health = _data.BalanceCoefficients.First(c => c.Type == "EnemyHealth").Value[squad.Level - 1];
+            Assert.Equal(squad.Count, enemy.Count);
+            Assert.Equal(row.Health.MaxValue * (int)System.Math.Round(health), enemy[0].Health.MaxValue);
+            Assert.Equal(squad.Power, enemy[0].Power);
+        }
+
+        [Fact]
+        public void TheLocalizationHoldsEveryKeyTheCodeAsksForAndEveryKindsName()
+        {
+            var localization = new LocalizationService();
+            localization.LoadLocalization("ru");
+            var src = Path.Combine(Directory.GetParent(typeof(DataTests).Assembly.Location).FullName, "..", "..", "..", "..", "src");
+            var keys = Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories)
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), "Localize\\(\"([^\"]+)\"[,)]").Select(m => m.Groups[1].Value))
+                .Concat(kinds(_data.DefenderModelCollection).Concat(kinds(_data.WeaponModelCollection)).Concat(kinds(_data.SpellModelCollection)).Select(k => k + "-name"))
+                .Distinct().ToList();
+
+            Assert.True(keys.Count > 40);
+            Assert.DoesNotContain(keys, k => localization.ActiveLocalization.GetString(k) == "[" + k + "]");
+        }
+    }
+}
