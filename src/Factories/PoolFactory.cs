@@ -117,7 +117,7 @@ namespace Assets.Scripts.Factories
         }
 
         /// <summary>
-        /// Any state other than InProgress destroys every pooled object and drops all pools, so
+        /// Any state other than Started destroys every pooled object and drops all pools, so
         /// objects from one battle are never reused in the next.
         /// </summary>
         private bool handleBattleStateChangeEvent(BattleStateChangeEvent e)

@@ -335,7 +335,7 @@ namespace Assets.Scripts.Managers
 
         private bool handleBattleStateChanged(BattleStateChangeEvent e)
         {
-            // Any non-Active state ends the battle: Won, Leave, or any other value.
+            // Any state but Started ends the battle: Won, Lose or Leave.
             if (EBattleState.Started != e.State)
             {
                 // Defenders are persisted before the wounded are cleaned and saved, while

@@ -13,7 +13,7 @@ namespace Assets.Scripts.Managers
 {
     /// <summary>
     /// Keeps one CharacterDamageNumbersManager per damaged character and ticks them all each frame;
-    /// the map is emptied whenever the battle leaves the Begin state.
+    /// the map is emptied whenever the battle leaves the Started state.
     /// </summary>
     public class DamageNumbersManager : IDisposable,ITickable
     {
@@ -76,7 +76,7 @@ namespace Assets.Scripts.Managers
 
         private bool handleBattleStateChanged(BattleStateChangeEvent e)
         {
-            // Every state other than Begin drops all per-character managers, so numbers do not
+            // Every state other than Started drops all per-character managers, so numbers do not
             // carry over between battles.
             if (e.State != EBattleState.Started)
                 _numbersManagers.Clear();
