@@ -33,5 +33,31 @@ namespace Game.Tests
                 Assert.Equal(4, GameObject.Find("Tower").GetComponent<Assets.Scripts.Zones.TowerControllerBehaviour>().GetAllFloors().Count);
             }
         }
+    
+        [Fact]
+        public void TheRealClientStopsAtTheServersBoundaryShowsTheErrorAndTheAccountIdAndRetries()
+        {
+            var logins = 0;
+            Application.LogCallback count = (text, stack, type) => logins += text.StartsWith("SERVER login") ? 1 : 0;
+            Application.logMessageReceived += count;
+            try
+            {
+                using (var host = new Host(true, false, false))
+                {
+                    host.Run("frames 100");
+                    var screen = GameObject.Find("Canvas/LoadingScreen(Clone)").transform;
+                    Assert.Equal("Нет связи с сервером. Пробуем снова...", screen.Find("Caption").GetComponent<Text>().text);
+                    Assert.StartsWith("Account ID: ", screen.Find("AccountID").GetComponent<Text>().text);
+                    Assert.Equal(1, logins);
+
+                    host.Run("frames 500");
+                    Assert.Equal(2, logins);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= count;
+            }
+        }
     }
 }
