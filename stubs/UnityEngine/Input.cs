@@ -141,24 +141,29 @@ namespace UnityEngine.EventSystems
             raycastResults.AddRange(hits.Select(go => new RaycastResult { gameObject = go }));
         }
 
-        /// <summary>For the host: a click on an object reaches its button and its pointer-click handlers.</summary>
+        /// <summary>
+        /// For the host: a click on an object, as a pointer makes it: pointer down and up, then the
+        /// click, which reaches its button, its pointer-click handlers and its event trigger. A
+        /// handler that throws is logged and the others still run.
+        /// </summary>
         public static bool Click(GameObject target)
         {
             if (target == null || !target.activeInHierarchy)
                 return false;
-            var handled = false;
+            var handled = EventTrigger.Raise(target, EventTriggerType.PointerDown);
+            handled |= EventTrigger.Raise(target, EventTriggerType.PointerUp);
             var button = target.GetComponent<Button>();
             if (button != null && button.enabled && button.interactable)
             {
-                button.onClick.Invoke();
+                PlayerLoop.Guard(button.onClick.Invoke);
                 handled = true;
             }
             foreach (var handler in target.GetComponents<IPointerClickHandler>())
             {
-                handler.OnPointerClick(new PointerEventData(current));
+                PlayerLoop.Guard(() => handler.OnPointerClick(new PointerEventData(current)));
                 handled = true;
             }
-            return handled;
+            return EventTrigger.Raise(target, EventTriggerType.PointerClick) || handled;
         }
     }
 
@@ -187,15 +192,16 @@ namespace UnityEngine.EventSystems
             public Events.UnityEvent callback = new Events.UnityEvent();
         }
 
-        /// <summary>For the host: runs the entries of one event type, as a pointer would.</summary>
+        /// <summary>For the host: runs the entries of one event type, as a pointer would; false when there are none.</summary>
         public static bool Raise(GameObject target, EventTriggerType type)
         {
             var trigger = target.GetComponent<EventTrigger>();
             if (trigger == null || !trigger.enabled || !target.activeInHierarchy)
                 return false;
-            foreach (var entry in trigger.triggers.Where(e => e.eventID == type).ToList())
-                entry.callback.Invoke();
-            return true;
+            var entries = trigger.triggers.Where(e => e.eventID == type).ToList();
+            foreach (var entry in entries)
+                PlayerLoop.Guard(entry.callback.Invoke);
+            return entries.Count > 0;
         }
     }
 }

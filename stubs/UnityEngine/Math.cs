@@ -526,6 +526,7 @@ namespace UnityEngine
     /// end values hold. A curve with no keys evaluates to 1, not 0: its only caller,
     /// TutorialPopupTextBehaviour, uses it as a scale, and 1 keeps the popup at full size.
     /// </summary>
+    [System.Serializable]
     public class AnimationCurve
     {
         private readonly List<Keyframe> _keys = new List<Keyframe>();

@@ -281,6 +281,19 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Runs a handler; an exception is logged and the caller goes on, as the engine does.</summary>
+        public static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+            }
+        }
+
         internal static void SendToObject(GameObject go, string name, object arg)
         {
             foreach (var b in go.GetComponents<MonoBehaviour>())
