@@ -200,14 +200,15 @@ namespace Assets.Scripts.Managers
 
             if (character.Health.Value == 0)
             {
-                _eventService.SendMessage<CharacterDeadEvent>(new CharacterDeadEvent(_characters[character].gameObject));
                 if (character as EnemyModel != null)
                 {
-                    // Power and count are only tracked for enemies. They are reported and reset
-                    // when the battle leaves the Active state.
+                    // Power and count are only tracked for enemies. They are counted before the
+                    // death is sent, because the last death ends the battle, which reports and
+                    // resets them.
                     _deadUnitsPowerAmount += (character as EnemyModel).Power;
                     _deadUnitsCounter++;
                 }
+                _eventService.SendMessage<CharacterDeadEvent>(new CharacterDeadEvent(_characters[character].gameObject));
                 _soundManager.SoundPlayByType("Random_Hurt");
             }
             else

@@ -187,8 +187,8 @@ namespace Assets.Scripts.UI.Battle
             _myImage.sprite = _spriteCache.GetSprite("Spells/Empty");
             Model = null;
             PersistentModel = null;
-            _myGameObject.SetActive(false);
             _myGameObject.GetComponentInChildren<Text>().enabled = false;
+            _myGameObject.SetActive(false);
             BackImage.enabled = false;
         }
 

@@ -338,10 +338,10 @@ namespace Assets.Scripts.UI.Shop
         {
             _buyingItem = item;
             _buyingCard = buyingCard;
-            _shopManager.Purchase(item, purchaseResult);
-            // Waiting starts after the request is sent; purchaseResult ignores replies when not
-            // waiting, so a reply delivered inside Purchase is dropped.
+            // Waiting starts before the request is sent, because purchaseResult ignores replies when
+            // not waiting and a reply may come inside Purchase.
             startWaiting();
+            _shopManager.Purchase(item, purchaseResult);
         }
         private void purchaseResult(string error)
         {

@@ -347,7 +347,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 // is set to -1 when that cell would be index 4 or beyond, so no cell is named, and
                 // it stays 0 when the floor has no defenders.
                 int emptySlotIndex = 0;
-                foreach (string defenderId in tower.AssignedDefenders)
+                foreach (string defenderId in tower.AssignedDefenders.ToList())
                 {
                     // An empty Guid string marks an empty cell; the index still advances so cards
                     // stay aligned with their cells.
