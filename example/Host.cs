@@ -47,6 +47,12 @@ namespace Example
             PlayerLoop.EndSceneLoad(_context.Run);
         }
 
+        /// <summary>The scene context's container, for a test that reaches a service no player command reaches.</summary>
+        public DiContainer Container
+        {
+            get { return _context.Container; }
+        }
+
         /// <summary>Carries out one command; false when it is not known or its object is missing.</summary>
         public bool Run(string command)
         {
@@ -58,11 +64,11 @@ namespace Example
                     PlayerLoop.RunFrames(int.Parse(argument));
                     return true;
                 case "click":
-                    var clicked = EventSystem.Click(GameObject.Find(argument));
+                    var clicked = EventSystem.Click(Find(argument));
                     PlayerLoop.RunFrame();
                     return clicked;
                 case "tap":
-                    return Tap(GameObject.Find(argument));
+                    return Tap(Find(argument));
                 case "key" when argument == "escape":
                     Input.QueueKeyDown(KeyCode.Escape);
                     PlayerLoop.RunFrame();
@@ -73,6 +79,24 @@ namespace Example
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// The active object at a path; "path n" is the n-th (from 1) of the active objects at that
+        /// path, for copies that share a name, such as the missions on the map.
+        /// </summary>
+        private static GameObject Find(string argument)
+        {
+            var space = argument.LastIndexOf(' ');
+            int n;
+            if (space < 0 || !int.TryParse(argument.Substring(space + 1), out n))
+                return GameObject.Find(argument);
+            var first = GameObject.Find(argument.Substring(0, space));
+            if (first == null || first.transform.parent == null)
+                return n == 1 ? first : null;
+            return first.transform.parent.Cast<Transform>()
+                .Where(t => t.name == first.name && t.gameObject.activeInHierarchy)
+                .Select(t => t.gameObject).ElementAtOrDefault(n - 1);
         }
 
         /// <summary>A touch at the object's screen point, begun in one frame and ended in the next.</summary>

@@ -1,5 +1,5 @@
 // Starts the game: dotnet run --project example -- [--server] [--tutorial] [--fresh]
-// then reads commands on standard input, one a line: frames N, click <path>, tap <path>, key escape,
+// then reads commands on standard input, one a line: frames N, click <path> [n], tap <path> [n], key escape,
 // show, quit.
 using System;
 using System.Linq;
