@@ -308,24 +308,22 @@ namespace Game.Tests
             Assert.Equal("ID: " + id, settings.transform.Find("AccountID").GetComponent<Text>().text);
         }
 
-        /// <summary>
-        /// A text comes from Localization/ru when it is one of its values, with any {n} filled in;
-        /// figures (numbers, counts, times, percents, Roman levels) are the only other texts.
-        /// </summary>
-        private static void assertShownTextsAreRussian(string where)
-        {
-            var values = JObject.Parse(Resources.Load<TextAsset>("Localization/ru").text).Properties().Select(p => (string)p.Value)
-                .Select(v => new Regex("^" + string.Join(".*", Regex.Split(v, "\\{\\d+[^}]*\\}").Select(Regex.Escape)) + "$", RegexOptions.Singleline))
-                .ToList();
-            var shown = GameObject.Find("Canvas").GetComponentsInChildren<Text>().Where(t => t.enabled && t.text != "").Select(t => t.text).ToList();
-            Assert.NotEmpty(shown);
-            foreach (var text in shown)
-                Assert.True(Regex.IsMatch(text, "^[-+\\d\\s/:.,%IVX]*$") || values.Any(v => v.IsMatch(text)), where + ": " + text);
-        }
-
         [Fact]
         public void EveryTextShownComesFromTheRussianLocalization()
         {
+            // a text comes from Localization/ru when it is one of its values, with any {n} filled in;
+            // figures (numbers, counts, times, percents, Roman levels) are the only other texts
+            var values = JObject.Parse(Resources.Load<TextAsset>("Localization/ru").text).Properties().Select(p => (string)p.Value)
+                .Select(v => new Regex("^" + string.Join(".*", Regex.Split(v, "\\{\\d+[^}]*\\}").Select(Regex.Escape)) + "$", RegexOptions.Singleline))
+                .ToList();
+            void assertShownTextsAreRussian(string where)
+            {
+                var shown = GameObject.Find("Canvas").GetComponentsInChildren<Text>().Where(t => t.enabled && t.text != "").Select(t => t.text).ToList();
+                Assert.NotEmpty(shown);
+                foreach (var text in shown)
+                    Assert.True(Regex.IsMatch(text, "^[-+\\d\\s/:.,%IVX]*$") || values.Any(v => v.IsMatch(text)), where + ": " + text);
+            }
+
             _host = new Host(false, false, false);
             run("frames 1");
             Assert.Equal("Соединение с сервером...", text("Canvas/LoadingScreen(Clone)/Caption"));
