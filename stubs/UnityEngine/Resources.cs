@@ -197,10 +197,13 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        /// <summary>A blank clip lasts one second of game time.</summary>
+        /// <summary>
+        /// A blank clip lasts five seconds: longer than the three seconds of fade the game's music
+        /// starts before a track ends.
+        /// </summary>
         public float length
         {
-            get { return 1f; }
+            get { return 5f; }
         }
     }
 
