@@ -184,6 +184,11 @@ namespace UnityEngine
                 pendingDestroy.Add(obj);
         }
 
+        internal static bool DestroyPending(GameObject go)
+        {
+            return pendingDestroy.Contains(go);
+        }
+
         public static void FlushDestroyed()
         {
             while (pendingDestroy.Count > 0)

@@ -190,10 +190,29 @@ namespace UnityEngine.UI
         public float minHeight;
     }
 
+    /// <summary>Cells of cellSize, spacing apart, in rows of constraintCount from the upper left, centred on the grid.</summary>
+    public class GridLayoutGroup : Behaviour
+    {
+        public Vector2 cellSize;
+        public Vector2 spacing;
+        public int constraintCount = 1;
+    }
+
+    /// <summary>Lays out a grid's active children at once; those being destroyed at the end of the frame are left out.</summary>
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
+            var grid = layoutRoot.GetComponent<GridLayoutGroup>();
+            if (grid == null)
+                return;
+            var cells = layoutRoot.Cast<Transform>().Where(t => t.gameObject.activeSelf && !PlayerLoop.DestroyPending(t.gameObject)).ToList();
+            var columns = Math.Min(grid.constraintCount, cells.Count);
+            var rows = (cells.Count + grid.constraintCount - 1) / grid.constraintCount;
+            var step = grid.cellSize + grid.spacing;
+            var first = new Vector2(-(columns - 1) * step.x / 2, (rows - 1) * step.y / 2);
+            for (var i = 0; i < cells.Count; i++)
+                cells[i].localPosition = new Vector3(first.x + i % grid.constraintCount * step.x, first.y - i / grid.constraintCount * step.y, 0);
         }
     }
 }
