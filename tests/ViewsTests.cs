@@ -15,14 +15,14 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The jobs of the windows and the spells, run in the example as a player would.</summary>
-    public class ViewsTests : IDisposable
+    /// <summary>A fresh game in the example's scene, started and loaded, with what the tests read of it.</summary>
+    public abstract class SceneTests : IDisposable
     {
-        private readonly Host _host;
+        protected readonly Host _host;
 
-        public ViewsTests()
+        protected SceneTests()
         {
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "views-" + Guid.NewGuid());
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), GetType().Name + "-" + Guid.NewGuid());
             _host = new Host(false, false, true);
             _host.Run("frames 150");
         }
@@ -33,13 +33,13 @@ namespace Game.Tests
             Application.persistentDataPath = null;
         }
 
-        private void click(string path)
+        protected void click(string path)
         {
             Assert.True(_host.Run("click " + path), path);
         }
 
         /// <summary>The window's texts; none may be a missing key.</summary>
-        private static string texts(string window)
+        protected static string texts(string window)
         {
             var go = GameObject.Find("Canvas/" + window);
             Assert.NotNull(go);
@@ -48,17 +48,26 @@ namespace Game.Tests
             return string.Join("; ", texts);
         }
 
-        /// <summary>The player as the game holds it (the spells panel keeps the service).</summary>
-        private static PlayerModel player
+        protected static T read<T>(object owner, string name)
         {
-            get
-            {
-                var panel = GameObject.Find("Canvas/SpellsPanel").GetComponent<SpellsPanelBehaviour>();
-                var service = (GameModelService)typeof(SpellsPanelBehaviour).GetField("_gameModelService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
-                return service.PlayerModel;
-            }
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
+        /// <summary>The game's model service, as the spells panel holds it.</summary>
+        protected static GameModelService game
+        {
+            get { return read<GameModelService>(GameObject.Find("Canvas/SpellsPanel").GetComponent<SpellsPanelBehaviour>(), "_gameModelService"); }
+        }
+
+        protected static PlayerModel player
+        {
+            get { return game.PlayerModel; }
+        }
+    }
+
+    /// <summary>The jobs of the windows and the spells, run in the example as a player would.</summary>
+    public class ViewsTests : SceneTests
+    {
         [Fact]
         public void SettingsShowTheirLabelsAndCloseByBack()
         {
@@ -74,13 +83,13 @@ namespace Game.Tests
             click("Canvas/MainUi/MapButton");
             click("Canvas/MissionsMap/Map/Objects/MissionTemplate(Clone)");
             click("Canvas/MissionsMap/Map/Info/StartButton");
-            _host.Run("frames 150");
+            _host.Run("frames 180");
             var sector = GameObject.Find("BattleZone/Sector6").GetComponent<BattleZoneSectorBehaviour>();
             var enemies = sector.GetEnemies().Select(e => e.GetComponent<CharacterBehaviour>().Model).ToList();
             Assert.NotEmpty(enemies);
             var spells = GameObject.Find("Canvas/SpellsPanel").GetComponent<SpellsPanelBehaviour>().Spells;
             var tower = player.Properties.Health;
-            tower.Value = 150;
+            tower.Value = 150; // as if the tower had lost 100 to the enemies
 
             click("Canvas/BattlePanel/PauseBack/PauseButton");
             click("Canvas/SpellsPanel/Spell0");
