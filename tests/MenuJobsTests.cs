@@ -231,7 +231,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OnTheRealClientTheStoreDeclinesAScrollsBundleAndTheMarketShowsNoChange()
+        public void TheMarketShowsWhatTheBackendGivesForABundleAndOnTheRealClientTheStoreDeclinesARealMoneyOne()
         {
             var log = new List<string>();
             Application.LogCallback record = (text, stack, type) => log.Add(type + " " + text);
@@ -239,18 +239,22 @@ namespace Game.Tests
             try
             {
                 click("Canvas/MainUi/ShopButton");
+                var shop = read<ShopManager>(GameObject.Find("Canvas/ResourcesShop(Clone)").GetComponent<ResourcesShopBehaviour>(), "_shopManager");
+                answering(shop).Replies["ResourcesPurchase"] = new object[] { null, new Dictionary<string, int> { { "AU", 250 }, { "FD", 30 }, { "SC", 10 } } };
+                click("Canvas/ResourcesShop(Clone)/Scroll/ResourcesCatalog/ResourcesShopCard(Clone)");
+                Assert.Equal(new[] { 250, 10 }, new[] { player.Properties.Gold, player.Properties.Scrolls });
+                Assert.Equal("250", GameObject.Find("Canvas/ResourcesShop(Clone)/Resources/Gold").GetComponent<Text>().text);
+
                 click("Canvas/ResourcesShop(Clone)/Tabs/ScrollsFlag");
                 var store = new PurchaseManager();
                 store.InitializePurchasing(game.ResourcesShopContent.RealBundles, prices => { });
-                var shop = read<ShopManager>(GameObject.Find("Canvas/ResourcesShop(Clone)").GetComponent<ResourcesShopBehaviour>(), "_shopManager");
                 shop.GetType().GetField("_backendClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shop, new PlayfabClient(null, null, store));
-
                 click("Canvas/ResourcesShop(Clone)/Scroll/ScrollsCatalog/ResourcesShopCard(Clone)");
                 _host.Run("frames 5");
                 Assert.Contains(log, l => l.StartsWith("Error OnPurchaseFailed: FAIL. Product: 'scrolls_small', PurchaseFailureReason: PaymentDeclined"));
                 Assert.Contains(log, l => l.StartsWith("Error Resources shop purchase error: Error during purchasing:"));
-                Assert.Equal(12, player.Properties.Scrolls);
-                Assert.Equal("12", GameObject.Find("Canvas/ResourcesShop(Clone)/Resources/Scrolls").GetComponent<Text>().text);
+                Assert.Equal(10, player.Properties.Scrolls);
+                Assert.Equal("10", GameObject.Find("Canvas/ResourcesShop(Clone)/Resources/Scrolls").GetComponent<Text>().text);
             }
             finally
             {

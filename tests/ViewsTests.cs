@@ -169,8 +169,11 @@ namespace Game.Tests
             Assert.Contains("Ветеран; Уровень 1", texts("DefenderInfo(Clone)"));
             Assert.Contains("60 / 150", texts("DefenderInfo(Clone)"));
             Assert.Equal("4", GameObject.Find("Canvas/DefenderInfo(Clone)/HealButton/Scrolls").GetComponent<Text>().text);
-            // the test backend answers the heal with nothing: the player keeps the scrolls, the defender the wounds
+            // the test backend answers the heal with nothing: the healing clock restarts, the player keeps the scrolls, the defender the wounds
+            var defenders = read<Assets.Scripts.Managers.DefendersManager>(GameObject.Find("Canvas/DefenderInfo(Clone)").GetComponent<Assets.Scripts.UI.TowerMenu.DefenderInfoBehaviour>(), "_defendersManager");
+            var asked = defenders.LastUpdated;
             click("Canvas/DefenderInfo(Clone)/HealButton");
+            Assert.True(defenders.LastUpdated > asked);
             Assert.Contains("60 / 150", texts("DefenderInfo(Clone)"));
             Assert.Equal(12, player.Properties.Scrolls);
             click("Canvas/DefenderInfo(Clone)/BackButton");
@@ -188,7 +191,10 @@ namespace Game.Tests
             click("Canvas/Roster(Clone)/TabControl/MagicRosterTab(Clone)/Content/SpellRosterCardLowAmount");
             Assert.Contains("Ядовитый туман", texts("SpellInfo(Clone)"));
             Assert.Contains("1/3", texts("SpellInfo(Clone)"));
+            var spells = read<Assets.Scripts.Managers.SpellManager>(GameObject.Find("Canvas/SpellInfo(Clone)").GetComponent<Assets.Scripts.UI.TowerMenu.SpellInfoBehaviour>(), "_spellManager");
+            asked = spells.LastUpdated;
             click("Canvas/SpellInfo(Clone)/RechargeButton");
+            Assert.True(spells.LastUpdated > asked);
             Assert.Contains("1/3", texts("SpellInfo(Clone)"));
             Assert.Equal(12, player.Properties.Scrolls);
             click("Canvas/SpellInfo(Clone)/BackButton");
