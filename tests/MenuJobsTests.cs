@@ -41,6 +41,38 @@ namespace Game.Tests
             _host.Run("frames 1");
         }
 
+        /// <summary>A backend that answers the calls it is given replies for, by name, and leaves the others unanswered.</summary>
+        public class Answers : DispatchProxy
+        {
+            public readonly Dictionary<string, object[]> Replies = new Dictionary<string, object[]>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                object[] reply;
+                if (Replies.TryGetValue(method.Name, out reply))
+                    ((Delegate)args.Last()).DynamicInvoke(reply);
+                return null;
+            }
+        }
+
+        /// <summary>Puts the backend in the manager's place of the game's one.</summary>
+        private static void use(IBackendClient backend, object manager)
+        {
+            manager.GetType().GetField("_backendClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, backend);
+        }
+
+        private static Answers answering(object manager)
+        {
+            var backend = DispatchProxy.Create<IBackendClient, Answers>();
+            use(backend, manager);
+            return (Answers)(object)backend;
+        }
+
+        private static bool enabled<T>(string path) where T : Behaviour
+        {
+            return GameObject.Find(path).GetComponent<T>().enabled;
+        }
+
         [Fact]
         public void DefenderCardsDroppedOnCellsMoveOrSwapAndASpellCardDroppedOnTheBinLeavesItsSlot()
         {
@@ -69,7 +101,6 @@ namespace Game.Tests
             _host.Run("frames 2");
             click("Canvas/Roster(Clone)/TabControl/MagicRosterTab(Clone)/Content/SpellRosterCard(Clone)");
             Assert.Equal("heal-castle", player.AssignedSpells[0]);
-
         }
 
         [Fact]
@@ -119,29 +150,8 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("redmoonlight(Clone)"));
         }
 
-        /// <summary>A backend that answers the calls it is given replies for, by name, and leaves the others unanswered.</summary>
-        public class Answers : DispatchProxy
-        {
-            public readonly Dictionary<string, object[]> Replies = new Dictionary<string, object[]>();
-
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                object[] reply;
-                if (Replies.TryGetValue(method.Name, out reply))
-                    ((Delegate)args.Last()).DynamicInvoke(reply);
-                return null;
-            }
-        }
-
-        private static Answers answering(object manager)
-        {
-            var backend = DispatchProxy.Create<IBackendClient, Answers>();
-            manager.GetType().GetField("_backendClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, backend);
-            return (Answers)(object)backend;
-        }
-
         [Fact]
-        public void TheBackendsHealAndChargeReachTheInfoWindowsAndAnErrorChangesNothing()
+        public void TheServersErrorChangesNothingAndTheHealAndChargeTheBackendGrantsReachTheInfoWindows()
         {
             var errors = new List<string>();
             Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
@@ -150,10 +160,16 @@ namespace Game.Tests
             {
                 click("Canvas/MainUi/RosterButton");
                 click("Canvas/Roster(Clone)/TabControl/DefendersRosterTab(Clone)/Content/DefenderRosterCardDamaged");
-                var backend = answering(read<DefendersManager>(GameObject.Find("Canvas/DefenderInfo(Clone)").GetComponent<DefenderInfoBehaviour>(), "_defendersManager"));
-                backend.Replies["BuyDefenderHeal"] = new object[] { "no server", null };
+                // the real client reaches the server stand-in, which answers with its error: nothing changes
+                var defenders = read<DefendersManager>(GameObject.Find("Canvas/DefenderInfo(Clone)").GetComponent<DefenderInfoBehaviour>(), "_defendersManager");
+                use(new PlayfabClient(null, null, null), defenders);
                 click("Canvas/DefenderInfo(Clone)/HealButton");
-                Assert.Equal(new[] { "no server" }, errors);
+                Assert.Equal(new[] { "Error during buying defender heal: ExecuteCloudScript BuyDefenderHeal: the game server is not available here (its cloud scripts are not rebuilt)" }, errors);
+                Assert.Equal("60 / 150", GameObject.Find("Canvas/DefenderInfo(Clone)/Health/Hp").GetComponent<Text>().text);
+                Assert.Equal(12, player.Properties.Scrolls);
+
+                // an answer the backend grants: the defender healed, the scrolls paid
+                var backend = answering(defenders);
                 var healed = player.Defenders.Select(d => new DefenderPersistentModel { Kind = d.Kind, Id = d.Id, Health = d.Kind == "veteran" ? 150 : d.Health, UpgradeLevel = d.UpgradeLevel, Statistics = d.Statistics }).ToList();
                 backend.Replies["BuyDefenderHeal"] = new object[] { null, new BuyDefenderHealResult { DefendersPersistents = healed, NewPlayerScrolls = 8 } };
                 click("Canvas/DefenderInfo(Clone)/HealButton");
@@ -174,11 +190,6 @@ namespace Game.Tests
             {
                 Application.logMessageReceived -= log;
             }
-        }
-
-        private static bool enabled<T>(string path) where T : Behaviour
-        {
-            return GameObject.Find(path).GetComponent<T>().enabled;
         }
 
         [Fact]
@@ -248,7 +259,7 @@ namespace Game.Tests
                 click("Canvas/ResourcesShop(Clone)/Tabs/ScrollsFlag");
                 var store = new PurchaseManager();
                 store.InitializePurchasing(game.ResourcesShopContent.RealBundles, prices => { });
-                shop.GetType().GetField("_backendClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shop, new PlayfabClient(null, null, store));
+                use(new PlayfabClient(null, null, store), shop);
                 click("Canvas/ResourcesShop(Clone)/Scroll/ScrollsCatalog/ResourcesShopCard(Clone)");
                 _host.Run("frames 5");
                 Assert.Contains(log, l => l.StartsWith("Error OnPurchaseFailed: FAIL. Product: 'scrolls_small', PurchaseFailureReason: PaymentDeclined"));
