@@ -74,7 +74,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DefenderCardsDroppedOnCellsMoveOrSwapAndASpellCardDroppedOnTheBinLeavesItsSlot()
+        public void CardsDroppedOnCellsMoveOrSwapAndCardsDroppedOnTheBinLeaveTheirSlots()
         {
             click("Canvas/MainUi/TowerMenuButton");
             _host.Run("frames 2");
@@ -92,8 +92,11 @@ namespace Game.Tests
             Assert.Equal(new[] { hunter, empty, gunner, empty }, zone(EZoneType.Mortar).AssignedDefenders);
             Assert.True(Vector3.Distance(cells.GetChild(2).position, card("gunner(Clone)").position) < 1);
 
-            // a spell on the bin frees its slot; the roster then gives it back to a free slot
+            // on the bin a defender leaves the tower, a spell frees its slot; the roster then gives the spell back
             var bin = menu.Find("DeleteBin").position;
+            drag(card("gunner(Clone)"), bin);
+            Assert.Equal(new[] { hunter, empty, empty, empty }, zone(EZoneType.Mortar).AssignedDefenders);
+            Assert.Equal("3 / 8", menu.Find("DefendersCounter").GetComponent<Text>().text);
             drag(menu.Cast<Transform>().First(t => t.name == "SpellCard(Clone)"), bin);
             Assert.False(player.AssignedSpells.ContainsKey(0));
             Assert.Equal("2 / 3", menu.Find("SpellsCounter").GetComponent<Text>().text);
