@@ -187,7 +187,7 @@ namespace Assets.Scripts.UI.Battle
             _myImage.sprite = _spriteCache.GetSprite("Spells/Empty");
             Model = null;
             PersistentModel = null;
-            _myGameObject.GetComponentInChildren<Text>().enabled = false;
+            _myGameObject.GetComponentInChildren<Text>(true).enabled = false;
             _myGameObject.SetActive(false);
             BackImage.enabled = false;
         }
