@@ -88,10 +88,14 @@ namespace Example
             return true;
         }
 
-        /// <summary>Prints the active windows (the canvas's children) and their texts.</summary>
+        /// <summary>
+        /// Prints the active windows (the children of the canvas, and of the canvases the game
+        /// creates at the root, such as the tutorial's) and their texts.
+        /// </summary>
         public void Show()
         {
-            foreach (Transform window in GameObject.Find("Canvas").transform)
+            var canvases = PlayerLoop.SceneObjects(false).Where(go => go.transform.parent == null && go.GetComponent<Canvas>() != null);
+            foreach (Transform window in canvases.Prepend(GameObject.Find("Canvas")).SelectMany(c => c.transform.Cast<Transform>()))
             {
                 if (!window.gameObject.activeSelf)
                     continue;
