@@ -123,7 +123,9 @@ namespace Game.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("StageNum"));
             run("tap BowFloorSelector");
             Assert.Equal("Теперь нажми на участок с врагами, и лучники начнут стрелять.", popup());
-            run("tap " + litSector());
+            Assert.Equal("Sector1", litSector());
+            run("tap Sector2");
+            run("tap Sector1");
             Assert.Equal("Отлично! Когда бой закончится, нажми на башню в городе.", popup());
             Assert.Equal(3, PlayerPrefs.GetInt("StageNum"));
             waitFor("Canvas/BattleResultPanel/All/BackButton", 1000);
