@@ -33,6 +33,14 @@ namespace Game.Tests
             Application.persistentDataPath = null;
         }
 
+        /// <summary>Starts (or starts again) the game with the tutorial, as the example does.</summary>
+        private void restart(bool fresh)
+        {
+            _host?.Dispose();
+            _host = new Host(false, true, fresh);
+            run("frames 150");
+        }
+
         private void run(string command)
         {
             Assert.True(_host.Run(command), command);
@@ -107,7 +115,7 @@ namespace Game.Tests
         [Fact]
         public void TheTutorialWalksFromTheFirstBattleThroughTheTownMenusAndTheSecondBattleToItsFinish()
         {
-            _host = new Host(false, true, true);
+            restart(true);
 
             // the first mission starts at once, paused under its popup; no spells, no pause button yet
             Assert.Equal("Командир, враги идут на наш город! Башня — наша последняя защита.", popup());
@@ -220,13 +228,6 @@ namespace Game.Tests
             run("frames 1");
             Assert.False(active("TutorialCanvas(Clone)/Tutorial"));
             Assert.Equal(1, PlayerPrefs.GetInt("TutorialFinished"));
-        }
-
-        private void restart(bool fresh)
-        {
-            _host?.Dispose();
-            _host = new Host(false, true, fresh);
-            run("frames 150");
         }
 
         [Fact]
