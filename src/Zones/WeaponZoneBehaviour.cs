@@ -63,6 +63,9 @@ namespace Assets.Scripts.Zones
         {
             if (battleStateChangeEvent.State == EBattleState.Started)
             {
+                // The defenders are rebuilt from the model as on every floor, so the battle
+                // manager knows them again.
+                base.handleBattleStateChange(battleStateChangeEvent);
                 _battle = true;
                 _isLastDefender = false;
                 updateDefendersList();
