@@ -93,7 +93,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         private static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
-        private static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        private static List<(Collider2D, Collider2D)> touching = new List<(Collider2D, Collider2D)>();
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -153,7 +153,8 @@ namespace UnityEngine
             }
 
             var all = colliders();
-            var now = new HashSet<(Collider2D, Collider2D)>();
+            // Lists keep the pairs in scene order, so the messages come in the same order every run.
+            var now = new List<(Collider2D, Collider2D)>();
             for (var i = 0; i < all.Count; i++)
                 for (var j = i + 1; j < all.Count; j++)
                 {
