@@ -19,9 +19,7 @@ namespace UnityEngine
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 up => new Vector2(0f, 1f);
-        public static Vector2 down => new Vector2(0f, -1f);
         public static Vector2 right => new Vector2(1f, 0f);
-        public static Vector2 left => new Vector2(-1f, 0f);
 
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => MathF.Sqrt(x * x + y * y);
@@ -33,12 +31,6 @@ namespace UnityEngine
                 float m = magnitude;
                 return m > 1e-5f ? new Vector2(x / m, y / m) : zero;
             }
-        }
-
-        public void Set(float newX, float newY)
-        {
-            x = newX;
-            y = newY;
         }
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
@@ -97,7 +89,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
@@ -107,13 +98,6 @@ namespace UnityEngine
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => Normalize(this);
 
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
         public static Vector3 Normalize(Vector3 v)
         {
             float m = v.magnitude;
@@ -121,7 +105,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
@@ -162,7 +145,6 @@ namespace UnityEngine
         }
 
         public static Vector2Int zero => new Vector2Int(0, 0);
-        public static Vector2Int one => new Vector2Int(1, 1);
 
         public void Set(int newX, int newY)
         {
@@ -214,8 +196,6 @@ namespace UnityEngine
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         }
 
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
         /// <summary>
         /// Degrees in [0, 360), the inverse of Euler. For a rotation about z only (the game's case:
         /// AngleAxis(angle, Vector3.forward)) this is (0, 0, angle).
@@ -239,10 +219,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
-            set
-            {
-                this = Euler(value);
-            }
         }
 
         private static float Wrap(float degrees)
@@ -262,12 +238,6 @@ namespace UnityEngine
                 a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
                 a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
                 a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-        }
-
-        public static Vector3 operator *(Quaternion q, Vector3 v)
-        {
-            Quaternion p = q * new Quaternion(v.x, v.y, v.z, 0f) * new Quaternion(-q.x, -q.y, -q.z, q.w);
-            return new Vector3(p.x, p.y, p.z);
         }
 
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
@@ -295,16 +265,7 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -315,7 +276,6 @@ namespace UnityEngine
         // No clamping: the game adds alpha each frame and tests a >= 1 / a <= 0 itself.
         public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-        public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
 
         public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
         public override bool Equals(object obj) => obj is Color c && Equals(c);
@@ -362,16 +322,10 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
         public float xMin => x;
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
-        public Vector2 min => new Vector2(x, y);
-        public Vector2 max => new Vector2(x + width, y + height);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 
         public Vector2 position
@@ -418,22 +372,6 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
-        /// <summary>Closed box: points on the faces are inside.</summary>
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        /// <summary>True when the closed boxes overlap or touch, on all three axes.</summary>
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y
-                && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
         public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
 
@@ -448,14 +386,11 @@ namespace UnityEngine
             this.direction = Vector3.Normalize(direction);
         }
 
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
-
         public override string ToString() => "Origin: " + origin + ", Dir: " + direction;
     }
 
     public static class Mathf
     {
-        public const float PI = MathF.PI;
         public const float Deg2Rad = MathF.PI / 180f;
         public const float Rad2Deg = 180f / MathF.PI;
 
@@ -467,7 +402,6 @@ namespace UnityEngine
         public static int Max(int a, int b) => a > b ? a : b;
 
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 
         /// <summary>t is clamped to [0, 1].</summary>
@@ -476,9 +410,7 @@ namespace UnityEngine
         /// <summary>Halves round to even (2.5 -> 2, 3.5 -> 4); SkillInfoBehaviour's comment relies on it.</summary>
         public static float Round(float f) => MathF.Round(f);
         public static int RoundToInt(float f) => (int)MathF.Round(f);
-        public static float Ceil(float f) => MathF.Ceiling(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
-        public static float Floor(float f) => MathF.Floor(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
 
         public static float Sin(float f) => MathF.Sin(f);
@@ -513,12 +445,6 @@ namespace UnityEngine
     {
         public float time;
         public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
     }
 
     /// <summary>
@@ -529,77 +455,28 @@ namespace UnityEngine
     [System.Serializable]
     public class AnimationCurve
     {
-        private readonly List<Keyframe> _keys = new List<Keyframe>();
-
-        public AnimationCurve()
-        {
-        }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            if (keys != null)
-            {
-                foreach (Keyframe k in keys)
-                {
-                    AddKey(k);
-                }
-            }
-        }
-
-        public Keyframe[] keys
-        {
-            get { return _keys.ToArray(); }
-            set
-            {
-                _keys.Clear();
-                if (value != null)
-                {
-                    foreach (Keyframe k in value)
-                    {
-                        AddKey(k);
-                    }
-                }
-            }
-        }
-
-        public int length => _keys.Count;
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < _keys.Count && _keys[i].time < key.time)
-            {
-                i++;
-            }
-            if (i < _keys.Count && _keys[i].time == key.time)
-            {
-                return -1;
-            }
-            _keys.Insert(i, key);
-            return i;
-        }
+        /// <summary>In time order, as the view gives them.</summary>
+        public Keyframe[] keys = new Keyframe[0];
 
         public float Evaluate(float time)
         {
-            if (_keys.Count == 0)
+            if (keys.Length == 0)
             {
                 return 1f;
             }
-            if (time <= _keys[0].time)
+            if (time <= keys[0].time)
             {
-                return _keys[0].value;
+                return keys[0].value;
             }
-            for (int i = 1; i < _keys.Count; i++)
+            for (int i = 1; i < keys.Length; i++)
             {
-                if (time <= _keys[i].time)
+                if (time <= keys[i].time)
                 {
-                    Keyframe a = _keys[i - 1], b = _keys[i];
+                    Keyframe a = keys[i - 1], b = keys[i];
                     return a.value + (b.value - a.value) * (time - a.time) / (b.time - a.time);
                 }
             }
-            return _keys[_keys.Count - 1].value;
+            return keys[keys.Length - 1].value;
         }
     }
 }

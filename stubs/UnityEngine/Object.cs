@@ -168,11 +168,6 @@ namespace UnityEngine
             PlayerLoop.Refresh(this);
         }
 
-        public bool CompareTag(string t)
-        {
-            return tag == t;
-        }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
@@ -255,16 +250,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             var received = false;
@@ -323,12 +308,6 @@ namespace UnityEngine
         public string tag
         {
             get { return gameObjectRef.tag; }
-            set { gameObjectRef.tag = value; }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return gameObjectRef.tag == t;
         }
 
         public T GetComponent<T>()
@@ -351,15 +330,6 @@ namespace UnityEngine
             return gameObjectRef.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            return gameObjectRef.GetComponentInParent<T>();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            gameObjectRef.SendMessage(methodName, value, options);
-        }
     }
 
     public class Behaviour : Component
@@ -377,11 +347,6 @@ namespace UnityEngine
                 if (gameObjectRef != null)
                     PlayerLoop.Refresh(gameObjectRef, false);
             }
-        }
-
-        public bool isActiveAndEnabled
-        {
-            get { return _enabled && gameObjectRef.activeInHierarchy; }
         }
 
         // Copied by Instantiate like a serialized field.
@@ -430,12 +395,6 @@ namespace UnityEngine
             PlayerLoop.StopCoroutines(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-                PlayerLoop.StopCoroutines(this, routine.root);
-        }
-
         public void StopAllCoroutines()
         {
             PlayerLoop.StopCoroutines(this, null);
@@ -481,12 +440,6 @@ namespace UnityEngine
             set { _localRotation = Quaternion.Euler(value.x, value.y, value.z); }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return localEulerAngles; }
-            set { localEulerAngles = value; }
-        }
-
         public Vector3 localScale
         {
             get { return _localScale; }
@@ -507,11 +460,6 @@ namespace UnityEngine
         {
             get { return parentRef; }
             set { SetParent(value, true); }
-        }
-
-        public Transform root
-        {
-            get { return parentRef == null ? this : parentRef.root; }
         }
 
         public int childCount
@@ -546,22 +494,12 @@ namespace UnityEngine
             PlayerLoop.Refresh(gameObject);
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentRef == null ? 0 : parentRef.children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (parentRef == null)
                 return;
             parentRef.children.Remove(this);
             parentRef.children.Insert(Math.Max(0, Math.Min(index, parentRef.children.Count)), this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
         }
 
         /// <summary>Finds a child by name, or a descendant by a path such as "Panel/Text".</summary>

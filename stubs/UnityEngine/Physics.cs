@@ -160,7 +160,7 @@ namespace UnityEngine
                 {
                     Collider2D a = all[i], b = all[j];
                     if ((a.isTrigger || b.isTrigger)
-                        && (a.GetComponentInParent<Rigidbody2D>() != null || b.GetComponentInParent<Rigidbody2D>() != null)
+                        && (a.gameObject.GetComponentInParent<Rigidbody2D>() != null || b.gameObject.GetComponentInParent<Rigidbody2D>() != null)
                         && !ignoredLayers.Contains((Math.Min(a.gameObject.layer, b.gameObject.layer), Math.Max(a.gameObject.layer, b.gameObject.layer)))
                         && a.Overlaps(b))
                         now.Add((a, b));

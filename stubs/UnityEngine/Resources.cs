@@ -158,11 +158,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return _pixels[y * width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             _pixels[y * width + x] = color;
