@@ -275,14 +275,7 @@ namespace UnityEngine
             }
             if (method == null)
                 return false;
-            try
-            {
-                method.Invoke(b, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException);
-            }
+            Guard(() => method.Invoke(b, args));
             return true;
         }
 
