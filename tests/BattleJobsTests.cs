@@ -31,23 +31,17 @@ namespace Game.Tests
     /// tapped, the pause menu and the result panel clicked. Walks with no shot in flight are run
     /// on longer frames (PlayerLoop.Step), fights on the normal ones.
     /// </summary>
-    public class BattleJobsTests : IDisposable
+    public class BattleJobsTests : SceneTests
     {
-        private readonly Host _host;
-
         public BattleJobsTests()
         {
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
-            _host = new Host(false, false, true);
-            _host.Run("frames 150");
             UnityEngine.Random.InitState(7);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             PlayerLoop.Step = 0.02f;
-            _host.Dispose();
-            Application.persistentDataPath = null;
+            base.Dispose();
         }
 
         /// <summary>A private field of the game's (where no accessor shows the state).</summary>
@@ -75,11 +69,6 @@ namespace Game.Tests
         private static EventService events => member<EventService>(scene<WavesControllerBehaviour>("BattleZone"), "_eventService");
 
         private static GameModelService model => member<GameModelService>(scene<TowerControllerBehaviour>("Tower"), "_gameModelService");
-
-        private void click(string path)
-        {
-            Assert.True(_host.Run("click " + path), path);
-        }
 
         private void tap(string path)
         {
@@ -148,11 +137,6 @@ namespace Game.Tests
         {
             var zone = GameObject.Find("BattleZone").transform;
             return zone.Cast<Transform>().Where(t => t.name == name + "(Clone)").Select(t => t.GetComponent<CharacterBehaviour>()).ToList();
-        }
-
-        private static string texts(string window)
-        {
-            return string.Join("; ", GameObject.Find("Canvas/" + window).GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t != ""));
         }
 
         private static string number(float value)

@@ -27,7 +27,7 @@ namespace Game.Tests
             _host.Run("frames 150");
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             _host.Dispose();
             Application.persistentDataPath = null;
