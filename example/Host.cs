@@ -2,6 +2,7 @@
 // in the view form), loads the scene through the Zenject scene context, runs frames and carries out
 // typed commands.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Assets.Scripts;
@@ -69,6 +70,15 @@ namespace Example
                     return clicked;
                 case "tap":
                     return Tap(Find(argument));
+                case "drag":
+                    var ends = argument.Split(new[] { " to " }, StringSplitOptions.None);
+                    return ends.Length == 2 && Drag(Find(ends[0].Trim()), Find(ends[1].Trim()));
+                case "scroll":
+                    Input.QueueScroll(new Vector2(0, float.Parse(argument, CultureInfo.InvariantCulture)));
+                    PlayerLoop.RunFrames(2);
+                    return true;
+                case "slide":
+                    return Slide(argument);
                 case "key" when argument == "escape":
                     Input.QueueKeyDown(KeyCode.Escape);
                     PlayerLoop.RunFrame();
@@ -113,8 +123,70 @@ namespace Example
         }
 
         /// <summary>
+        /// A press at the first object's screen point, moved to the second's over ten frames and held
+        /// there ten more (a dragged card glides after the pointer), then let go: through the pointer
+        /// and the event trigger under it for an object under a canvas (UI positions are screen
+        /// pixels), else through a touch.
+        /// </summary>
+        public bool Drag(GameObject from, GameObject to)
+        {
+            const int steps = 10;
+            if (from == null || to == null)
+            {
+                return false;
+            }
+            if (from.GetComponentInParent<Canvas>() == null)
+            {
+                Vector2 start = Camera.main.WorldToScreenPoint(from.transform.position), end = Camera.main.WorldToScreenPoint(to.transform.position);
+                Input.QueueTouch(new Touch { position = start, phase = TouchPhase.Began });
+                PlayerLoop.RunFrame();
+                for (var i = 1; i <= steps; i++)
+                {
+                    Input.QueueTouch(new Touch { position = Vector2.Lerp(start, end, (float)i / steps), deltaPosition = (end - start) / steps, phase = TouchPhase.Moved });
+                    PlayerLoop.RunFrame();
+                }
+                Input.QueueTouch(new Touch { position = end, phase = TouchPhase.Ended });
+                PlayerLoop.RunFrames(2);
+                return true;
+            }
+            var trigger = from.GetComponentInParent<EventTrigger>();
+            if (trigger == null)
+            {
+                return false;
+            }
+            Vector3 from3 = from.transform.position, to3 = to.transform.position;
+            Input.mousePosition = from3;
+            EventTrigger.Raise(trigger.gameObject, EventTriggerType.PointerDown);
+            PlayerLoop.RunFrame();
+            for (var i = 1; i <= 2 * steps; i++)
+            {
+                Input.mousePosition = Vector3.Lerp(from3, to3, Math.Min(1f, (float)i / steps));
+                PlayerLoop.RunFrame();
+            }
+            EventTrigger.Raise(trigger.gameObject, EventTriggerType.PointerUp);
+            PlayerLoop.RunFrame();
+            return true;
+        }
+
+        /// <summary>"path value": moves the slider to the value, as a player's drag of it would (its onValueChanged runs).</summary>
+        private static bool Slide(string argument)
+        {
+            var space = argument.LastIndexOf(' ');
+            float value;
+            var slider = space < 0 ? null : Find(argument.Substring(0, space))?.GetComponent<Slider>();
+            if (slider == null || !float.TryParse(argument.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            {
+                return false;
+            }
+            slider.value = value;
+            PlayerLoop.RunFrame();
+            return true;
+        }
+
+        /// <summary>
         /// Prints the active windows (the children of the canvas, and of the canvases the game
-        /// creates at the root, such as the tutorial's) and their texts.
+        /// creates at the root, such as the tutorial's) and their enabled texts, then the camera's
+        /// position and size, and the clip and volume of each playing audio source.
         /// </summary>
         public void Show()
         {
@@ -123,9 +195,13 @@ namespace Example
             {
                 if (!window.gameObject.activeSelf)
                     continue;
-                var texts = window.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=" + t.text);
+                var texts = window.GetComponentsInChildren<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=" + t.text);
                 Console.WriteLine("[" + window.name + "] " + string.Join("; ", texts));
             }
+            var camera = Camera.main;
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "[Camera] position={0} size={1:0.#}", camera.transform.position, camera.orthographicSize));
+            var playing = PlayerLoop.SceneObjects(false).SelectMany(go => go.GetComponents<AudioSource>()).Where(a => a.enabled && a.isPlaying);
+            Console.WriteLine("[Audio] " + string.Join("; ", playing.Select(a => a.clip.name + "=" + a.volume.ToString("0.###", CultureInfo.InvariantCulture))));
         }
 
         public void Dispose()

@@ -1,6 +1,6 @@
 // Starts the game: dotnet run --project example -- [--server] [--tutorial] [--fresh]
-// then reads commands on standard input, one a line: frames N, click <path> [n], tap <path> [n], key escape,
-// show, quit.
+// then reads commands on standard input, one a line: frames N, click <path> [n], tap <path> [n],
+// drag <path> [n] to <path> [n], scroll <n>, slide <path> <value>, key escape, show, quit.
 using System;
 using System.Linq;
 

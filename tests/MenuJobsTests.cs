@@ -29,18 +29,6 @@ namespace Game.Tests
             return player.TowerZones.Single(z => z.ZoneType == type);
         }
 
-        /// <summary>Presses the card, moves the pointer to the point over 20 frames and lets go.</summary>
-        private void drag(Transform card, Vector3 to)
-        {
-            Input.mousePosition = card.position;
-            Assert.True(EventTrigger.Raise(card.gameObject, EventTriggerType.PointerDown));
-            _host.Run("frames 1");
-            Input.mousePosition = to;
-            _host.Run("frames 20");
-            Assert.True(EventTrigger.Raise(card.gameObject, EventTriggerType.PointerUp));
-            _host.Run("frames 1");
-        }
-
         /// <summary>A backend that answers the calls it is given replies for, by name, and leaves the others unanswered.</summary>
         public class Answers : DispatchProxy
         {
@@ -80,20 +68,21 @@ namespace Game.Tests
             _host.Run("frames 2");
             var menu = GameObject.Find("Canvas/Menu(Clone)").transform;
             Transform card(string child) => menu.Cast<Transform>().Single(t => t.Find(child) != null);
+            void drag(Transform from, Transform to) => Assert.True(_host.Drag(from.gameObject, to.gameObject));
             var cells = menu.Find("DefendersGrid");
             string hunter = zone(EZoneType.Bow).AssignedDefenders[0], gunner = zone(EZoneType.Mortar).AssignedDefenders[0], empty = Guid.Empty.ToString();
 
             // the grid's rows are the floors (Mortar first); the hunter moves to a free mortar cell, then onto the gunner's
-            drag(card("hunter(Clone)"), cells.GetChild(2).position);
+            drag(card("hunter(Clone)"), cells.GetChild(2));
             Assert.Equal(new[] { gunner, empty, hunter, empty }, zone(EZoneType.Mortar).AssignedDefenders);
             Assert.Equal(empty, zone(EZoneType.Bow).AssignedDefenders[0]);
-            drag(card("hunter(Clone)"), cells.GetChild(0).position);
+            drag(card("hunter(Clone)"), cells.GetChild(0));
             _host.Run("frames 10");
             Assert.Equal(new[] { hunter, empty, gunner, empty }, zone(EZoneType.Mortar).AssignedDefenders);
             Assert.True(Vector3.Distance(cells.GetChild(2).position, card("gunner(Clone)").position) < 1);
 
             // on the bin a defender leaves the tower, a spell frees its slot; the roster then gives the spell back
-            var bin = menu.Find("DeleteBin").position;
+            var bin = menu.Find("DeleteBin");
             drag(card("gunner(Clone)"), bin);
             Assert.Equal(new[] { hunter, empty, empty, empty }, zone(EZoneType.Mortar).AssignedDefenders);
             Assert.Equal("3 / 8", menu.Find("DefendersCounter").GetComponent<Text>().text);

@@ -82,12 +82,6 @@ namespace Game.Tests
             run("frames 1");
         }
 
-        private void scroll(float y)
-        {
-            Input.QueueScroll(new Vector2(0, y));
-            run("frames 2");
-        }
-
         [Fact]
         public void ADragPansTheTownCameraWithinTheTownAndTheWheelAndTwoFingersZoomIt()
         {
@@ -115,11 +109,11 @@ namespace Game.Tests
             Assert.Equal(2900 - 300 * 1280f / 720 - 800 * 600f / 720, camera.transform.position.x, 1);
 
             // the wheel down zooms in by 1.6, up zooms out, no further than the town's height
-            scroll(-1);
+            run("scroll -1");
             Assert.Equal(187.5f, camera.orthographicSize);
-            scroll(1);
+            run("scroll 1");
             Assert.Equal(300, camera.orthographicSize);
-            scroll(1);
+            run("scroll 1");
             Assert.Equal(300, camera.orthographicSize);
 
             // two fingers spread from 100 px apart to 200 halve the size
@@ -282,8 +276,8 @@ namespace Game.Tests
             // the test backend has no account id to show
             Assert.Equal("", text("Canvas/Settings(Clone)/AccountID"));
 
-            sound.value = 0.5f;
-            music.value = 0.25f;
+            run("slide Canvas/Settings(Clone)/SoundSlider 0.5");
+            run("slide Canvas/Settings(Clone)/MusicSlider 0.25");
             // ten effect sources, then the music and its background
             Assert.All(sources.Take(10), s => Assert.Equal(0.1f, s.volume, 4));
             Assert.All(sources.Skip(10), s => Assert.Equal(0.05f, s.volume, 4));
