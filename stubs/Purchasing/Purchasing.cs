@@ -1,11 +1,7 @@
 // Stand-in for Unity IAP (namespaces UnityEngine.Purchasing, .Extension and .Security), written from the
 // game's calls. There is no store: initialising succeeds at once with the products added to the builder
-// (price 0, no currency), and every purchase is declined at once. Only a test's own call,
-// UnityPurchasing.CompletePurchaseForTest, makes a purchase succeed.
-using System;
+// (price 0, no currency), and every purchase is declined at once.
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using Newtonsoft.Json;
 using UnityEngine.Purchasing.Extension;
 
 namespace UnityEngine.Purchasing
@@ -147,44 +143,10 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        private static readonly ConditionalWeakTable<IStoreListener, StoreController> controllers = new ConditionalWeakTable<IStoreListener, StoreController>();
-
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var controller = new StoreController(listener, new ProductCollection(builder.ProductIds));
-            controllers.AddOrUpdate(listener, controller);
             listener.OnInitialized(controller, controller);
-        }
-
-        /// <summary>
-        /// For tests only: nothing in the game or the example calls this. It completes a purchase of one of
-        /// the listener's products as a store would, giving the product a Google Play style receipt (the
-        /// layout src/GooglePlayJson.cs parses, with an empty signature) and passing it to the listener's
-        /// ProcessPurchase, whose answer it returns.
-        /// </summary>
-        public static PurchaseProcessingResult CompletePurchaseForTest(IStoreListener listener, string productId)
-        {
-            StoreController controller;
-            if (!controllers.TryGetValue(listener, out controller))
-                throw new InvalidOperationException("Unity IAP stand-in: this listener was never initialised");
-            var product = controller.products.WithID(productId);
-            if (product == null)
-                throw new ArgumentException("Unity IAP stand-in: no product " + productId, "productId");
-
-            var transactionId = "test-" + Guid.NewGuid().ToString("N");
-            var purchase = JsonConvert.SerializeObject(new
-            {
-                orderId = transactionId,
-                packageName = "",
-                productId,
-                purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                purchaseState = 0,
-                purchaseToken = transactionId
-            });
-            var payload = JsonConvert.SerializeObject(new { json = purchase, signature = "" });
-            product.receipt = JsonConvert.SerializeObject(new { Store = "GooglePlay", TransactionID = transactionId, Payload = payload });
-            product.transactionID = transactionId;
-            return listener.ProcessPurchase(new PurchaseEventArgs(product));
         }
 
         private class StoreController : IStoreController, IExtensionProvider
