@@ -17,17 +17,17 @@ public struct YandexAppMetricaConfig
 
 public static class AppMetrica
 {
-    private static readonly Recorder recorder = new Recorder();
+    private static readonly Recorder _recorder = new Recorder();
 
     public static IYandexAppMetrica Instance
     {
-        get { return recorder; }
+        get { return _recorder; }
     }
 
     /// <summary>Every event reported so far, in order; the parameters are a copy, or null.</summary>
     public static IReadOnlyList<(string Name, IDictionary<string, object> Parameters)> ReportedEvents
     {
-        get { lock (recorder.Events) return recorder.Events.ToArray(); }
+        get { lock (_recorder.Events) return _recorder.Events.ToArray(); }
     }
 
     private class Recorder : IYandexAppMetrica
@@ -46,8 +46,12 @@ public static class AppMetrica
                 Events.Add((message, copy));
             var text = "AppMetrica stand-in (not sent): " + message;
             if (copy != null)
+            {
                 foreach (var pair in copy)
+                {
                     text += " " + pair.Key + "=" + pair.Value;
+                }
+            }
             Debug.Log(text);
         }
     }

@@ -16,7 +16,7 @@ namespace PlayFab
     public static class PlayFabClientAPI
     {
         /// <summary>The title-data keys PlayfabClient.LoadBalanceData reads; each comes from Resources/Balance/&lt;key&gt;.</summary>
-        private static readonly string[] BalanceKeys =
+        private static readonly string[] _balanceKeys =
         {
             "Enemy", "Weapon", "WeaponUpgrades", "Defender", "DefenderUpgrades", "Spell", "SpellUpgrades", "TowerUpgrade", "Coefficients"
         };
@@ -28,9 +28,9 @@ namespace PlayFab
             public readonly Dictionary<string, string> UserData = new Dictionary<string, string>();
         }
 
-        private static readonly object sync = new object();
-        private static readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
-        private static string loggedIn;
+        private static readonly object _sync = new object();
+        private static readonly Dictionary<string, Player> _players = new Dictionary<string, Player>();
+        private static string _loggedIn;
 
         public static void LoginWithAndroidDeviceID(LoginWithAndroidDeviceIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
@@ -42,15 +42,17 @@ namespace PlayFab
             var id = PlayerId(request.AndroidDeviceId);
             var result = new LoginResult { PlayFabId = id };
             Player player;
-            lock (sync)
+            lock (_sync)
             {
-                if (!players.TryGetValue(id, out player) && request.CreateAccount == true)
-                    players[id] = player = new Player();
+                if (!_players.TryGetValue(id, out player) && request.CreateAccount == true)
+                {
+                    _players[id] = player = new Player();
+                }
                 if (player != null)
                 {
                     result.LastLoginTime = player.LastLoginTime;
                     player.LastLoginTime = DateTime.UtcNow;
-                    loggedIn = id;
+                    _loggedIn = id;
                 }
             }
             if (player == null)
@@ -59,30 +61,40 @@ namespace PlayFab
                 return;
             }
             if (request.InfoRequestParameters != null)
+            {
                 result.InfoResultPayload = new GetPlayerCombinedInfoResultPayload
                 {
                     TitleData = request.InfoRequestParameters.GetTitleData ? TitleData() : null
                 };
+            }
             PlayerLoop.Post(() => resultCallback(result));
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             bool saved = false;
-            lock (sync)
+            lock (_sync)
             {
-                if (loggedIn != null)
+                if (_loggedIn != null)
                 {
                     if (request.Data != null)
+                    {
                         foreach (var pair in request.Data)
-                            players[loggedIn].UserData[pair.Key] = pair.Value;
+                        {
+                            _players[_loggedIn].UserData[pair.Key] = pair.Value;
+                        }
+                    }
                     saved = true;
                 }
             }
             if (saved)
+            {
                 PlayerLoop.Post(() => resultCallback(new UpdateUserDataResult()));
+            }
             else
+            {
                 PlayerLoop.Post(() => errorCallback(new PlayFabError("UpdateUserData: not logged in")));
+            }
         }
 
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -105,11 +117,13 @@ namespace PlayFab
         private static Dictionary<string, string> TitleData()
         {
             var data = new Dictionary<string, string>();
-            foreach (var key in BalanceKeys)
+            foreach (var key in _balanceKeys)
             {
                 var asset = Resources.Load<TextAsset>("Balance/" + key);
                 if (asset != null)
+                {
                     data[key] = asset.text;
+                }
             }
             data["ProjectVersion"] = "0";
             return data;
@@ -149,13 +163,15 @@ namespace PlayFab
     /// <summary>Hands out the one plugin the game asks for: a serializer on Newtonsoft.Json.</summary>
     public static class PluginManager
     {
-        private static readonly ISerializerPlugin serializer = new NewtonsoftSerializer();
+        private static readonly ISerializerPlugin _serializer = new NewtonsoftSerializer();
 
         public static T GetPlugin<T>(PluginContract contract) where T : class
         {
-            var plugin = contract == PluginContract.PlayFab_Serializer ? serializer as T : null;
+            var plugin = contract == PluginContract.PlayFab_Serializer ? _serializer as T : null;
             if (plugin == null)
+            {
                 throw new NotSupportedException("No " + typeof(T).Name + " plugin for " + contract);
+            }
             return plugin;
         }
 

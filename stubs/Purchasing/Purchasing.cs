@@ -78,7 +78,9 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
             if (!ProductIds.Contains(id))
+            {
                 ProductIds.Add(id);
+            }
             return this;
         }
     }
@@ -116,18 +118,20 @@ namespace UnityEngine.Purchasing
 
     public class ProductCollection
     {
-        private readonly Dictionary<string, Product> byId = new Dictionary<string, Product>();
+        private readonly Dictionary<string, Product> _byId = new Dictionary<string, Product>();
 
         internal ProductCollection(IEnumerable<string> ids)
         {
             foreach (var id in ids)
-                byId[id] = new Product(id);
+            {
+                _byId[id] = new Product(id);
+            }
         }
 
         public Product WithID(string id)
         {
             Product product;
-            return id != null && byId.TryGetValue(id, out product) ? product : null;
+            return id != null && _byId.TryGetValue(id, out product) ? product : null;
         }
     }
 
@@ -151,11 +155,11 @@ namespace UnityEngine.Purchasing
 
         private class StoreController : IStoreController, IExtensionProvider
         {
-            private readonly IStoreListener listener;
+            private readonly IStoreListener _listener;
 
             public StoreController(IStoreListener listener, ProductCollection products)
             {
-                this.listener = listener;
+                _listener = listener;
                 this.products = products;
             }
 
@@ -165,7 +169,7 @@ namespace UnityEngine.Purchasing
             public void InitiatePurchase(string productId)
             {
                 Debug.Log("Unity IAP stand-in: the purchase of " + productId + " is declined (there is no store here)");
-                listener.OnPurchaseFailed(products.WithID(productId) ?? new Product(productId), PurchaseFailureReason.PaymentDeclined);
+                _listener.OnPurchaseFailed(products.WithID(productId) ?? new Product(productId), PurchaseFailureReason.PaymentDeclined);
             }
         }
     }

@@ -13,9 +13,9 @@ namespace Zenject
 {
     public class DiContainer
     {
-        private readonly List<Binding> bindings = new List<Binding>();
-        private readonly ConditionalWeakTable<object, object> injected = new ConditionalWeakTable<object, object>();
-        private readonly List<string> path = new List<string>();
+        private readonly List<Binding> _bindings = new List<Binding>();
+        private readonly ConditionalWeakTable<object, object> _injected = new ConditionalWeakTable<object, object>();
+        private readonly List<string> _path = new List<string>();
 
         public DiContainer()
         {
@@ -51,33 +51,39 @@ namespace Zenject
         public void InjectGameObject(GameObject gameObject)
         {
             foreach (var behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
+            {
                 Inject(behaviour);
+            }
         }
 
         /// <summary>Runs an object's [Inject] methods, base class first; an object is injected once.</summary>
         internal void Inject(object obj)
         {
             object seen;
-            if (obj == null || injected.TryGetValue(obj, out seen))
+            if (obj == null || _injected.TryGetValue(obj, out seen))
+            {
                 return;
-            injected.Add(obj, null);
+            }
+            _injected.Add(obj, null);
             var types = new List<Type>();
             for (var t = obj.GetType(); t != null && t != typeof(object); t = t.BaseType)
+            {
                 types.Insert(0, t);
+            }
             foreach (var type in types)
             {
                 var methods = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(m => m.IsDefined(typeof(InjectAttribute), false) && m.GetBaseDefinition().DeclaringType == type);
                 foreach (var method in methods)
                 {
-                    path.Add(type.Name + "." + method.Name);
+                    _path.Add(type.Name + "." + method.Name);
                     try
                     {
                         method.Invoke(obj, BindingFlags.DoNotWrapExceptions, null, arguments(method, obj.GetType()), null);
                     }
                     finally
                     {
-                        path.RemoveAt(path.Count - 1);
+                        _path.RemoveAt(_path.Count - 1);
                     }
                 }
             }
@@ -93,13 +99,17 @@ namespace Zenject
             {
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (var binding in bindingsOf(type.GetGenericArguments()[0]))
+                {
                     list.Add(instanceOf(binding));
+                }
                 return list;
             }
             var found = bindingsOf(type);
             if (found.Count != 1)
+            {
                 throw error("Unable to resolve '" + type.Name + "' for '" + requester.Name + "': "
                             + (found.Count == 0 ? "it is not bound" : "it is bound " + found.Count + " times"));
+            }
             return instanceOf(found[0]);
         }
 
@@ -110,20 +120,22 @@ namespace Zenject
 
         internal void CreateNonLazy()
         {
-            foreach (var binding in bindings.Where(b => b.NonLazy).ToList())
+            foreach (var binding in _bindings.Where(b => b.NonLazy).ToList())
+            {
                 instanceOf(binding);
+            }
         }
 
         private Binding add(Type concrete, Type[] contracts)
         {
             var binding = new Binding { Concrete = concrete, Contracts = contracts };
-            bindings.Add(binding);
+            _bindings.Add(binding);
             return binding;
         }
 
         private List<Binding> bindingsOf(Type contract)
         {
-            return bindings.Where(b => b.Contracts.Contains(contract)).ToList();
+            return _bindings.Where(b => b.Contracts.Contains(contract)).ToList();
         }
 
         private object[] arguments(MethodBase method, Type requester)
@@ -144,14 +156,20 @@ namespace Zenject
             }
             var type = binding.Concrete;
             if (binding.Creating)
+            {
                 throw error("Circular dependency: '" + type.Name + "' needs itself before it is made");
+            }
             if (typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+            {
                 throw error("Unable to create '" + type.Name + "' with new: " + (type.IsAbstract ? "it is abstract" : "a component comes from the scene"));
+            }
             var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
             if (constructor == null)
+            {
                 throw error("Unable to create '" + type.Name + "': it has no public constructor");
+            }
             binding.Creating = true;
-            path.Add("new " + type.Name);
+            _path.Add("new " + type.Name);
             try
             {
                 var obj = constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, arguments(constructor, type), null);
@@ -166,13 +184,13 @@ namespace Zenject
             finally
             {
                 binding.Creating = false;
-                path.RemoveAt(path.Count - 1);
+                _path.RemoveAt(_path.Count - 1);
             }
         }
 
         private ZenjectException error(string message)
         {
-            return new ZenjectException(path.Count == 0 ? message : message + " (at " + string.Join(" > ", path) + ")");
+            return new ZenjectException(_path.Count == 0 ? message : message + " (at " + string.Join(" > ", _path) + ")");
         }
     }
 
@@ -190,34 +208,34 @@ namespace Zenject
     /// <summary>What Bind and BindInterfacesAndSelfTo give: the scope comes next.</summary>
     public sealed class ConcreteBinder
     {
-        private readonly Binding binding;
+        private readonly Binding _binding;
 
         internal ConcreteBinder(Binding binding)
         {
-            this.binding = binding;
+            _binding = binding;
         }
 
         /// <summary>One instance, made when first asked for.</summary>
         public ScopeBinder AsSingle()
         {
-            binding.Single = true;
-            return new ScopeBinder(binding);
+            _binding.Single = true;
+            return new ScopeBinder(_binding);
         }
     }
 
     public sealed class ScopeBinder
     {
-        private readonly Binding binding;
+        private readonly Binding _binding;
 
         internal ScopeBinder(Binding binding)
         {
-            this.binding = binding;
+            _binding = binding;
         }
 
         /// <summary>Made when the scene starts, even when nothing asks for it.</summary>
         public void NonLazy()
         {
-            binding.NonLazy = true;
+            _binding.NonLazy = true;
         }
     }
 

@@ -10,17 +10,17 @@ namespace Zenject
 {
     public sealed class SceneContext : IDisposable
     {
-        private readonly List<MonoInstaller> installers;
-        private readonly List<Component> sceneBindings;
-        private List<ITickable> tickables = new List<ITickable>();
-        private List<IDisposable> disposables = new List<IDisposable>();
+        private readonly List<MonoInstaller> _installers;
+        private readonly List<Component> _sceneBindings;
+        private List<ITickable> _tickables = new List<ITickable>();
+        private List<IDisposable> _disposables = new List<IDisposable>();
 
         /// <param name="installers">the installer components laid out in the scene</param>
         /// <param name="sceneBindings">scene components to bind as their own type</param>
         public SceneContext(IEnumerable<MonoInstaller> installers, IEnumerable<Component> sceneBindings)
         {
-            this.installers = installers.ToList();
-            this.sceneBindings = sceneBindings.ToList();
+            _installers = installers.ToList();
+            _sceneBindings = sceneBindings.ToList();
             Container = new DiContainer();
         }
 
@@ -29,27 +29,35 @@ namespace Zenject
         /// <summary>Runs inside PlayerLoop.EndSceneLoad's callback, so before any Awake.</summary>
         public void Run()
         {
-            foreach (var installer in installers)
+            foreach (var installer in _installers)
             {
                 installer.container = Container;
                 installer.InstallBindings();
             }
-            foreach (var component in sceneBindings)
+            foreach (var component in _sceneBindings)
+            {
                 Container.BindInstance(component.GetType(), component);
+            }
             foreach (var go in PlayerLoop.SceneObjects(true).ToList())
+            {
                 foreach (var behaviour in go.GetComponents<MonoBehaviour>())
+                {
                     if (behaviour)
+                    {
                         Container.Inject(behaviour);
+                    }
+                }
+            }
             Container.CreateNonLazy();
-            tickables = Container.ResolveAll<ITickable>();
-            disposables = Container.ResolveAll<IDisposable>();
+            _tickables = Container.ResolveAll<ITickable>();
+            _disposables = Container.ResolveAll<IDisposable>();
             new GameObject("SceneContext").AddComponent<SceneTicker>().Context = this;
         }
 
         /// <summary>Ticks every tickable; one that throws is logged and the others still run.</summary>
         internal void Tick()
         {
-            foreach (var tickable in tickables.ToList())
+            foreach (var tickable in _tickables.ToList())
             {
                 try
                 {
@@ -65,9 +73,9 @@ namespace Zenject
         /// <summary>The host calls this when it quits: disposes the IDisposables and stops ticking.</summary>
         public void Dispose()
         {
-            var toDispose = disposables;
-            tickables = new List<ITickable>();
-            disposables = new List<IDisposable>();
+            var toDispose = _disposables;
+            _tickables = new List<ITickable>();
+            _disposables = new List<IDisposable>();
             foreach (var disposable in toDispose)
             {
                 try
