@@ -110,6 +110,8 @@ namespace Game.Tests
             var shown = texts("BattleResultPanel");
             click("Canvas/BattleResultPanel/All/BackButton");
             Assert.NotNull(GameObject.Find("Canvas/MainUi/MapButton"));
+            // closed, the panel shows nothing, its level and counts neither
+            Assert.Equal("", texts("BattleResultPanel"));
             return shown;
         }
 

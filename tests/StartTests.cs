@@ -53,6 +53,12 @@ namespace Game.Tests
                     host.Run("frames 500");
                     Assert.Equal(2, logins);
                 }
+                // a fresh player's reset stops at the boundary too: the loading splash says so and retries
+                using (var host = new Host(true, false, true))
+                {
+                    host.Run("frames 100");
+                    Assert.Equal("Нет связи с сервером. Пробуем снова...", GameObject.Find("Canvas/LoadingSplash/Caption").GetComponent<Text>().text);
+                }
             }
             finally
             {

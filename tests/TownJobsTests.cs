@@ -212,8 +212,13 @@ namespace Game.Tests
         {
             start();
             run("click Canvas/MainUi/MapButton");
+            // the open map covers the town: a tap on the tower reaches the map, not the tower
+            run("tap TowerButton");
+            Assert.Null(GameObject.Find("Canvas/Menu(Clone)"));
             run("click " + Mission + 2);
             Assert.Equal("Осада", text(Map + "/Info/Type"));
+            // while an info is open the map's own close button is off
+            Assert.False(_host.Run("click " + Map + "/CloseButton"));
             Assert.Equal("Враги идут несколькими волнами и ведут с собой таран.", text(Map + "/Info/Description"));
             Assert.Equal("14", text(Map + "/Info/Power"));
             Assert.Equal(new[] { "50", "2" }, new[] { text(Map + "/Info/Reward0Text"), text(Map + "/Info/Reward1Text") });
@@ -251,7 +256,8 @@ namespace Game.Tests
             run("frames 100");
             Assert.Equal("1:29:58", text(Map + "/Info/RestrictBot"));
 
-            run("click " + Map + "/Info/StartButton");
+            // its button's image is off, so a click does not reach it
+            Assert.False(_host.Run("click " + Map + "/Info/StartButton"));
             run("frames 10");
             // the map stays open on the mission and the town goes on
             Assert.NotNull(GameObject.Find(Map + "/Info"));

@@ -148,8 +148,12 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static bool Click(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy)
+            var graphics = target == null ? null : target.GetComponentsInChildren<Graphic>();
+            // Only an enabled graphic catches the pointer: a button whose graphics are all disabled can't be clicked.
+            if (target == null || !target.activeInHierarchy || (graphics.Length > 0 && !graphics.Any(g => g.enabled && g.raycastTarget)))
+            {
                 return false;
+            }
             var handled = EventTrigger.Raise(target, EventTriggerType.PointerDown);
             handled |= EventTrigger.Raise(target, EventTriggerType.PointerUp);
             var button = target.GetComponent<Button>();

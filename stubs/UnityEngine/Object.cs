@@ -223,16 +223,18 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
+        /// <summary>Unity's rule: the object itself is always searched; below it, only active children unless includeInactive.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            var result = new List<T>();
-            collect(transform, includeInactive, result);
+            var result = new List<T>(GetComponents<T>());
+            foreach (var child in transform.children.ToList())
+                collect(child, includeInactive, result);
             return result.ToArray();
         }
 
         private static void collect<T>(Transform t, bool includeInactive, List<T> result)
         {
-            if (!includeInactive && !t.gameObject.activeInHierarchy)
+            if (!includeInactive && !t.gameObject.activeSelf)
                 return;
             result.AddRange(t.gameObject.GetComponents<T>());
             foreach (var child in t.children.ToList())
