@@ -102,10 +102,6 @@ namespace UnityEngine
         [NonSerialized] internal bool isAsset;
         [NonSerialized] private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -313,11 +309,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObjectRef.GetComponent<T>();
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return gameObjectRef.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

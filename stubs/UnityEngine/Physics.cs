@@ -77,7 +77,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector2 point { get; internal set; }
 
         public Transform transform
         {
@@ -120,7 +119,7 @@ namespace UnityEngine
                 float enter = 0f, exit = distance;
                 if (!slab(origin.x, dir.x, b.min.x, b.max.x, ref enter, ref exit) || !slab(origin.y, dir.y, b.min.y, b.max.y, ref enter, ref exit))
                     continue;
-                hits.Add(new RaycastHit2D { collider = collider, distance = enter, point = origin + dir * enter });
+                hits.Add(new RaycastHit2D { collider = collider, distance = enter });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }

@@ -125,8 +125,7 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public class Texture : Object
@@ -182,11 +181,10 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Texture2D texture { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = 1, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, pixelsPerUnit = 1, name = texture.name };
         }
     }
 
