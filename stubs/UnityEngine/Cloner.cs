@@ -15,26 +15,38 @@ namespace UnityEngine
         {
             var sourceObject = original as GameObject ?? (original as Component)?.gameObject;
             if (sourceObject == null)
+            {
                 throw new ArgumentException("The Object you want to instantiate is null or not a GameObject or Component.");
+            }
 
             var map = new Dictionary<Object, Object>();
             var copy = copyObjects(sourceObject.transform, map);
             copy.name = sourceObject.name + "(Clone)";
             foreach (var pair in map.ToList())
+            {
                 if (pair.Key is Component)
+                {
                     copyFields(pair.Key, pair.Value, map);
+                }
+            }
 
             if (parent != null)
             {
                 copy.transform.parentRef = parent;
                 parent.children.Add(copy.transform);
                 if (worldPositionStays)
+                {
                     copy.transform.position = sourceObject.transform.position;
+                }
             }
             else
+            {
                 PlayerLoop.AddRoot(copy);
+            }
             if (position.HasValue)
+            {
                 copy.transform.position = position.Value;
+            }
             PlayerLoop.Refresh(copy);
             return map[original];
         }
@@ -47,10 +59,14 @@ namespace UnityEngine
             go.tag = source.gameObject.tag;
             go.layer = source.gameObject.layer;
             if (!source.gameObject.activeSelf)
+            {
                 go.SetActiveSilently(false);
+            }
             map[source.gameObject] = go;
             if (source.GetType() != typeof(Transform))
+            {
                 go.ReplaceTransform((Transform)Activator.CreateInstance(source.GetType(), true));
+            }
             map[source] = go.transform;
             foreach (var c in source.gameObject.components.Skip(1).Where(c => !c.destroyed))
             {
@@ -71,19 +87,27 @@ namespace UnityEngine
         private static void copyFields(object source, object target, Dictionary<Object, Object> map)
         {
             if (source is Behaviour)
+            {
                 ((Behaviour)target).enabledState = ((Behaviour)source).enabledState;
+            }
             for (var type = source.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
             {
                 var engineType = type.Assembly == typeof(Object).Assembly;
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    {
                         continue;
+                    }
                     if (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    {
                         continue;
+                    }
                     object value;
                     if (copyValue(field.GetValue(source), field.FieldType, map, out value))
+                    {
                         field.SetValue(target, value);
+                    }
                 }
             }
         }
@@ -93,19 +117,27 @@ namespace UnityEngine
         {
             result = value;
             if (value == null)
+            {
                 return !declared.IsInterface && declared != typeof(object);
+            }
             if (value is Object)
             {
                 Object mapped;
                 if (map.TryGetValue((Object)value, out mapped))
+                {
                     result = mapped;
+                }
                 return true;
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string || type.IsValueType)
+            {
                 return true;
+            }
             if (declared.IsInterface || declared == typeof(object) || declared.IsAbstract)
+            {
                 return false;
+            }
             if (type.IsArray)
             {
                 var source = (Array)value;
@@ -115,7 +147,9 @@ namespace UnityEngine
                 {
                     object item;
                     if (copyValue(source.GetValue(i), element, map, out item))
+                    {
                         array.SetValue(item, i);
+                    }
                 }
                 result = array;
                 return true;
@@ -133,7 +167,9 @@ namespace UnityEngine
                 return true;
             }
             if (type.GetCustomAttribute<SerializableAttribute>() == null || typeof(IDictionary).IsAssignableFrom(type))
+            {
                 return false;
+            }
             var copy = Activator.CreateInstance(type, true);
             copyFields(value, copy, map);
             result = copy;

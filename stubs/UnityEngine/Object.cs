@@ -26,7 +26,9 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b)
         {
             if (IsNull(a) || IsNull(b))
+            {
                 return IsNull(a) && IsNull(b);
+            }
             return ReferenceEquals(a, b);
         }
 
@@ -113,7 +115,9 @@ namespace UnityEngine
             isAsset = asset;
             components.Add(new Transform { gameObjectRef = this });
             if (!asset)
+            {
                 PlayerLoop.AddRoot(this);
+            }
         }
 
         public string tag { get; set; } = "Untagged";
@@ -159,7 +163,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (_activeSelf == value)
+            {
                 return;
+            }
             _activeSelf = value;
             PlayerLoop.Refresh(this);
         }
@@ -194,9 +200,13 @@ namespace UnityEngine
             replacement.parentRef = old.parentRef;
             replacement.children.AddRange(old.children);
             if (old.parentRef != null)
+            {
                 old.parentRef.children[old.parentRef.children.IndexOf(old)] = replacement;
+            }
             foreach (var child in replacement.children)
+            {
                 child.parentRef = replacement;
+            }
             components[0] = replacement;
             old.destroyed = true;
         }
@@ -204,8 +214,12 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             foreach (var c in components)
+            {
                 if (c is T t && !c.destroyed)
+                {
                     return t;
+                }
+            }
             return default(T);
         }
 
@@ -229,10 +243,14 @@ namespace UnityEngine
         private static void collect<T>(Transform t, bool includeInactive, List<T> result)
         {
             if (!includeInactive && !t.gameObject.activeInHierarchy)
+            {
                 return;
+            }
             result.AddRange(t.gameObject.GetComponents<T>());
             foreach (var child in t.children.ToList())
+            {
                 collect(child, includeInactive, result);
+            }
         }
 
         public T GetComponentInParent<T>()
@@ -241,7 +259,9 @@ namespace UnityEngine
             {
                 var c = t.gameObject.GetComponent<T>();
                 if (c != null)
+                {
                     return c;
+                }
             }
             return default(T);
         }
@@ -250,9 +270,13 @@ namespace UnityEngine
         {
             var received = false;
             foreach (var behaviour in GetComponents<MonoBehaviour>())
+            {
                 received |= PlayerLoop.Invoke(behaviour, methodName, value, true);
+            }
             if (!received && options == SendMessageOptions.RequireReceiver)
+            {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
         }
 
         /// <summary>Finds an active scene object by name, or by a path such as "Canvas/Panel".</summary>
@@ -262,10 +286,14 @@ namespace UnityEngine
             foreach (var go in PlayerLoop.SceneObjects(false))
             {
                 if (go.name != parts[0])
+                {
                     continue;
+                }
                 var found = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
                 if (found != null && found.gameObject.activeInHierarchy)
+                {
                     return found.gameObject;
+                }
             }
             return null;
         }
@@ -333,10 +361,14 @@ namespace UnityEngine
             set
             {
                 if (_enabled == value)
+                {
                     return;
+                }
                 _enabled = value;
                 if (gameObjectRef != null)
+                {
                     PlayerLoop.Refresh(gameObjectRef, false);
+                }
             }
         }
 
@@ -472,23 +504,35 @@ namespace UnityEngine
         {
             var world = position;
             if (parentRef != null)
+            {
                 parentRef.children.Remove(this);
+            }
             else
+            {
                 PlayerLoop.RemoveRoot(gameObject);
+            }
             parentRef = newParent;
             if (newParent != null)
+            {
                 newParent.children.Add(this);
+            }
             else if (!gameObject.isAsset)
+            {
                 PlayerLoop.AddRoot(gameObject);
+            }
             if (worldPositionStays)
+            {
                 position = world;
+            }
             PlayerLoop.Refresh(gameObject);
         }
 
         public void SetSiblingIndex(int index)
         {
             if (parentRef == null)
+            {
                 return;
+            }
             parentRef.children.Remove(this);
             parentRef.children.Insert(Math.Max(0, Math.Min(index, parentRef.children.Count)), this);
         }
@@ -501,7 +545,9 @@ namespace UnityEngine
             {
                 current = current.children.FirstOrDefault(c => c.gameObject.name == part);
                 if (current == null)
+                {
                     return null;
+                }
             }
             return current;
         }

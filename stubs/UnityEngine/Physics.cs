@@ -91,16 +91,20 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        private static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
-        private static List<(Collider2D, Collider2D)> touching = new List<(Collider2D, Collider2D)>();
+        private static readonly HashSet<(int, int)> _ignoredLayers = new HashSet<(int, int)>();
+        private static List<(Collider2D, Collider2D)> _touching = new List<(Collider2D, Collider2D)>();
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
             var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
             if (ignore)
-                ignoredLayers.Add(key);
+            {
+                _ignoredLayers.Add(key);
+            }
             else
-                ignoredLayers.Remove(key);
+            {
+                _ignoredLayers.Remove(key);
+            }
         }
 
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction)
@@ -118,7 +122,9 @@ namespace UnityEngine
                 var b = collider.bounds;
                 float enter = 0f, exit = distance;
                 if (!slab(origin.x, dir.x, b.min.x, b.max.x, ref enter, ref exit) || !slab(origin.y, dir.y, b.min.y, b.max.y, ref enter, ref exit))
+                {
                     continue;
+                }
                 hits.Add(new RaycastHit2D { collider = collider, distance = enter });
             }
             return hits.OrderBy(h => h.distance).ToArray();
@@ -127,7 +133,9 @@ namespace UnityEngine
         private static bool slab(float origin, float dir, float min, float max, ref float enter, ref float exit)
         {
             if (Math.Abs(dir) < 1e-6f)
+            {
                 return origin >= min && origin <= max;
+            }
             float t1 = (min - origin) / dir, t2 = (max - origin) / dir;
             enter = Math.Max(enter, Math.Min(t1, t2));
             exit = Math.Min(exit, Math.Max(t1, t2));
@@ -145,9 +153,13 @@ namespace UnityEngine
             foreach (var body in PlayerLoop.SceneObjects(false).SelectMany(go => go.GetComponents<Rigidbody2D>()).ToList())
             {
                 if (body.bodyType == RigidbodyType2D.Static)
+                {
                     continue;
+                }
                 if (body.bodyType == RigidbodyType2D.Dynamic)
+                {
                     body.velocity += (Vector2)Physics.gravity * body.gravityScale * dt;
+                }
                 body.transform.position += (Vector3)(body.velocity * dt);
             }
 
@@ -155,21 +167,29 @@ namespace UnityEngine
             // Lists keep the pairs in scene order, so the messages come in the same order every run.
             var now = new List<(Collider2D, Collider2D)>();
             for (var i = 0; i < all.Count; i++)
+            {
                 for (var j = i + 1; j < all.Count; j++)
                 {
                     Collider2D a = all[i], b = all[j];
                     if ((a.isTrigger || b.isTrigger)
                         && (a.gameObject.GetComponentInParent<Rigidbody2D>() != null || b.gameObject.GetComponentInParent<Rigidbody2D>() != null)
-                        && !ignoredLayers.Contains((Math.Min(a.gameObject.layer, b.gameObject.layer), Math.Max(a.gameObject.layer, b.gameObject.layer)))
+                        && !_ignoredLayers.Contains((Math.Min(a.gameObject.layer, b.gameObject.layer), Math.Max(a.gameObject.layer, b.gameObject.layer)))
                         && a.Overlaps(b))
+                    {
                         now.Add((a, b));
+                    }
                 }
-            var before = touching;
-            touching = now;
+            }
+            var before = _touching;
+            _touching = now;
             foreach (var (a, b) in now.Where(p => !before.Contains(p)).ToList())
+            {
                 send(a, b, "OnTriggerEnter2D");
+            }
             foreach (var (a, b) in before.Where(p => !now.Contains(p)).ToList())
+            {
                 send(a, b, "OnTriggerExit2D");
+            }
         }
 
         private static void send(Collider2D a, Collider2D b, string message)
@@ -178,12 +198,18 @@ namespace UnityEngine
             {
                 PlayerLoop.SendToObject(a.gameObject, message, b);
                 if (a && b)
+                {
                     PlayerLoop.SendToObject(b.gameObject, message, a);
+                }
             }
             else if (a)
+            {
                 PlayerLoop.SendToObject(a.gameObject, message, b);
+            }
             else if (b)
+            {
                 PlayerLoop.SendToObject(b.gameObject, message, a);
+            }
         }
     }
 }

@@ -163,11 +163,11 @@ namespace UnityEngine
     /// <summary>Reads JSON with the engine's rules: public fields and [SerializeField] fields only.</summary>
     public static class JsonUtility
     {
-        private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsResolver() };
+        private static readonly JsonSerializerSettings _settings = new JsonSerializerSettings { ContractResolver = new FieldsResolver() };
 
         public static T FromJson<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json, settings);
+            return JsonConvert.DeserializeObject<T>(json, _settings);
         }
 
         private class FieldsResolver : DefaultContractResolver

@@ -12,11 +12,11 @@ namespace UnityEngine
 {
     public static class PlayerLoop
     {
-        private static readonly List<GameObject> roots = new List<GameObject>();
-        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<Object> pendingDestroy = new List<Object>();
-        private static List<Action> posted = new List<Action>();
-        private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+        private static readonly List<GameObject> _roots = new List<GameObject>();
+        private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
+        private static readonly List<Object> _pendingDestroy = new List<Object>();
+        private static List<Action> _posted = new List<Action>();
+        private static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>Seconds of game time one frame takes (before timeScale).</summary>
         public static float Step = 0.02f;
@@ -27,12 +27,14 @@ namespace UnityEngine
         /// <summary>Empties the scene, the coroutines and the clocks (for a new run in the same process).</summary>
         public static void Reset()
         {
-            foreach (var go in roots.ToList())
+            foreach (var go in _roots.ToList())
+            {
                 DestroyNow(go);
-            roots.Clear();
-            coroutines.Clear();
-            pendingDestroy.Clear();
-            posted.Clear();
+            }
+            _roots.Clear();
+            _coroutines.Clear();
+            _pendingDestroy.Clear();
+            _posted.Clear();
             Loading = false;
             Time.Reset();
         }
@@ -50,75 +52,101 @@ namespace UnityEngine
         {
             sceneContext?.Invoke();
             Loading = false;
-            foreach (var go in roots.ToList())
+            foreach (var go in _roots.ToList())
+            {
                 Refresh(go);
+            }
         }
 
         /// <summary>Runs an action at the start of the next frame (a stand-in answering as a network would).</summary>
         public static void Post(Action action)
         {
-            posted.Add(action);
+            _posted.Add(action);
         }
 
         public static void RunFrames(int count)
         {
             for (var i = 0; i < count; i++)
+            {
                 RunFrame();
+            }
         }
 
         public static void RunFrame()
         {
             Time.Advance(Step);
             Input.NextFrame();
-            var answers = posted;
-            posted = new List<Action>();
+            var answers = _posted;
+            _posted = new List<Action>();
             answers.ForEach(a => a());
             runStarts();
             if (Time.timeScale > 0)
             {
                 foreach (var b in liveBehaviours())
+                {
                     Invoke(b, "FixedUpdate", null, false);
+                }
                 Physics2D.Step(Time.fixedDeltaTime);
             }
             runStarts();
             foreach (var b in liveBehaviours())
+            {
                 if (b.started)
+                {
                     Invoke(b, "Update", null, false);
+                }
+            }
             resumeCoroutines(false);
             foreach (var b in liveBehaviours())
+            {
                 if (b.started)
+                {
                     Invoke(b, "LateUpdate", null, false);
+                }
+            }
             resumeCoroutines(true);
             FlushDestroyed();
         }
 
         internal static void AddRoot(GameObject go)
         {
-            if (!roots.Contains(go))
-                roots.Add(go);
+            if (!_roots.Contains(go))
+            {
+                _roots.Add(go);
+            }
         }
 
         internal static void RemoveRoot(GameObject go)
         {
-            roots.Remove(go);
+            _roots.Remove(go);
         }
 
         /// <summary>Every scene object, depth first; only those active in the hierarchy unless asked.</summary>
         public static IEnumerable<GameObject> SceneObjects(bool includeInactive)
         {
-            foreach (var root in roots.ToList())
+            foreach (var root in _roots.ToList())
+            {
                 foreach (var go in walk(root.transform, includeInactive))
+                {
                     yield return go;
+                }
+            }
         }
 
         private static IEnumerable<GameObject> walk(Transform t, bool includeInactive)
         {
             if (t.destroyed || (!includeInactive && !t.gameObject.activeSelf))
+            {
                 yield break;
+            }
             yield return t.gameObject;
             foreach (var child in t.children.ToList())
+            {
                 foreach (var go in walk(child, includeInactive))
+                {
                     yield return go;
+                }
+            }
         }
 
         private static List<MonoBehaviour> liveBehaviours()
@@ -132,11 +160,15 @@ namespace UnityEngine
             {
                 var pending = liveBehaviours().Where(b => !b.started).ToList();
                 if (pending.Count == 0)
+                {
                     return;
+                }
                 foreach (var b in pending)
                 {
                     if (b.started || !b.liveEnabled)
+                    {
                         continue;
+                    }
                     b.started = true;
                     Invoke(b, "Start", null, false);
                 }
@@ -150,7 +182,9 @@ namespace UnityEngine
         internal static void Refresh(GameObject go, bool withChildren = true)
         {
             if (go.destroyed)
+            {
                 return;
+            }
             var live = go.inScene && !Loading && go.activeInHierarchy;
             foreach (var b in go.GetComponents<MonoBehaviour>())
             {
@@ -172,29 +206,37 @@ namespace UnityEngine
                 }
             }
             if (!go.activeInHierarchy)
-                coroutines.RemoveAll(c => c.owner.gameObjectRef == go);
+            {
+                _coroutines.RemoveAll(c => c.owner.gameObjectRef == go);
+            }
             if (withChildren)
+            {
                 foreach (var child in go.transform.children.ToList())
+                {
                     Refresh(child.gameObject);
+                }
+            }
         }
 
         internal static void ScheduleDestroy(Object obj)
         {
-            if (!Object.IsNull(obj) && !pendingDestroy.Contains(obj))
-                pendingDestroy.Add(obj);
+            if (!Object.IsNull(obj) && !_pendingDestroy.Contains(obj))
+            {
+                _pendingDestroy.Add(obj);
+            }
         }
 
         internal static bool DestroyPending(GameObject go)
         {
-            return pendingDestroy.Contains(go);
+            return _pendingDestroy.Contains(go);
         }
 
         public static void FlushDestroyed()
         {
-            while (pendingDestroy.Count > 0)
+            while (_pendingDestroy.Count > 0)
             {
-                var obj = pendingDestroy[0];
-                pendingDestroy.RemoveAt(0);
+                var obj = _pendingDestroy[0];
+                _pendingDestroy.RemoveAt(0);
                 DestroyNow(obj);
             }
         }
@@ -202,27 +244,41 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (Object.IsNull(obj))
+            {
                 return;
+            }
             var go = obj as GameObject;
             if (go != null)
             {
                 foreach (var child in go.transform.children.ToList())
+                {
                     DestroyNow(child.gameObject);
+                }
                 foreach (var c in go.components.ToList())
+                {
                     if (!(c is Transform))
+                    {
                         destroyComponent(c);
+                    }
+                }
                 if (go.transform.parentRef != null)
+                {
                     go.transform.parentRef.children.Remove(go.transform);
-                roots.Remove(go);
+                }
+                _roots.Remove(go);
                 go.transform.destroyed = true;
                 go.destroyed = true;
                 return;
             }
             var component = obj as Component;
             if (component != null && !(component is Transform))
+            {
                 destroyComponent(component);
+            }
             else
+            {
                 obj.destroyed = true;
+            }
         }
 
         private static void destroyComponent(Component c)
@@ -235,9 +291,11 @@ namespace UnityEngine
                     b.liveEnabled = false;
                     Invoke(b, "OnDisable", null, false);
                 }
-                coroutines.RemoveAll(r => r.owner == b);
+                _coroutines.RemoveAll(r => r.owner == b);
                 if (b.awoken)
+                {
                     Invoke(b, "OnDestroy", null, false);
+                }
             }
             c.gameObjectRef.components.Remove(c);
             c.destroyed = true;
@@ -247,12 +305,16 @@ namespace UnityEngine
         {
             var key = (type, name, parameters);
             MethodInfo found;
-            if (methods.TryGetValue(key, out found))
+            if (_methods.TryGetValue(key, out found))
+            {
                 return found;
+            }
             for (var t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+            {
                 found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameters);
-            methods[key] = found;
+            }
+            _methods[key] = found;
             return found;
         }
 
@@ -274,7 +336,9 @@ namespace UnityEngine
                 }
             }
             if (method == null)
+            {
                 return false;
+            }
             Guard(() => method.Invoke(b, args));
             return true;
         }
@@ -295,47 +359,57 @@ namespace UnityEngine
         internal static void SendToObject(GameObject go, string name, object arg)
         {
             foreach (var b in go.GetComponents<MonoBehaviour>())
+            {
                 if (b.liveEnabled || name.StartsWith("OnTrigger", StringComparison.Ordinal))
+                {
                     Invoke(b, name, arg, true);
+                }
+            }
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null)
+            {
                 return null;
+            }
             if (!owner.gameObjectRef.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
             var coroutine = new Coroutine(owner, routine);
-            coroutines.Add(coroutine);
+            _coroutines.Add(coroutine);
             step(coroutine);
             return coroutine;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner, IEnumerator root)
         {
-            foreach (var c in coroutines.Where(c => c.owner == owner && (root == null || c.root == root)).ToList())
+            foreach (var c in _coroutines.Where(c => c.owner == owner && (root == null || c.root == root)).ToList())
             {
                 c.done = true;
-                coroutines.Remove(c);
+                _coroutines.Remove(c);
             }
         }
 
         private static void resumeCoroutines(bool endOfFrame)
         {
-            foreach (var c in coroutines.ToList())
+            foreach (var c in _coroutines.ToList())
             {
-                if (c.done || !coroutines.Contains(c) || (c.waiting is WaitForEndOfFrame) != endOfFrame)
+                if (c.done || !_coroutines.Contains(c) || (c.waiting is WaitForEndOfFrame) != endOfFrame)
+                {
                     continue;
+                }
                 var ready = c.waiting == null || c.waiting is WaitForEndOfFrame
                             || (c.waiting is WaitForSeconds s && Time.time >= s.until)
                             || (c.waiting is WaitForSecondsRealtime r && Time.realtimeSinceStartup >= r.until)
                             || (c.waiting is Coroutine inner && inner.done)
                             || !(c.waiting is YieldInstruction);
                 if (ready && (endOfFrame || c.startedFrame != Time.frameCount))
+                {
                     step(c);
+                }
             }
         }
 
@@ -369,14 +443,18 @@ namespace UnityEngine
                     continue;
                 }
                 if (current is WaitForSeconds s)
+                {
                     s.until = Time.time + s.seconds;
+                }
                 if (current is WaitForSecondsRealtime r)
+                {
                     r.until = Time.realtimeSinceStartup + r.seconds;
+                }
                 c.waiting = current;
                 return;
             }
             c.done = true;
-            coroutines.Remove(c);
+            _coroutines.Remove(c);
         }
     }
 

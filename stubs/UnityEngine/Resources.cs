@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         private static string _root;
         private static Dictionary<string, string> _files;
-        private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
 
         /// <summary>The Resources folder; by default the one copied beside the program.</summary>
         public static string Root
@@ -23,7 +23,7 @@ namespace UnityEngine
             {
                 _root = value;
                 _files = null;
-                cache.Clear();
+                _cache.Clear();
             }
         }
 
@@ -44,8 +44,10 @@ namespace UnityEngine
 
         public static void UnloadAsset(Object asset)
         {
-            foreach (var key in cache.Where(p => p.Value == asset).Select(p => p.Key).ToList())
-                cache.Remove(key);
+            foreach (var key in _cache.Where(p => p.Value == asset).Select(p => p.Key).ToList())
+            {
+                _cache.Remove(key);
+            }
         }
 
         internal static string Normalize(string path)
@@ -60,13 +62,21 @@ namespace UnityEngine
             {
                 _files = new Dictionary<string, string>();
                 if (Directory.Exists(Root))
+                {
                     foreach (var file in Directory.EnumerateFiles(Root, "*", SearchOption.AllDirectories))
+                    {
                         _files[Normalize(Path.GetRelativePath(Root, file))] = file;
+                    }
+                }
             }
             string found = null;
             foreach (var extension in extensions)
+            {
                 if (_files.TryGetValue(Normalize(path) + extension, out found))
+                {
                     return found;
+                }
+            }
             return null;
         }
 
@@ -74,33 +84,47 @@ namespace UnityEngine
         {
             var key = type.Name + ":" + Normalize(path);
             Object asset;
-            if (cache.TryGetValue(key, out asset))
+            if (_cache.TryGetValue(key, out asset))
+            {
                 return asset;
+            }
 
             if (type == typeof(GameObject) || type == typeof(Object))
+            {
                 asset = Views.Load(path);
+            }
             if (asset == null && (type == typeof(TextAsset) || type == typeof(Object)))
             {
                 var file = FindFile(path, ".json", ".txt");
                 if (file != null)
+                {
                     asset = new TextAsset(File.ReadAllText(file));
+                }
             }
             if (asset == null && type != typeof(Object) && type != typeof(GameObject) && type != typeof(TextAsset))
+            {
                 asset = placeholder(type);
+            }
             if (asset == null)
+            {
                 return null;
+            }
 
             asset.name = asset.name ?? Path.GetFileName(path.Replace('\\', '/'));
-            cache[key] = asset;
+            _cache[key] = asset;
             return asset;
         }
 
         private static Object placeholder(Type type)
         {
             if (type == typeof(Sprite))
+            {
                 return Sprite.Create(new Texture2D(Sprite.BlankWidth, Sprite.BlankHeight), new Rect(0, 0, Sprite.BlankWidth, Sprite.BlankHeight), Vector2.zero);
+            }
             if (type == typeof(Texture2D))
+            {
                 return new Texture2D(Sprite.BlankWidth, Sprite.BlankHeight);
+            }
             return typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type)
                 ? (Object)Activator.CreateInstance(type, true)
                 : null;
@@ -150,10 +174,14 @@ namespace UnityEngine
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             if (x < 0 || y < 0 || x + blockWidth > width || y + blockHeight > height)
+            {
                 throw new ArgumentException("Texture rectangle is out of bounds");
+            }
             var result = new Color[blockWidth * blockHeight];
             for (var row = 0; row < blockHeight; row++)
+            {
                 Array.Copy(_pixels, (y + row) * width + x, result, row * blockWidth, blockWidth);
+            }
             return result;
         }
 

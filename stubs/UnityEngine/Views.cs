@@ -20,10 +20,14 @@ namespace UnityEngine
         {
             var file = Resources.FindFile(path, ".json");
             if (file == null)
+            {
                 return null;
+            }
             var json = JToken.Parse(File.ReadAllText(file)) as JObject;
             if (json == null || json["components"] == null && json["children"] == null)
+            {
                 return null;
+            }
             return Build(json, true);
         }
 
@@ -36,10 +40,14 @@ namespace UnityEngine
             {
                 var components = (node["components"] as JArray ?? new JArray()).Cast<JObject>().ToList();
                 for (var i = 0; i < components.Count; i++)
+                {
                     setFields(componentAt(go, components, i), components[i], root);
+                }
             }
             if (!asset)
+            {
                 PlayerLoop.Refresh(root);
+            }
             return root;
         }
 
@@ -48,16 +56,24 @@ namespace UnityEngine
             var go = new GameObject((string)node["name"] ?? "GameObject", asset || parent != null);
             go.isAsset = asset;
             if (node["tag"] != null)
+            {
                 go.tag = (string)node["tag"];
+            }
             if (node["layer"] != null)
+            {
                 go.layer = (int)node["layer"];
+            }
             if (node["active"] != null && !(bool)node["active"])
+            {
                 go.SetActiveSilently(false);
+            }
             foreach (JObject c in node["components"] as JArray ?? new JArray())
             {
                 var type = FindType((string)c["type"]);
                 if (typeof(Transform).IsAssignableFrom(type))
+                {
                     go.ReplaceTransform((Transform)Activator.CreateInstance(type, true));
+                }
                 else
                 {
                     var component = (Component)Activator.CreateInstance(type, true);
@@ -71,10 +87,14 @@ namespace UnityEngine
                 parent.children.Add(go.transform);
             }
             if (node["position"] != null)
+            {
                 go.transform.localPosition = (Vector3)Convert(node["position"], typeof(Vector3), null);
+            }
             nodes.Add((node, go));
             foreach (JObject child in node["children"] as JArray ?? new JArray())
+            {
                 create(child, go.transform, asset, nodes);
+            }
             return go;
         }
 
@@ -82,7 +102,9 @@ namespace UnityEngine
         {
             var type = FindType((string)components[index]["type"]);
             if (typeof(Transform).IsAssignableFrom(type))
+            {
                 return go.transform;
+            }
             var sameType = components.Take(index).Count(c => FindType((string)c["type"]) == type);
             return go.components.Where(c => c.GetType() == type).ElementAt(sameType);
         }
@@ -92,7 +114,9 @@ namespace UnityEngine
             var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null)
                        ?? Type.GetType(fullName + ", Assembly-CSharp");
             if (type == null)
+            {
                 throw new InvalidOperationException("View names an unknown type: " + fullName);
+            }
             return type;
         }
 
@@ -109,7 +133,9 @@ namespace UnityEngine
                 }
                 var member = type.GetProperty(property.Name, Members);
                 if (member == null || !member.CanWrite)
+                {
                     throw new InvalidOperationException("View sets an unknown member " + type.FullName + "." + property.Name);
+                }
                 member.SetValue(target, Convert(property.Value, member.PropertyType, root));
             }
         }
@@ -120,7 +146,9 @@ namespace UnityEngine
             {
                 var field = t.GetField(name, Members | BindingFlags.DeclaredOnly);
                 if (field != null)
+                {
                     return field;
+                }
             }
             return null;
         }
@@ -129,17 +157,25 @@ namespace UnityEngine
         internal static object Convert(JToken token, Type type, GameObject root)
         {
             if (token == null || token.Type == JTokenType.Null)
+            {
                 return null;
+            }
             var obj = token as JObject;
             if (obj != null && obj["ref"] != null)
+            {
                 return resolve(root, (string)obj["ref"], type);
+            }
             if (obj != null && obj["asset"] != null)
+            {
                 return Resources.Load((string)obj["asset"], typeof(Object).IsAssignableFrom(type) ? type : typeof(Object));
+            }
             if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector2Int))
             {
                 var v = token.Select(t => (float)t).ToArray();
                 if (type == typeof(Vector2Int))
+                {
                     return new Vector2Int((int)v[0], (int)v[1]);
+                }
                 var v3 = new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0);
                 return type == typeof(Vector2) ? (object)(Vector2)v3 : v3;
             }
@@ -164,7 +200,9 @@ namespace UnityEngine
                 {
                     var array = Array.CreateInstance(element, items.Count);
                     for (var i = 0; i < items.Count; i++)
+                    {
                         array.SetValue(items[i], i);
+                    }
                     return array;
                 }
                 var list = (IList)Activator.CreateInstance(type);
@@ -184,12 +222,18 @@ namespace UnityEngine
         {
             var t = path == "." ? root.transform : root.transform.Find(path);
             if (t == null)
+            {
                 throw new InvalidOperationException("View refers to a missing object: " + path);
+            }
             if (type == typeof(GameObject) || type == typeof(Object) || type == typeof(object))
+            {
                 return t.gameObject;
+            }
             var found = t.gameObject.components.FirstOrDefault(type.IsInstanceOfType);
             if (found == null)
+            {
                 throw new InvalidOperationException("View refers to " + path + " as " + type.Name + ", which it does not hold");
+            }
             return found;
         }
     }
