@@ -26,7 +26,9 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b)
         {
             if (IsNull(a) || IsNull(b))
+            {
                 return IsNull(a) && IsNull(b);
+            }
             return ReferenceEquals(a, b);
         }
 
@@ -102,10 +104,6 @@ namespace UnityEngine
         [NonSerialized] internal bool isAsset;
         [NonSerialized] private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -117,7 +115,9 @@ namespace UnityEngine
             isAsset = asset;
             components.Add(new Transform { gameObjectRef = this });
             if (!asset)
+            {
                 PlayerLoop.AddRoot(this);
+            }
         }
 
         public string tag { get; set; } = "Untagged";
@@ -163,7 +163,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (_activeSelf == value)
+            {
                 return;
+            }
             _activeSelf = value;
             PlayerLoop.Refresh(this);
         }
@@ -198,9 +200,13 @@ namespace UnityEngine
             replacement.parentRef = old.parentRef;
             replacement.children.AddRange(old.children);
             if (old.parentRef != null)
+            {
                 old.parentRef.children[old.parentRef.children.IndexOf(old)] = replacement;
+            }
             foreach (var child in replacement.children)
+            {
                 child.parentRef = replacement;
+            }
             components[0] = replacement;
             old.destroyed = true;
         }
@@ -208,8 +214,12 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             foreach (var c in components)
+            {
                 if (c is T t && !c.destroyed)
+                {
                     return t;
+                }
+            }
             return default(T);
         }
 
@@ -228,17 +238,23 @@ namespace UnityEngine
         {
             var result = new List<T>(GetComponents<T>());
             foreach (var child in transform.children.ToList())
+            {
                 collect(child, includeInactive, result);
+            }
             return result.ToArray();
         }
 
         private static void collect<T>(Transform t, bool includeInactive, List<T> result)
         {
             if (!includeInactive && !t.gameObject.activeSelf)
+            {
                 return;
+            }
             result.AddRange(t.gameObject.GetComponents<T>());
             foreach (var child in t.children.ToList())
+            {
                 collect(child, includeInactive, result);
+            }
         }
 
         public T GetComponentInParent<T>()
@@ -247,7 +263,9 @@ namespace UnityEngine
             {
                 var c = t.gameObject.GetComponent<T>();
                 if (c != null)
+                {
                     return c;
+                }
             }
             return default(T);
         }
@@ -256,9 +274,13 @@ namespace UnityEngine
         {
             var received = false;
             foreach (var behaviour in GetComponents<MonoBehaviour>())
+            {
                 received |= PlayerLoop.Invoke(behaviour, methodName, value, true);
+            }
             if (!received && options == SendMessageOptions.RequireReceiver)
+            {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
         }
 
         /// <summary>Finds an active scene object by name, or by a path such as "Canvas/Panel".</summary>
@@ -268,10 +290,14 @@ namespace UnityEngine
             foreach (var go in PlayerLoop.SceneObjects(false))
             {
                 if (go.name != parts[0])
+                {
                     continue;
+                }
                 var found = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
                 if (found != null && found.gameObject.activeInHierarchy)
+                {
                     return found.gameObject;
+                }
             }
             return null;
         }
@@ -317,11 +343,6 @@ namespace UnityEngine
             return gameObjectRef.GetComponent<T>();
         }
 
-        public T[] GetComponents<T>()
-        {
-            return gameObjectRef.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return gameObjectRef.GetComponentInChildren<T>(includeInactive);
@@ -344,10 +365,14 @@ namespace UnityEngine
             set
             {
                 if (_enabled == value)
+                {
                     return;
+                }
                 _enabled = value;
                 if (gameObjectRef != null)
+                {
                     PlayerLoop.Refresh(gameObjectRef, false);
+                }
             }
         }
 
@@ -483,23 +508,35 @@ namespace UnityEngine
         {
             var world = position;
             if (parentRef != null)
+            {
                 parentRef.children.Remove(this);
+            }
             else
+            {
                 PlayerLoop.RemoveRoot(gameObject);
+            }
             parentRef = newParent;
             if (newParent != null)
+            {
                 newParent.children.Add(this);
+            }
             else if (!gameObject.isAsset)
+            {
                 PlayerLoop.AddRoot(gameObject);
+            }
             if (worldPositionStays)
+            {
                 position = world;
+            }
             PlayerLoop.Refresh(gameObject);
         }
 
         public void SetSiblingIndex(int index)
         {
             if (parentRef == null)
+            {
                 return;
+            }
             parentRef.children.Remove(this);
             parentRef.children.Insert(Math.Max(0, Math.Min(index, parentRef.children.Count)), this);
         }
@@ -512,7 +549,9 @@ namespace UnityEngine
             {
                 current = current.children.FirstOrDefault(c => c.gameObject.name == part);
                 if (current == null)
+                {
                     return null;
+                }
             }
             return current;
         }
