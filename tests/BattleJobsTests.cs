@@ -266,6 +266,11 @@ namespace Game.Tests
             Assert.True(swordsman.transform.position.x < x);
             walk(15);
             Assert.Empty(enemies("Melee_Swordsman"));
+
+            // the next battle runs with no pause caption
+            startMission(0);
+            _host.Run("frames 10");
+            Assert.Equal("09:59", texts("BattlePanel"));
         }
 
         [Fact]

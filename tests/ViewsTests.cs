@@ -220,6 +220,17 @@ namespace Game.Tests
             Assert.Equal(2, player.Properties.Level);
             click("Canvas/Building(Clone)/BackButton");
             Assert.Contains("4 / 10; 3 / 4", texts("Menu(Clone)"));
+
+            // with 500 gold and 30 scrolls it goes to 3 and then to its last level, 4 (300 gold and 15 scrolls)
+            player.Properties.Gold = 500;
+            player.Properties.Scrolls = 30;
+            click("Canvas/Menu(Clone)/UpgradeButton");
+            click("Canvas/Building(Clone)/UpgradeButton");
+            Assert.Contains("Улучшение башни до уровня 4; Уровень башни 3", texts("Building(Clone)"));
+            click("Canvas/Building(Clone)/UpgradeButton");
+            Assert.Equal(new[] { 4, 80, 10, 600 }, new[] { player.Properties.Level, player.Properties.Gold, player.Properties.Scrolls, player.Properties.Health.MaxValue });
+            Assert.Contains("Башня достигла наибольшего уровня; Уровень башни 4", texts("Building(Clone)"));
+            click("Canvas/Building(Clone)/BackButton");
             click("Canvas/Menu(Clone)/BackButton");
 
             click("Canvas/MainUi/RosterButton");
@@ -232,7 +243,7 @@ namespace Game.Tests
             // the test backend answers the upgrade with nothing: the level and the gold stay
             click("Canvas/UpgradeDefender(Clone)/UpgradeButton");
             Assert.Equal(1, player.Defenders.Single(d => d.Kind == "hunter").UpgradeLevel);
-            Assert.Equal(116, player.Properties.Gold);
+            Assert.Equal(80, player.Properties.Gold);
         }
 
         [Fact]

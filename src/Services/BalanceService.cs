@@ -47,7 +47,7 @@ namespace Assets.Scripts.Services
 
         public int CheckoutMaxTowerLevel()
         {
-            return _balanceData.TowerLevelModel.Count - 1;
+            return _balanceData.TowerLevelModel.Count;
         }
 
         public TowerLevelModel GetTowerLevelModel(int level)

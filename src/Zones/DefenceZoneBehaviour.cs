@@ -203,7 +203,7 @@ namespace Assets.Scripts.Zones
 
         private bool handleSpellTargetEvent(SpellSearchTargetEvent e)
         {
-            // The spell marker belongs to the lobby only.
+            // The spell marker shows only for spells aimed at the tower's rooms.
             if (e.Tower != ESpellTargetType.TowerRooms)
             {
                 return true;

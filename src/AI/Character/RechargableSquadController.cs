@@ -15,7 +15,7 @@ namespace Assets.Scripts.AI.Character
     public class RechargableSquadController : SquadController
     {
         /// <summary>
-        /// Starts true, so if no member is stunned the first Update sends FinishStunned once and
+        /// Starts true, so if no member is stunned the first Update sends Continue once and
         /// the progress bar begins in a known state.
         /// </summary>
         private bool _hasStunned = true;

@@ -179,6 +179,7 @@ namespace Assets.Scripts.UI.TowerMenu
             MenuButton.gameObject.SetActive(false);
             MenuObject.SetActive(false);
             LeaveWindowObject.SetActive(false);
+            PauseText.SetActive(false);
         }
 
         /// <summary>
