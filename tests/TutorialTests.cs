@@ -245,6 +245,26 @@ namespace Game.Tests
             restart(false);
             Assert.Equal("Это меню башни. На каждом этаже своё оружие и до четырёх героев.", popup());
 
+            // left inside the second battle's block (stages 14 to 20), here in its battle: the map gives its first stage and mission 902 again
+            PlayerPrefs.SetInt("StageNum", 14);
+            PlayerPrefs.Save();
+            restart(false);
+            run("click Canvas/MainUi/MapButton");
+            Assert.Equal("На карте отмечены миссии. Нажми на миссию, чтобы узнать о ней больше.", popup());
+            run("click " + TUTORIAL + "LockBackground");
+            run("click Canvas/MissionsMap/Map/Objects/MissionTemplate(Clone)");
+            popup();
+            run("click " + TUTORIAL + "LockBackground");
+            run("click Canvas/MissionsMap/Map/Info/StartButton");
+            Assert.StartsWith("Теперь враги сильнее", popup());
+            Assert.Equal(14, PlayerPrefs.GetInt("StageNum"));
+            restart(false);
+            run("click Canvas/MainUi/MapButton");
+            Assert.Equal("На карте отмечены миссии. Нажми на миссию, чтобы узнать о ней больше.", popup());
+            Assert.Equal(1, GameObject.Find("Canvas/MissionsMap/Map/Objects").transform.childCount);
+            run("click Canvas/MissionsMap/Map/Objects/MissionTemplate(Clone)");
+            Assert.Equal("30", text("Canvas/MissionsMap/Map/Info/Reward0Text"));
+
             PlayerPrefs.SetInt("TutorialFinished", 1);
             restart(false);
             Assert.Null(GameObject.Find("Tutorial"));

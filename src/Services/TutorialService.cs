@@ -217,7 +217,8 @@ namespace Assets.Scripts.Services
         private void save()
         {
             PlayerPrefs.SetInt("TutorialFinished", _tutorialFinished ? 1 : 0);
-            PlayerPrefs.SetInt("StageNum", _stageNum);
+            // A fresh start's reset saves before the model is loaded, at stage 0.
+            PlayerPrefs.SetInt("StageNum", _model != null ? getCheckpoint(_stageNum) : _stageNum);
             PlayerPrefs.Save();
         }
 
@@ -251,9 +252,10 @@ namespace Assets.Scripts.Services
             { "Stage", e.StageNum }
           });
 
-                    // The saved stage is rewound to the start of its checkpoint block, so a
-                    // restart resumes from that block. A skip replaces this with the next stage.
-                    _stageNum = getCheckpoint(e.StageNum);
+                    // The game goes on from the stage reached; save rewinds the saved stage to the
+                    // start of its checkpoint block, so a restart resumes from that block. A skip
+                    // replaces this with the next stage.
+                    _stageNum = e.StageNum;
                     if (e.Skip)
                     {
                         _stageNum = getStageNumAfterSkip(e.StageNum);
