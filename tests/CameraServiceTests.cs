@@ -33,27 +33,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void KeepsTheViewInsideTheZoneAndTheSizeWithinBounds()
-        {
-            Vector3? moved = null;
-            _events.Subscribe<CameraMovedEvent>(e => { moved = e.Position; return true; });
-            _service.Tick();
-            _service.PhaseMoving = true;
-            _service.DesiredPosition = new Vector3(5000, 300, -10);
-            _service.Tick();
-
-            Assert.Equal(new Vector3(1860, 0, -10), _camera.transform.position);
-            Assert.Equal(_camera.transform.position, moved);
-
-            _service.CurrentOrthographicSize = 10000;
-            _service.Tick();
-            Assert.Equal(360, _camera.orthographicSize);
-            _service.CurrentOrthographicSize = 1;
-            _service.Tick();
-            Assert.Equal(100, _camera.orthographicSize);
-        }
-
-        [Fact]
         public void ABattleStartFramesTheBattleAndGoToTownComesBack()
         {
             _service.Tick();

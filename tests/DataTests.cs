@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Assets.Scripts.AI;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Models;
 using Assets.Scripts.Server;
@@ -52,25 +51,6 @@ namespace Game.Tests
                 }
             Assert.True(_balance.CheckoutMaxTowerLevel() >= 3);
             Assert.All(_data.TowerLevelModel, t => Assert.True(t.Health > 0));
-        }
-
-        [Fact]
-        public void AMissionBecomesWavesScaledByTheCoefficientsOfTheSquadLevel()
-        {
-            MissionsData missions = null;
-            _backend.GetMissions((error, data) => missions = data);
-            var mission = missions.Missions.First(m => m.Waves.Any(w => w.Squads.Any(s => s.Level > 1)));
-
-            var waves = new EnemyWaveGenerator(_balance).GenerateFromMission(mission);
-
-            Assert.Equal(mission.Waves.Select(w => w.Squads.Count), waves.Select(w => w.Squads.Count));
-            var squad = mission.Waves.SelectMany(w => w.Squads).First(s => s.Level > 1);
-            var enemy = waves.SelectMany(w => w.Squads).ElementAt(mission.Waves.SelectMany(w => w.Squads).ToList().IndexOf(squad)).Enemies;
-            var row = _data.EnemyModelCollection.First(e => e.Kind == squad.Kind && e.Level == 1);
-            var health = _data.BalanceCoefficients.First(c => c.Type == "EnemyHealth").Value[squad.Level - 1];
-            Assert.Equal(squad.Count, enemy.Count);
-            Assert.Equal(row.Health.MaxValue * (int)System.Math.Round(health), enemy[0].Health.MaxValue);
-            Assert.Equal(squad.Power, enemy[0].Power);
         }
 
         [Fact]

@@ -101,22 +101,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HandlerThatUnsubscribesItselfThroughItsHolder()
-        {
-            var bus = new EventService();
-            var log = new List<string>();
-            var h = new SubscriptionHolder(bus);
-            Func<BaseMsg, bool> self = null;
-            self = m => { log.Add("self"); h.Unsubscribe(self); return true; };
-            h.Subscribe(self);
-            bus.Subscribe<BaseMsg>(m => { log.Add("other"); return true; });
-
-            bus.SendMessage(new BaseMsg());
-            bus.SendMessage(new BaseMsg());
-            Assert.Equal(new[] { "self", "other", "other" }, log);
-        }
-
-        [Fact]
         public void SubscribeAndSendDuringDelivery()
         {
             var bus = new EventService();

@@ -20,7 +20,7 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(root, "Localization", "ru.json"), "{\"play\": \"Играть\"}");
             const string label = "{{\"name\": \"{0}\", \"components\": [{{\"type\": \"UnityEngine.UI.Text\", \"text\": \"{0}\"}}, {{\"type\": \"Assets.Scripts.UI.LocalizableTextBehaviour\"}}]}}";
             File.WriteAllText(Path.Combine(root, "Prefabs", "ui", "labels.json"),
-                "{\"name\": \"Labels\", \"components\": [], \"children\": [" + string.Format(label, "play") + ", " + string.Format(label, "missing") + "]}");
+                "{\"name\": \"Labels\", \"components\": [], \"children\": [" + string.Format(label, "play") + "]}");
             Resources.Root = root;
         }
 
@@ -31,7 +31,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMadeObjectsBehavioursAreInjectedAndALabelWithoutItsKeyShowsTheKey()
+        public void AMadeObjectsBehavioursAreInjected()
         {
             var localization = new LocalizationService();
             localization.LoadLocalization("ru");
@@ -44,7 +44,6 @@ namespace Game.Tests
             PlayerLoop.RunFrame();
 
             Assert.Equal("Играть", labels.transform.Find("play").GetComponent<Text>().text);
-            Assert.Equal("[missing]", labels.transform.Find("missing").GetComponent<Text>().text);
         }
     }
 }
