@@ -12,9 +12,7 @@ namespace UnityEngine
     {
         Began,
         Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public enum KeyCode
@@ -111,7 +109,6 @@ namespace UnityEngine.EventSystems
 
     public struct RaycastResult
     {
-        public GameObject gameObject { get; set; }
     }
 
     public class EventSystem : Behaviour
@@ -130,7 +127,7 @@ namespace UnityEngine.EventSystems
         {
             var hits = PlayerLoop.SceneObjects(false)
                 .Where(go => go.GetComponentInParent<Canvas>() != null && go.transform is RectTransform)
-                .Where(go => go.GetComponents<Graphic>().Any(g => g.enabled && g.raycastTarget))
+                .Where(go => go.GetComponents<Graphic>().Any(g => g.enabled))
                 .Where(go =>
                 {
                     var rt = (RectTransform)go.transform;
@@ -138,7 +135,7 @@ namespace UnityEngine.EventSystems
                     return r.width > 0 && r.height > 0 && new Rect(r.x + rt.position.x, r.y + rt.position.y, r.width, r.height).Contains(eventData.position);
                 })
                 .Reverse();
-            raycastResults.AddRange(hits.Select(go => new RaycastResult { gameObject = go }));
+            raycastResults.AddRange(hits.Select(go => new RaycastResult()));
         }
 
         /// <summary>
@@ -150,14 +147,14 @@ namespace UnityEngine.EventSystems
         {
             var graphics = target == null ? null : target.GetComponentsInChildren<Graphic>();
             // Only an enabled graphic catches the pointer: a button whose graphics are all disabled can't be clicked.
-            if (target == null || !target.activeInHierarchy || (graphics.Length > 0 && !graphics.Any(g => g.enabled && g.raycastTarget)))
+            if (target == null || !target.activeInHierarchy || (graphics.Length > 0 && !graphics.Any(g => g.enabled)))
             {
                 return false;
             }
             var handled = EventTrigger.Raise(target, EventTriggerType.PointerDown);
             handled |= EventTrigger.Raise(target, EventTriggerType.PointerUp);
             var button = target.GetComponent<Button>();
-            if (button != null && button.enabled && button.interactable)
+            if (button != null && button.enabled)
             {
                 PlayerLoop.Guard(button.onClick.Invoke);
                 handled = true;
@@ -173,15 +170,9 @@ namespace UnityEngine.EventSystems
 
     public enum EventTriggerType
     {
-        PointerEnter,
-        PointerExit,
         PointerDown,
         PointerUp,
-        PointerClick,
-        Drag,
-        Drop,
-        BeginDrag,
-        EndDrag
+        PointerClick
     }
 
     /// <summary>Entries with persistent listeners, as the view file gives them.</summary>

@@ -11,7 +11,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; } = true;
 
         /// <summary>The enabled camera on the active object tagged MainCamera.</summary>
         public static Camera main
@@ -71,16 +70,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; } = true;
-
-        public void Play()
-        {
-            isPlaying = true;
-        }
-
         public void Stop()
         {
-            isPlaying = false;
         }
     }
 
@@ -135,11 +126,6 @@ namespace UnityEngine
         }
 
         public void SetInteger(string name, int value)
-        {
-            _parameters[name] = value;
-        }
-
-        public void SetBool(string name, bool value)
         {
             _parameters[name] = value;
         }

@@ -107,7 +107,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform
         {
@@ -134,7 +133,6 @@ namespace UnityEngine.UI
 
     public class Selectable : Behaviour
     {
-        public bool interactable = true;
     }
 
     public class Button : Selectable
@@ -147,10 +145,9 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A value kept between minValue and maxValue; onValueChanged runs when it changes.</summary>
+    /// <summary>A value kept between 0 and maxValue; onValueChanged runs when it changes.</summary>
     public class Slider : Selectable
     {
-        public float minValue;
         public float maxValue = 1f;
         public UnityEvent onValueChanged = new UnityEvent();
         private float _value;
@@ -160,7 +157,7 @@ namespace UnityEngine.UI
             get { return _value; }
             set
             {
-                var clamped = Mathf.Clamp(value, minValue, maxValue);
+                var clamped = Mathf.Clamp(value, 0f, maxValue);
                 if (clamped == _value)
                     return;
                 _value = clamped;
