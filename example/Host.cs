@@ -100,10 +100,14 @@ namespace Example
             var space = argument.LastIndexOf(' ');
             int n;
             if (space < 0 || !int.TryParse(argument.Substring(space + 1), out n))
+            {
                 return GameObject.Find(argument);
+            }
             var first = GameObject.Find(argument.Substring(0, space));
             if (first == null || first.transform.parent == null)
+            {
                 return n == 1 ? first : null;
+            }
             return first.transform.parent.Cast<Transform>()
                 .Where(t => t.name == first.name && t.gameObject.activeInHierarchy)
                 .Select(t => t.gameObject).ElementAtOrDefault(n - 1);
@@ -113,7 +117,9 @@ namespace Example
         public bool Tap(GameObject target)
         {
             if (target == null)
+            {
                 return false;
+            }
             var position = (Vector2)Camera.main.WorldToScreenPoint(target.transform.position);
             Input.QueueTouch(new Touch { position = position, phase = TouchPhase.Began });
             PlayerLoop.RunFrame();
@@ -194,7 +200,9 @@ namespace Example
             foreach (Transform window in canvases.Prepend(GameObject.Find("Canvas")).SelectMany(c => c.transform.Cast<Transform>()))
             {
                 if (!window.gameObject.activeSelf)
+                {
                     continue;
+                }
                 var texts = window.GetComponentsInChildren<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=" + t.text);
                 Console.WriteLine("[" + window.name + "] " + string.Join("; ", texts));
             }

@@ -17,7 +17,9 @@ namespace Example
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
                     if (line.Trim().Length > 0 && !host.Run(line))
+                    {
                         Console.WriteLine("? " + line);
+                    }
                 }
             }
         }

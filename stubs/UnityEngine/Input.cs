@@ -192,10 +192,14 @@ namespace UnityEngine.EventSystems
         {
             var trigger = target.GetComponent<EventTrigger>();
             if (trigger == null || !trigger.enabled || !target.activeInHierarchy)
+            {
                 return false;
+            }
             var entries = trigger.triggers.Where(e => e.eventID == type).ToList();
             foreach (var entry in entries)
+            {
                 PlayerLoop.Guard(entry.callback.Invoke);
+            }
             return entries.Count > 0;
         }
     }

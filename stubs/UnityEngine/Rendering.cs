@@ -111,7 +111,9 @@ namespace UnityEngine
         public void Play(string stateName)
         {
             if (_state != stateName)
+            {
                 Play(stateName, -1, 0f);
+            }
         }
 
         public void Play(string stateName, int layer, float normalizedTime)

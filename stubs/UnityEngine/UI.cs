@@ -63,12 +63,16 @@ namespace UnityEngine.Events
         internal void Invoke()
         {
             if (target == null)
+            {
                 return;
+            }
             foreach (var behaviour in target.GetComponents<MonoBehaviour>())
             {
                 var m = behaviour.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (argument == null ? 0 : 1));
                 if (m == null)
+                {
                     continue;
+                }
                 m.Invoke(behaviour, argument == null ? null : new[] { Convert.ChangeType(argument, m.GetParameters()[0].ParameterType) });
                 return;
             }
@@ -95,9 +99,13 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (var call in _persistent.ToList())
+            {
                 call.Invoke();
+            }
             foreach (var listener in _listeners.ToList())
+            {
                 listener();
+            }
         }
     }
 }
@@ -122,7 +130,9 @@ namespace UnityEngine.UI
         public void SetNativeSize()
         {
             if (sprite != null && rectTransform != null)
+            {
                 rectTransform.sizeDelta = sprite.rect.size;
+            }
         }
     }
 
@@ -159,7 +169,9 @@ namespace UnityEngine.UI
             {
                 var clamped = Mathf.Clamp(value, 0f, maxValue);
                 if (clamped == _value)
+                {
                     return;
+                }
                 _value = clamped;
                 onValueChanged.Invoke();
             }
@@ -192,14 +204,18 @@ namespace UnityEngine.UI
         {
             var grid = layoutRoot.GetComponent<GridLayoutGroup>();
             if (grid == null)
+            {
                 return;
+            }
             var cells = layoutRoot.Cast<Transform>().Where(t => t.gameObject.activeSelf && !PlayerLoop.DestroyPending(t.gameObject)).ToList();
             var columns = Math.Min(grid.constraintCount, cells.Count);
             var rows = (cells.Count + grid.constraintCount - 1) / grid.constraintCount;
             var step = grid.cellSize + grid.spacing;
             var first = new Vector2(-(columns - 1) * step.x / 2, (rows - 1) * step.y / 2);
             for (var i = 0; i < cells.Count; i++)
+            {
                 cells[i].localPosition = new Vector3(first.x + i % grid.constraintCount * step.x, first.y - i / grid.constraintCount * step.y, 0);
+            }
         }
     }
 }
