@@ -145,9 +145,13 @@ namespace UnityEngine.EventSystems
         /// </summary>
         public static bool Click(GameObject target)
         {
-            var graphics = target == null ? null : target.GetComponentsInChildren<Graphic>();
+            if (target == null || !target.activeInHierarchy)
+            {
+                return false;
+            }
             // Only an enabled graphic catches the pointer: a button whose graphics are all disabled can't be clicked.
-            if (target == null || !target.activeInHierarchy || (graphics.Length > 0 && !graphics.Any(g => g.enabled)))
+            var graphics = target.GetComponentsInChildren<Graphic>();
+            if (graphics.Length > 0 && !graphics.Any(g => g.enabled))
             {
                 return false;
             }
