@@ -234,6 +234,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATowerUpgradeThatOpensAFloorThePlayerHasNoWeaponForAddsItEmptyAndFinishesTheUpgrade()
+        {
+            // a tower of three floors, with no ballista owned: level 2 has four
+            player.TowerZones.RemoveAll(z => z.ZoneType == EZoneType.Ballista);
+            player.Weapons.RemoveAll(w => w.Kind == "ballista-1");
+            click("Canvas/MainUi/TowerMenuButton");
+            click("Canvas/Menu(Clone)/UpgradeButton");
+            click("Canvas/Building(Clone)/UpgradeButton");
+            Assert.Equal(2, player.Properties.Level);
+            Assert.Null(zone(EZoneType.Ballista).AssignedWeapon);
+            Assert.Equal("116", GameObject.Find("Canvas/MainUi/ResourcesBar/Gold").GetComponent<Text>().text);
+            Assert.Equal("Улучшение башни до уровня 3", GameObject.Find("Canvas/Building(Clone)/TopText").GetComponent<Text>().text);
+        }
+
+        [Fact]
         public void TheMarketShowsWhatTheBackendGivesForABundleAndOnTheRealClientTheStoreDeclinesARealMoneyOne()
         {
             var log = new List<string>();

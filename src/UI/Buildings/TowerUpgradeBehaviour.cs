@@ -148,9 +148,12 @@ namespace Assets.Scripts.UI.Buildings
 						     towerZone.AssignedDefenders.Add(Guid.Empty.ToString());
 					     }
 					     // The zone's weapon is the first owned weapon whose balance model belongs
-					     // to this zone.
+					     // to this zone; with none owned the zone is left without a weapon.
 					     var zoneWeapon = this._gameModelService.PlayerModel.Weapons.FirstOrDefault(weapon => this._gameModelService.GetWeapon(weapon.Kind).ZoneType == roomType);
-					     towerZone.AssignedWeapon = zoneWeapon.Kind;
+					     if (zoneWeapon != null)
+					     {
+						     towerZone.AssignedWeapon = zoneWeapon.Kind;
+					     }
 					     this._gameModelService.PlayerModel.TowerZones.Add(towerZone);
 				     }
 			     }

@@ -198,8 +198,8 @@ namespace Assets.Scripts.UI.TowerMenu
                     DragSlotBehaviour dragSlotBehaviour = item.GetComponent<DragSlotBehaviour>();
                     dragSlotBehaviour.Enabled = true;
                     // Takes the Kind of the first owned weapon mapped to this floor. If no owned
-                    // weapon matches, FirstOrDefault yields null and reading Kind throws.
-                    string id = _gameModelService.PlayerModel.Weapons.Select((w) => _gameModelService.GetWeapon(w.Kind)).Where((w) => w.ZoneType == zoneType).FirstOrDefault().Kind;
+                    // weapon matches, the id is null.
+                    string id = _gameModelService.PlayerModel.Weapons.Select((w) => _gameModelService.GetWeapon(w.Kind)).Where((w) => w.ZoneType == zoneType).FirstOrDefault()?.Kind;
                     dragSlotBehaviour.Tag = EventIdHelper.WrapId(WEAPON_KEY, id);
                     // Only floors that exist get an entry, so initWeapons relies on every visible
                     // assigned weapon being on such a floor.
