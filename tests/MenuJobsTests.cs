@@ -295,5 +295,23 @@ namespace Game.Tests
             Assert.Equal(30, player.Properties.Gold);
             Assert.True(monk.activeSelf);
         }
+
+        [Fact]
+        public void TheServersErrorOnACampPurchaseEndsTheWaitSoTheTabsAndBackWorkAgain()
+        {
+            click("Canvas/MainUi/CampButton");
+            use(new PlayfabClient(null, null, null), read<ShopManager>(GameObject.Find("Canvas/Shop(Clone)").GetComponent<ShopBehaviour>(), "_shopManager"));
+            var monk = GameObject.Find("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            click("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            click("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            Assert.True(monk.transform.Find("Loading").gameObject.activeSelf);
+            _host.Run("frames 70");
+            Assert.DoesNotContain(player.Defenders, d => d.Kind == "monk");
+            Assert.False(monk.transform.Find("Loading").gameObject.activeSelf);
+            click("Canvas/Shop(Clone)/Tabs/WeaponsFlag");
+            Assert.True(GameObject.Find("Canvas/Shop(Clone)/Scroll/WeaponsCatalog").activeSelf);
+            click("Canvas/Shop(Clone)/BackButton");
+            Assert.Null(GameObject.Find("Canvas/Shop(Clone)"));
+        }
     }
 }

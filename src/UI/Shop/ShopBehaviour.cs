@@ -365,9 +365,13 @@ namespace Assets.Scripts.UI.Shop
             else
             {
                 // On failure the pending state stays until the timer expires and then
-                // updateWaiting releases it; without a limit timer the wait ends only that way.
+                // updateWaiting releases it; once the timer has expired the wait ends here.
                 cancelPurchaseProofCard();
                 _buyingItem = null;
+                if (_waitingTimer == null)
+                {
+                    stopWaiting();
+                }
             }
         }
         private void startWaiting()
@@ -420,11 +424,16 @@ namespace Assets.Scripts.UI.Shop
         {
             if (_waitingTimer != null && _waitingTimer.Update())
             {
-                // A success that came in early is applied when the timer expires; otherwise
-                // dropping the timer lets purchaseResult apply a later reply at once.
+                // A success that came in early is applied when the timer expires, and a failure
+                // ends the wait; otherwise dropping the timer lets purchaseResult apply a later
+                // reply at once.
                 if (_wasBuyedItem && _buyingItem != null)
                 {
                     purchase();
+                    stopWaiting();
+                }
+                else if (_buyingItem == null)
+                {
                     stopWaiting();
                 }
                 else
