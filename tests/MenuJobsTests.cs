@@ -143,6 +143,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASlotAssignedASpellThePlayerOwnsNoneOfStaysEmptyAndIgnoresPressesAndTheBattleStartsWhole()
+        {
+            player.Spells.RemoveAll(s => s.Kind == "poisoned-fog");
+            click("Canvas/MainUi/MapButton");
+            click("Canvas/MissionsMap/Map/Objects/MissionTemplate(Clone)");
+            click("Canvas/MissionsMap/Map/Info/StartButton");
+            _host.Run("frames 60");
+            Assert.Equal("09:58", GameObject.Find("Canvas/BattlePanel/CountdownTimer").GetComponentInChildren<Text>().text);
+            var panel = GameObject.Find("Canvas/SpellsPanel").GetComponent<SpellsPanelBehaviour>();
+            Assert.Null(panel.Spells[2].Model);
+            click("Canvas/SpellsPanel/Spell2");
+            Assert.False(panel.Casting);
+            click("Canvas/SpellsPanel/Spell1");
+            Assert.True(panel.Casting);
+        }
+
+        [Fact]
         public void TheServersErrorChangesNothingAndTheHealAndChargeTheBackendGrantsReachTheInfoWindows()
         {
             var errors = new List<string>();

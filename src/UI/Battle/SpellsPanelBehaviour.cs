@@ -119,10 +119,11 @@ namespace Assets.Scripts.UI.Battle {
 
                 foreach (var key in assigned.Keys) {
                     SpellModel model = _gameModelService.GetSpell(assigned[key]);
-                    // Persistent model is the player's owned entry of the same kind; it may be
-                    // null if none matches.
+                    // Persistent model is the player's owned entry of the same kind; with none
+                    // owned the slot gets no spell, so it ignores presses as an empty slot does.
                     var persistentModel = _gameModelService.PlayerModel.Spells.Find(a => a.Kind == assigned[key]);
-                    Spells[key].SetSpell(model, persistentModel);
+                    if (persistentModel != null)
+                        Spells[key].SetSpell(model, persistentModel);
                 }
             }
             else {
