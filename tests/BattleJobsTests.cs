@@ -213,6 +213,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheFloorHintLitWhileAFloorIsSelectedGoesOutWhenThatFloorIsSentLeavingNoFrameOnTheOthers()
+        {
+            startMission(0);
+            walk(20);
+            send("Rifle", 2);
+            tap("Tower/BowFloor_1(Clone)/BowFloorSelector");
+            Func<string, SpriteRenderer> frame = f => scene<SpriteRenderer>("Tower/" + f + "Floor_1(Clone)/" + f + "FloorSelector");
+            // the rifles clear their sector; the floor hint then blinks every floor not attacking
+            until(() => texts("DumbText") == "Выбери этаж башни", 1500);
+            Assert.True(frame("Ballista").enabled);
+            tap("BattleZone/Sector1");
+            Assert.Equal(EDefenceZoneState.Attack, scene<DefenceZoneBehaviour>("Tower/BowFloor_1(Clone)").State);
+            Assert.All(new[] { "Bow", "Rifle", "Ballista", "Mortar" }, f => Assert.False(frame(f).enabled));
+        }
+
+        [Fact]
         public void WinningEveryWaveShowsTheVictoryWithRewardsWavesAndKillsAndGoesBackToTheTown()
         {
             startMission(0);

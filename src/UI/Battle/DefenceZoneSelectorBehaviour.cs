@@ -243,8 +243,10 @@ namespace Assets.Scripts.UI.Battle {
             }
             else {
                 _animator.enabled = false;
-                // Stopping the animator can leave the frame at whatever alpha "Blick" reached, so
-                // alpha is forced back to fully opaque.
+                // The hint lit the frame of floors not selected too, so it shows again only while
+                // selected. Stopping the animator can leave the frame at whatever alpha "Blick"
+                // reached, so alpha is forced back to fully opaque.
+                _spriteRenderer.enabled = _active;
                 var color = _spriteRenderer.color;
                 color.a = 1f;
                 _spriteRenderer.color = color;
