@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -304,6 +305,24 @@ namespace Game.Tests
             Assert.Equal("Это лагерь. Выбери героя, которого хочешь нанять.", popup());
             run("click " + TUTORIAL + "BacklightRectButton");
             Assert.Equal("Нажми «Нанять» ещё раз, чтобы подтвердить. Потом вернись в город.", popup());
+        }
+
+        [Fact]
+        public void ThePopupSitsAtItsStagesAnchorOnADeviceWhoseNumbersUseADecimalComma()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                restart(true);
+                popup();
+                // the first stage's anchor, "0.5 0.25", measured from the top
+                Assert.Equal(new Vector2(0.5f, 0.75f), GameObject.Find(TUTORIAL + "Popup").GetComponent<RectTransform>().anchorMin);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

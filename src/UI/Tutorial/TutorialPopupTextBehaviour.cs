@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using Assets.Scripts.Services;
 using UnityEngine;
 using UnityEngine.UI;
@@ -57,8 +58,8 @@ namespace Assets.Scripts.UI.Tutorial {
       var parts = text.Split(' ');
       if (parts.Length >= 2) {
         float x, y;
-        float.TryParse(parts[0], out x);
-        float.TryParse(parts[1], out y);
+        float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x);
+        float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
         // The anchor string measures y from the top and Unity measures from the bottom, so "0.2
         // 0.3" becomes (0.2, 0.7).
         return new Vector2(x, 1f - y);
