@@ -97,6 +97,7 @@ namespace Assets.Scripts.UI.Shop
             // lock is decided last so it overrides the price and quality frames set earlier.
             hideAllPanels();
             DesctiptionPanel.SetActive(true);
+            PriceDescContainer.gameObject.SetActive(true);
             Discount.SetActive(false);
             InfoButton.SetActive(false);
 
@@ -216,15 +217,22 @@ namespace Assets.Scripts.UI.Shop
                 .Object(EFactoryType.UI).Parent(ContentPanel).Model(_item).PositionStyle(EPositionSettings.OverridePosition).AtPosition(Vector3.zero)
                 .Prefab("Shop\\" + prefabPath);
 
+            // An earlier model's content is destroyed, so only the new one stays in the panel.
+            foreach (Transform child in ContentPanel.transform)
+                Destroy(child.gameObject);
             var contentGO = _uiService.Factory.Create(bld.Build());
             _content = contentGO.GetComponent<IShopCardContent>();
 
-            // Only Good swaps the frame; other qualities keep whatever the prefab or an earlier
-            // model left active.
+            // Good shows the good frame, every other quality the common one.
             if (_content.GetQuality() == EQuality.Good)
             {
                 GoodQualityStroke.SetActive(true);
                 CommonQualityStroke.SetActive(false);
+            }
+            else
+            {
+                GoodQualityStroke.SetActive(false);
+                CommonQualityStroke.SetActive(true);
             }
         }
 
