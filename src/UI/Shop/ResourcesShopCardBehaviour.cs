@@ -75,8 +75,9 @@ namespace Assets.Scripts.UI.Shop
             // The discount marker starts hidden for each model and is shown only by ShowDiscount.
             Discount.SetActive(false);
             showContent();
-            // The model price is shown first; a localized price set later with SetLocalizedPrice
-            // replaces it.
+            // The model price is shown first (an earlier model's localized price is dropped); a
+            // localized price set later with SetLocalizedPrice replaces it.
+            _localizedPrice = null;
             refreshPrice();
         }
         #endregion

@@ -151,7 +151,7 @@ namespace Assets.Scripts.UI.Tutorial {
     }
 
     private void updateScalePopup() {
-      _timer += Time.fixedDeltaTime;
+      _timer += Time.unscaledDeltaTime;
       if (_timer < SCALE_TIME) {
         var scale = ScaleCurve.Evaluate(_timer / SCALE_TIME);
         ScalingCore.localScale = scale * Vector3.one;
@@ -168,8 +168,8 @@ namespace Assets.Scripts.UI.Tutorial {
         _timer = 0.0f;
         // The typed prefix is visible and the rest stays transparent, so line wrapping never
         // shifts while characters appear.
-        PopupText.text = _text.Substring(0, _caret + 1) + "<color=#00000000>" +
-                               _text.Substring(_caret + 1) + "</color>";
+        PopupText.text = _text.Substring(0, Mathf.Min(_caret + 1, _text.Length)) + "<color=#00000000>" +
+                               _text.Substring(Mathf.Min(_caret + 1, _text.Length)) + "</color>";
         ++_caret;
         if (_caret >= _text.Length) {
           _state = ETutorialPopupTextState.None;
