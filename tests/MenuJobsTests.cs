@@ -143,6 +143,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASlotAssignedASpellThePlayerOwnsNoneOfStaysEmptyAndIgnoresPressesAndTheBattleStartsWhole()
+        {
+            player.Spells.RemoveAll(s => s.Kind == "poisoned-fog");
+            click("Canvas/MainUi/MapButton");
+            click("Canvas/MissionsMap/Map/Objects/MissionTemplate(Clone)");
+            click("Canvas/MissionsMap/Map/Info/StartButton");
+            _host.Run("frames 60");
+            Assert.Equal("09:58", GameObject.Find("Canvas/BattlePanel/CountdownTimer").GetComponentInChildren<Text>().text);
+            var panel = GameObject.Find("Canvas/SpellsPanel").GetComponent<SpellsPanelBehaviour>();
+            Assert.Null(panel.Spells[2].Model);
+            click("Canvas/SpellsPanel/Spell2");
+            Assert.False(panel.Casting);
+            click("Canvas/SpellsPanel/Spell1");
+            Assert.True(panel.Casting);
+        }
+
+        [Fact]
         public void TheServersErrorChangesNothingAndTheHealAndChargeTheBackendGrantsReachTheInfoWindows()
         {
             var errors = new List<string>();
@@ -234,6 +251,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATowerUpgradeThatOpensAFloorThePlayerHasNoWeaponForAddsItEmptyAndFinishesTheUpgrade()
+        {
+            // a tower of three floors, with no ballista owned: level 2 has four
+            player.TowerZones.RemoveAll(z => z.ZoneType == EZoneType.Ballista);
+            player.Weapons.RemoveAll(w => w.Kind == "ballista-1");
+            click("Canvas/MainUi/TowerMenuButton");
+            click("Canvas/Menu(Clone)/UpgradeButton");
+            click("Canvas/Building(Clone)/UpgradeButton");
+            Assert.Equal(2, player.Properties.Level);
+            Assert.Null(zone(EZoneType.Ballista).AssignedWeapon);
+            Assert.Equal("116", GameObject.Find("Canvas/MainUi/ResourcesBar/Gold").GetComponent<Text>().text);
+            Assert.Equal("Улучшение башни до уровня 3", GameObject.Find("Canvas/Building(Clone)/TopText").GetComponent<Text>().text);
+        }
+
+        [Fact]
         public void TheMarketShowsWhatTheBackendGivesForABundleAndOnTheRealClientTheStoreDeclinesARealMoneyOne()
         {
             var log = new List<string>();
@@ -279,6 +311,24 @@ namespace Game.Tests
             Assert.DoesNotContain(player.Defenders, d => d.Kind == "monk");
             Assert.Equal(30, player.Properties.Gold);
             Assert.True(monk.activeSelf);
+        }
+
+        [Fact]
+        public void TheServersErrorOnACampPurchaseEndsTheWaitSoTheTabsAndBackWorkAgain()
+        {
+            click("Canvas/MainUi/CampButton");
+            use(new PlayfabClient(null, null, null), read<ShopManager>(GameObject.Find("Canvas/Shop(Clone)").GetComponent<ShopBehaviour>(), "_shopManager"));
+            var monk = GameObject.Find("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            click("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            click("Canvas/Shop(Clone)/Scroll/DefendersCatalog/CampDefenderSlot");
+            Assert.True(monk.transform.Find("Loading").gameObject.activeSelf);
+            _host.Run("frames 70");
+            Assert.DoesNotContain(player.Defenders, d => d.Kind == "monk");
+            Assert.False(monk.transform.Find("Loading").gameObject.activeSelf);
+            click("Canvas/Shop(Clone)/Tabs/WeaponsFlag");
+            Assert.True(GameObject.Find("Canvas/Shop(Clone)/Scroll/WeaponsCatalog").activeSelf);
+            click("Canvas/Shop(Clone)/BackButton");
+            Assert.Null(GameObject.Find("Canvas/Shop(Clone)"));
         }
     }
 }
