@@ -226,12 +226,11 @@ namespace Assets.Scripts.UI
 			var description = FactoryDescriptionBuilder.Object(EFactoryType.UI).Prefab("TowerMenu\\Defenders\\" + kind).Build();
 			var gameObject = _uiService.Factory.Create(description);
 			var source = gameObject.GetComponent<Image>().sprite;
-            // The rect is divided by pixelsPerUnit before being used as pixel coordinates, so the
-            // copied region matches the sprite rect only when pixelsPerUnit is 1.
-            var x = Mathf.RoundToInt(source.rect.position.x / source.pixelsPerUnit);
-			var y = Mathf.RoundToInt(source.rect.position.y / source.pixelsPerUnit);
-			var width = Mathf.RoundToInt(source.rect.size.x / source.pixelsPerUnit);
-            var height = Mathf.RoundToInt(source.rect.size.y / source.pixelsPerUnit);
+            // The sprite rect is in texture pixels already, so it is used as the pixel region.
+            var x = Mathf.RoundToInt(source.rect.position.x);
+			var y = Mathf.RoundToInt(source.rect.position.y);
+			var width = Mathf.RoundToInt(source.rect.size.x);
+            var height = Mathf.RoundToInt(source.rect.size.y);
 			// GetPixels needs the source texture to be readable, or it throws.
 			var pixels = source.texture.GetPixels(x, y, width, height);
 

@@ -26,8 +26,8 @@ namespace Assets.Scripts.Utility
 
             var srcSprite = image.sprite;
 
-            var size = srcSprite.rect.size / srcSprite.pixelsPerUnit;
-            var pos = srcSprite.rect.position / srcSprite.pixelsPerUnit;
+            var size = srcSprite.rect.size;
+            var pos = srcSprite.rect.position;
 
             var posX = (int)pos.x;
             var posY = (int)pos.y;

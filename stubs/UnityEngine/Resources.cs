@@ -202,17 +202,16 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        // The game's art is drawn at one pixel per unit; a blank sprite is big enough for AvatarMaker's crop.
+        // A blank sprite is big enough for AvatarMaker's crop.
         internal const int BlankWidth = 32;
         internal const int BlankHeight = 48;
 
         public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public Texture2D texture { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pixelsPerUnit = 1, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
     }
 

@@ -201,13 +201,12 @@ namespace Assets.Scripts.UI.TowerMenu
             if (defender != null)
             {
                 var sprite = defender.GetComponent<Image>().sprite;
-                // Sprite rect values are divided by pixelsPerUnit and rounded to whole pixels;
-                // with pixelsPerUnit 1, a 64x64 rect at (128, 0) reads exactly those pixels. Other
-                // ratios shrink the region read.
-                var x = Mathf.RoundToInt(sprite.rect.position.x / sprite.pixelsPerUnit);
-                var y = Mathf.RoundToInt(sprite.rect.position.y / sprite.pixelsPerUnit);
-                var w = Mathf.RoundToInt(sprite.rect.size.x / sprite.pixelsPerUnit);
-                var h = Mathf.RoundToInt(sprite.rect.size.y / sprite.pixelsPerUnit);
+                // Sprite rect values are texture pixels, rounded to whole pixels; a 64x64 rect at
+                // (128, 0) reads exactly those pixels.
+                var x = Mathf.RoundToInt(sprite.rect.position.x);
+                var y = Mathf.RoundToInt(sprite.rect.position.y);
+                var w = Mathf.RoundToInt(sprite.rect.size.x);
+                var h = Mathf.RoundToInt(sprite.rect.size.y);
 
                 // GetPixels needs a readable texture, and the region must lie inside it.
                 var pixels = sprite.texture.GetPixels(x, y, w, h);
