@@ -185,6 +185,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASaveTheServerFailsIsRetriedBehindTheSplashAndOnceItSucceedsTheBackKeyClosesWindowsAgain()
+        {
+            // the real client's retrying proxy, in front of a server that loses the first save
+            var splash = GameObject.Find("MainInstaller").GetComponent<Assets.Scripts.MainInstaller>().LoadingSplash;
+            var retrying = new PlayfabClientRetryingProxy(null, splash, null, null, null);
+            var server = DispatchProxy.Create<IBackendClient, Answers>();
+            typeof(PlayfabClientRetryingProxy).GetField("_playfabClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(retrying, server);
+            var replies = ((Answers)(object)server).Replies;
+            click("Canvas/MainUi/TowerMenuButton");
+            use(retrying, GameObject.Find("Canvas/Menu(Clone)").GetComponent<MenuBehaviour>());
+            replies["SaveAssignments"] = new object[] { "connection lost" };
+            click("Canvas/Menu(Clone)/BackButton");
+            Assert.True(splash.gameObject.activeSelf);
+
+            replies["SaveAssignments"] = new object[] { null };
+            _host.Run("frames 510");
+            Assert.False(splash.gameObject.activeSelf);
+            click("Canvas/MainUi/SettingsButton");
+            Assert.True(_host.Run("key escape"));
+            Assert.Null(GameObject.Find("Canvas/Settings(Clone)"));
+        }
+
+        [Fact]
         public void UpgradeWindowsRefuseBelowTheTowerLevelAtTheMaximumAndWithoutTheGoldAndShowWhatTheBackendGrants()
         {
             // the rifle at level 2: level 3 needs tower level 2

@@ -40,10 +40,11 @@ namespace Assets.Scripts.UI
 
         public void StartLoading(bool silent = false)
         {
-            // Only the latest silent flag is kept, so mixing silent and visible loadings decides
-            // the unblock by whichever started last.
-            _silent = silent;
-            if (!_silent)
+            // Only the latest silent flag is kept; a silent loading that starts while the splash
+            // is up (a visible loading or a retry blocked the backstack) does not count as silent,
+            // so the finish still unblocks it.
+            _silent = silent && !gameObject.activeSelf;
+            if (!silent)
             {
                 gameObject.SetActive(true);
                 _uiService.BlockBackstack(true);
