@@ -185,6 +185,44 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PersistentsTheBackendSendsWithAHealedDefenderWoundedReachItsCardAndWithoutTheShownOneLeaveItsInfoAsItWas()
+        {
+            var errors = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += log;
+            try
+            {
+                click("Canvas/MainUi/RosterButton");
+                var hunter = GameObject.Find("Canvas/Roster(Clone)/TabControl/DefendersRosterTab(Clone)/Content").GetComponentsInChildren<DefenderRosterCardBehaviour>().Single(c => read<DefenderModel>(c, "_model")?.Kind == "hunter");
+                Assert.True(hunter.AssignedBg.enabled);
+                click("Canvas/Roster(Clone)/TabControl/DefendersRosterTab(Clone)/Content/DefenderRosterCardDamaged");
+                var backend = answering(read<DefendersManager>(GameObject.Find("Canvas/DefenderInfo(Clone)").GetComponent<DefenderInfoBehaviour>(), "_defendersManager"));
+
+                // the heal's answer has the hunter, at full health till now, wounded: its card shows the healing
+                var wounded = player.Defenders.Select(d => new DefenderPersistentModel { Kind = d.Kind, Id = d.Id, Health = d.Kind == "hunter" ? 50 : d.Health, UpgradeLevel = d.UpgradeLevel, Statistics = d.Statistics }).ToList();
+                backend.Replies["BuyDefenderHeal"] = new object[] { null, new BuyDefenderHealResult { DefendersPersistents = wounded, NewPlayerScrolls = 8 } };
+                click("Canvas/DefenderInfo(Clone)/HealButton");
+                click("Canvas/DefenderInfo(Clone)/BackButton");
+                _host.Run("frames 1");
+                Assert.Equal(50, hunter.HealthBar.value);
+                Assert.True(hunter.HealTime.enabled);
+                Assert.False(hunter.AssignedBg.enabled);
+
+                // an answer without the veteran whose info is open: the info stays as it was
+                click("Canvas/Roster(Clone)/TabControl/DefendersRosterTab(Clone)/Content/DefenderRosterCardDamaged");
+                backend.Replies["BuyDefenderHeal"] = new object[] { null, new BuyDefenderHealResult { DefendersPersistents = player.Defenders.Where(d => d.Kind != "veteran").ToList(), NewPlayerScrolls = 4 } };
+                click("Canvas/DefenderInfo(Clone)/HealButton");
+                _host.Run("frames 2");
+                Assert.Equal("60 / 150", GameObject.Find("Canvas/DefenderInfo(Clone)/Health/Hp").GetComponent<Text>().text);
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+        }
+
+        [Fact]
         public void ASaveTheServerFailsIsRetriedBehindTheSplashAndOnceItSucceedsTheBackKeyClosesWindowsAgain()
         {
             // the real client's retrying proxy, in front of a server that loses the first save

@@ -35,7 +35,8 @@ namespace Assets.Scripts.UI.TowerMenu
         private DefenderModel _model;
         private DefenderPersistentModel _persistent;
         /// <summary>
-        /// Set once the computed health reaches max; from then on Update stops recomputing healing.
+        /// Set once the computed health reaches max; from then on Update stops recomputing healing
+        /// until new persistent data arrives.
         /// </summary>
         private bool _healthful;
 
@@ -173,6 +174,8 @@ namespace Assets.Scripts.UI.TowerMenu
         {
             HealDark.enabled = false;
             HealTime.enabled = false;
+            ReadyBg.enabled = false;
+            AssignedBg.enabled = false;
 
             if (_model == null)
             {
@@ -225,9 +228,11 @@ namespace Assets.Scripts.UI.TowerMenu
                 if (_persistent != null)
                 {
                     _model.Health.Value = _persistent.Health;
-                    // Only the bar value is set here; maxValue and the caption wait for the next
-                    // Update.
                     HealthBar.value = _persistent.Health;
+                    // The new health may be below the maximum again, so healing is recomputed.
+                    _healthful = false;
+                    refresh();
+                    Update();
                 }
             }
 

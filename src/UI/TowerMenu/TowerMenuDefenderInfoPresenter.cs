@@ -112,11 +112,11 @@ namespace Assets.Scripts.UI.TowerMenu
         private bool _enough = true;
         /// <summary>
         /// Meant to be called repeatedly; once health reaches maximum it stops recalculating until
-        /// the presenter is rebuilt.
+        /// new persistent data arrives, and it does nothing while the defender has none.
         /// </summary>
         public void HandleUpdate()
         {
-            if (_healthful)
+            if (_healthful || _persistent == null)
             {
                 return;
             }
@@ -173,11 +173,14 @@ namespace Assets.Scripts.UI.TowerMenu
         bool handleDefendersPersistentsChanged(DefendersPersistentsChangedEvent e)
         {
             // The persistent record is looked up again by id; if the defender is gone it stays
-            // null and health is left as is.
+            // null and health is left as is. New health may be below the maximum again, so
+            // healing is recomputed.
             _persistent = _gameModelService.PlayerModel.Defenders.Where(d => d.Id == _model.Id).FirstOrDefault();
             if (_persistent != null)
             {
                 _model.Health.Value = _persistent.Health;
+                _healthful = false;
+                _view.EnableHealButtons(_persistent.Health < _model.Health.MaxValue);
             }
 
             return true;
