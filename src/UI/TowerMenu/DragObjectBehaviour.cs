@@ -65,7 +65,7 @@ namespace Assets.Scripts.UI.TowerMenu
 
         /// <summary>
         /// A press that never became a drag counts as a tap and raises UiButtonPressedEvent. The
-        /// bin is reset on every release, so a scene without a tagged DeleteBin would fail here.
+        /// bin, where the scene has one, is reset on every release.
         /// </summary>
         public void PointerUp()
         {
@@ -77,8 +77,11 @@ namespace Assets.Scripts.UI.TowerMenu
                 }
             }
             _pick = false;
-            _deleteBin.Background = false;
-            _deleteBin.Light = false;
+            if (_deleteBin != null)
+            {
+                _deleteBin.Background = false;
+                _deleteBin.Light = false;
+            }
             if (_drag)
             {
                 Selection.enabled = false;
@@ -252,8 +255,11 @@ namespace Assets.Scripts.UI.TowerMenu
             _animation = true;
             _pick = false;
             Selection.enabled = true;
-            _deleteBin.Background = true;
-            _deleteBin.Light = false;
+            if (_deleteBin != null)
+            {
+                _deleteBin.Background = true;
+                _deleteBin.Light = false;
+            }
             if (_target != null)
             {
                 var drag = _target.GetComponent<DragSlotBehaviour>();
@@ -275,8 +281,11 @@ namespace Assets.Scripts.UI.TowerMenu
             _desiredPosition = Input.mousePosition;
             var hits = Physics2D.RaycastAll(gameObject.transform.position, new Vector3(0, 0, -1));
             var area = hits.Where(h => h.collider.gameObject == _area).Any();
-            _aboveDeleteBin = hits.Where(h => h.collider.gameObject == _deleteBin.gameObject).Any();
-            _deleteBin.Light = _aboveDeleteBin;
+            _aboveDeleteBin = _deleteBin != null && hits.Where(h => h.collider.gameObject == _deleteBin.gameObject).Any();
+            if (_deleteBin != null)
+            {
+                _deleteBin.Light = _aboveDeleteBin;
+            }
             if (area)
             {
                 // The current target is excluded so that hovering over it does not re-pick it.

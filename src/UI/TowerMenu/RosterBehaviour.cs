@@ -155,9 +155,8 @@ namespace Assets.Scripts.UI.TowerMenu
 			{
 				_tabControl.TabIndex = arg.Index;
 
-				// Parameter is cast without a null check here, unlike in Start, so this handler
-				// assumes the screen was opened with RosterParams.
-				var parameter = (Parameter as RosterParams).QuickAssign ? "select" : "info";
+				// QuickAssign was set from the parameters in Start, false when there were none.
+				var parameter = QuickAssign ? "select" : "info";
 
 				switch (arg.Index)
 				{
