@@ -29,6 +29,11 @@ namespace Assets.Scripts.UI
             }
         }
 
+        public void OnDestroy()
+        {
+            Application.logMessageReceived -= HandleLog;
+        }
+
         public void Update()
         {
             if (DisplayLog)

@@ -90,9 +90,9 @@ namespace Assets.Scripts.UI.TowerMenu
         {
             _pause = !_pause;
             _timeService.Active = !_pause;
-            // The pulse restarts from 80% of full size and grows, whichever way the pause was
-            // toggled.
-            _backPauseRect.sizeDelta = _rememberPauseBackSize * PAUSE_ANIMATION;
+            // A pause restarts the pulse from 80% of full size; an unpause, where no pulse runs,
+            // gives the button back its full size.
+            _backPauseRect.sizeDelta = _pause ? _rememberPauseBackSize * PAUSE_ANIMATION : _rememberPauseBackSize;
             _direction = true;
             _animationProgress = 0f;
             PauseButton.sprite = _pause ? Unpause : Pause;

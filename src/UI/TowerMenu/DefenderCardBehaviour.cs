@@ -44,7 +44,7 @@ namespace Assets.Scripts.UI.TowerMenu
 
         #region Methods
         /// <summary>
-        /// Subscription is made in Start, so OnDestroy before Start would dispose a null holder.
+        /// Subscription is made in Start, so OnDestroy before Start has no holder to dispose.
         /// </summary>
         public void Start()
         {
@@ -69,7 +69,10 @@ namespace Assets.Scripts.UI.TowerMenu
 
         public void OnDestroy()
         {
-            _subscriptions.Dispose();
+            if (_subscriptions != null)
+            {
+                _subscriptions.Dispose();
+            }
         }
 
         public void Remove()
