@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Example;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +19,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Application.persistentDataPath = null;
+            Resources.Root = null;
         }
 
         [Fact]
@@ -38,7 +41,15 @@ namespace Game.Tests
         public void TheRealClientStopsAtTheServersBoundaryShowsTheErrorAndTheAccountIdAndRetries()
         {
             var logins = 0;
-            Application.LogCallback count = (text, stack, type) => logins += text.StartsWith("SERVER login") ? 1 : 0;
+            var warnings = new List<string>();
+            Application.LogCallback count = (text, stack, type) =>
+            {
+                logins += text.StartsWith("SERVER login") ? 1 : 0;
+                if (type == LogType.Warning)
+                {
+                    warnings.Add(text);
+                }
+            };
             Application.logMessageReceived += count;
             try
             {
@@ -58,6 +69,15 @@ namespace Game.Tests
                 {
                     host.Run("frames 100");
                     Assert.Equal("Нет связи с сервером. Пробуем снова...", GameObject.Find("Canvas/LoadingSplash/Caption").GetComponent<Text>().text);
+                }
+                // title data that lacks an upgrade key (its balance file is missing): the loading screen is told so and retries
+                var resources = TownJobsTests.copyOfResources();
+                File.Delete(Path.Combine(resources, "Balance", "DefenderUpgrades.json"));
+                Resources.Root = resources;
+                using (var host = new Host(true, false, false))
+                {
+                    host.Run("frames 100");
+                    Assert.Equal("No connection!\nTitle data does not contain DefenderUpgrades\nRetrying in 10 seconds", warnings.Last());
                 }
             }
             finally

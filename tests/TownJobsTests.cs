@@ -58,6 +58,19 @@ namespace Game.Tests
             return GameObject.Find(path).GetComponent<Text>().text;
         }
 
+        /// <summary>A copy of the game's Resources under the test's data folder, for a test to change before it points Resources.Root at it.</summary>
+        internal static string copyOfResources()
+        {
+            var resources = Path.Combine(Application.persistentDataPath, "Resources");
+            foreach (var file in Directory.EnumerateFiles(Resources.Root, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return resources;
+        }
+
         /// <summary>One frame with these fingers on the screen.</summary>
         private void touch(params Touch[] fingers)
         {
@@ -351,13 +364,7 @@ namespace Game.Tests
         [Fact]
         public void AKeyMissingFromTheLocalizationShowsAsTheKeyInBrackets()
         {
-            var resources = Path.Combine(Application.persistentDataPath, "Resources");
-            foreach (var file in Directory.EnumerateFiles(Resources.Root, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            var resources = copyOfResources();
             var ru = JObject.Parse(File.ReadAllText(Path.Combine(resources, "Localization", "ru.json")));
             ru.Remove("settings-title");
             ru.Remove("missioninfo-missiontype-Fast");

@@ -135,6 +135,14 @@ namespace Assets.Scripts.Server
                     callback("Title data does not contain ProjectVersion", null);
                     return;
                 }
+                foreach (var key in new[] { "DefenderUpgrades", "WeaponUpgrades", "SpellUpgrades" })
+                {
+                    if (!_titleData.ContainsKey(key))
+                    {
+                        callback("Title data does not contain " + key, null);
+                        return;
+                    }
+                }
 
                 // Base rows and upgrade rows are merged into one flat list for each unit type.
                 // Base rows always come first.
@@ -215,6 +223,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during loading player readonly data: " + result.Error.Message, null);
+                        return;
+                    }
                     // FunctionResult comes back as a loose object tree. The PlayFab serializer
                     // plugin turns it back into JSON text so Newtonsoft can read it into the typed
                     // result.
@@ -255,6 +268,11 @@ namespace Assets.Scripts.Server
                result =>
                {
                    printServerLogs(result, callTime: start);
+                   if (result.Error != null)
+                   {
+                       callback("Error during reset player readonly data: " + result.Error.Message);
+                       return;
+                   }
                    callback(null);
                },
                error => callback("Error during reset player readonly data: " + error.GenerateErrorReport())
@@ -274,6 +292,11 @@ namespace Assets.Scripts.Server
               result =>
               {
                   printServerLogs(result, callTime: start);
+                  if (result.Error != null)
+                  {
+                      callback("Error during getting rewards: " + result.Error.Message, false);
+                      return;
+                  }
                   var str = JsonConvert.SerializeObject(result.FunctionResult);
                   // The script's result is read as a single bool, which is passed on as whether
                   // the upgrade happened.
@@ -300,6 +323,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during getting rewards: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var rewards = JsonConvert.DeserializeObject<List<Reward>>(str);
                     callback(null, rewards);
@@ -321,6 +349,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during getting missions: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var missions = JsonConvert.DeserializeObject<MissionsData>(str);
                     callback(null, missions);
@@ -342,6 +375,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during loading shop content: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var shop = JsonConvert.DeserializeObject<ShopContent>(str);
                     // Each shop entry is stamped with the catalog it came from. That catalog
@@ -378,6 +416,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during loading shop content: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var shop = JsonConvert.DeserializeObject<ResourcesShopContent>(str);
                     // For real-money bundles, the callback waits until the purchase manager has
@@ -407,6 +450,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during purchasing: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var res = JsonConvert.DeserializeObject<PurchaseResult>(str);
                     // A purchase the server refuses still arrives as a successful script call. The
@@ -432,10 +480,15 @@ namespace Assets.Scripts.Server
         {
             if (item.Cost.Type == EShopCurrencyType.RM)
             {
-                // The store purchase comes first. After its callback, the server opens the
+                // The store purchase comes first. After it succeeds, the server opens the
                 // purchased bundles. No bundle id is sent, so the server works out what to open.
                 _purchaseManager.Purchase(item.Id, error =>
                 {
+                    if (error != null)
+                    {
+                        callback(error, null);
+                        return;
+                    }
                     DateTime start = DateTime.Now;
                     PlayFabClientAPI.ExecuteCloudScript(
                         new ExecuteCloudScriptRequest()
@@ -447,6 +500,11 @@ namespace Assets.Scripts.Server
                         result =>
                         {
                             printServerLogs(result, callTime: start);
+                            if (result.Error != null)
+                            {
+                                callback("Error during purchasing: " + result.Error.Message, null);
+                                return;
+                            }
                             var str = JsonConvert.SerializeObject(result.FunctionResult);
                             var requestResult = JsonConvert.DeserializeObject<PurchaseResourceBundleResult>(str);
                             if (requestResult.Error != null)
@@ -482,6 +540,11 @@ namespace Assets.Scripts.Server
                     result =>
                     {
                         printServerLogs(result, callTime: start);
+                        if (result.Error != null)
+                        {
+                            callback("Error during purchasing: " + result.Error.Message, null);
+                            return;
+                        }
                         var str = JsonConvert.SerializeObject(result.FunctionResult);
                         var requestResult = JsonConvert.DeserializeObject<PurchaseResourceBundleResult>(str);
                         if (requestResult.Error != null)
@@ -513,6 +576,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during spells updating: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     // The server's list is returned so the caller can use the server's version of
                     // the spell state.
@@ -537,6 +605,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during buying spell charge: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var res = JsonConvert.DeserializeObject<BuySpellChargeResult>(str);
                     callback(null, res);
@@ -559,6 +632,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during defenders updating: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     // The server's list is returned so the caller can use the server's version of
                     // the defender state.
@@ -587,6 +665,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during buying defender heal: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var res = JsonConvert.DeserializeObject<BuyDefenderHealResult>(str);
                     callback(null, res);
@@ -613,6 +696,11 @@ namespace Assets.Scripts.Server
                 result =>
                 {
                     printServerLogs(result, callTime: start);
+                    if (result.Error != null)
+                    {
+                        callback("Error during upgrade: " + result.Error.Message, null);
+                        return;
+                    }
                     var str = JsonConvert.SerializeObject(result.FunctionResult);
                     var res = JsonConvert.DeserializeObject<UpgradeResult>(str);
                     callback(null, res);
@@ -883,7 +971,7 @@ namespace Assets.Scripts.Server
 
         /// <summary>
         /// Script errors arrive inside a successful call result, so they are logged here rather
-        /// than in the SDK error callback. Callers still continue to parse the result afterwards.
+        /// than in the SDK error callback. Callers then report the error instead of parsing the result.
         /// </summary>
         void printServerLogs(ExecuteCloudScriptResult result, DateTime? callTime = null)
         {
