@@ -206,6 +206,11 @@ namespace Game.Tests
             run("click " + TUTORIAL + "LockBackground");
             Assert.Equal("После боя загляни в казарму: раненым героям нужна помощь.", popup());
             Assert.Equal(21, PlayerPrefs.GetInt("StageNum"));
+            // a ram down to 1 health dies of its next tutorial hit
+            var ram = GameObject.Find("Chargable_Ram(Clone)").GetComponent<CharacterBehaviour>();
+            ram.Model.Health.Value = 1;
+            service<EventService>("_eventService").SendMessage(new CharacterDamageInflictedEvent(ram, new WeaponModel { Damage = 30 }));
+            Assert.Equal(0, ram.Model.Health.Value);
             fight("Canvas/BattleResultPanel/All/BackButton");
             run("frames 40");
             Assert.Equal("30", text("Canvas/BattleResultPanel/All/Rewards/Reward0/Text"));

@@ -419,7 +419,7 @@ namespace Assets.Scripts.Managers
 
         /// <summary>
         /// In the tutorial any hit on a non-Ram enemy kills it. A Ram is capped at 10 health, or
-        /// loses one more point if already at 10 or below.
+        /// loses one more point (down to 0) if already at 10 or below.
         /// </summary>
         private void checkTutorialOneShot(CharacterModel character)
         {
@@ -428,7 +428,7 @@ namespace Assets.Scripts.Managers
             {
                 if (enemy.Kind == "Ram")
                 {
-                    character.Health.Value = character.Health.Value > 10 ? 10 : character.Health.Value - 1;
+                    character.Health.Value = character.Health.Value > 10 ? 10 : Math.Max(0, character.Health.Value - 1);
                 }
                 else
                 {
