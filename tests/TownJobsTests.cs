@@ -199,6 +199,25 @@ namespace Game.Tests
             get { return GameObject.Find(Map + "/Objects").GetComponentsInChildren<Transform>().Where(t => t.name == "MissionTemplate(Clone)").ToList(); }
         }
 
+        /// <summary>Starts the game with the test backend's missions as the change leaves them.</summary>
+        private void startWithMissions(Action<MissionsData> change)
+        {
+            var resources = copyOfResources();
+            var file = Path.Combine(resources, "TestGameModel", "Missions.json");
+            var data = JsonConvert.DeserializeObject<MissionsData>(File.ReadAllText(file));
+            change(data);
+            File.WriteAllText(file, JsonConvert.SerializeObject(data));
+            Resources.Root = resources;
+            start();
+        }
+
+        private static Mission copy(Mission mission, int id)
+        {
+            var copy = JsonConvert.DeserializeObject<Mission>(JsonConvert.SerializeObject(mission));
+            copy.Id = id;
+            return copy;
+        }
+
         [Fact]
         public void TheMapPlacesTheMissionsOnTheGridAndASecondStartPlacesThemWhereTheFirstDid()
         {
@@ -218,6 +237,16 @@ namespace Game.Tests
             start();
             run("click Canvas/MainUi/MapButton");
             Assert.Equal(first, missions.Select(m => m.localPosition));
+        }
+
+        [Fact]
+        public void MissionsBeyondTheMapsFreeCellsAreLeftOffIt()
+        {
+            startWithMissions(data => data.Missions.AddRange(Enumerable.Range(4, 17).Select(id => copy(data.Missions[0], id))));
+            run("click Canvas/MainUi/MapButton");
+            var kept = JsonConvert.DeserializeObject<List<MissionPrefs>>(PlayerPrefs.GetString("Missions"));
+            Assert.InRange(kept.Count, 3, 19);
+            Assert.Equal(kept.Select(m => new Vector3(m.X, m.Y, 0)), missions.Select(m => m.localPosition));
         }
 
         [Fact]
@@ -276,6 +305,22 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find(Map + "/Info"));
             Assert.NotNull(GameObject.Find("Canvas/MainUi/MapButton"));
             Assert.NotNull(GameObject.Find("Townsman(Clone)"));
+        }
+
+        [Fact]
+        public void WhenACooldownEndsEveryMissionOfItsTypeIsUnlocked()
+        {
+            // a second mission of the restricted type, whose cooldown ends in a second
+            startWithMissions(data =>
+            {
+                data.Missions.Add(copy(data.Missions[2], 4));
+                data.MissionRestricts.Single(r => r.Type == "Hard").TimeLeft = 1;
+            });
+            run("click Canvas/MainUi/MapButton");
+            Func<IEnumerable<string>> icons = () => missions.Skip(2).Select(m => m.GetComponent<Image>().sprite.name);
+            Assert.Equal(new[] { "icon_Hard_un", "icon_Hard_un" }, icons());
+            run("frames 60");
+            Assert.Equal(new[] { "icon_Hard", "icon_Hard" }, icons());
         }
 
         private static AudioSource[] sources

@@ -197,6 +197,7 @@ namespace Assets.Scripts.Managers
                             restrict.Count = restrict.MaxCount;
                             if (_openedMission != null && _openedMission.Type == s)
                             {
+                                RestrictTop.text = _localizationService.Localize("missioninfo-battles");
                                 RestrictBot.text = restrict.Count + " / " + restrict.MaxCount;
                             }
                             break;
@@ -289,8 +290,6 @@ namespace Assets.Scripts.Managers
                             break;
                         }
                     }
-
-                    break;
                 }
             }
         }
@@ -701,8 +700,9 @@ namespace Assets.Scripts.Managers
                 if (cell < 0)
                 {
                     Debug.LogError("mission cant be placed");
-                    // The object from the factory has already been created and stays in place, but
-                    // it is not tracked in _missionsObjects.
+                    // The object from the factory has already been created, and is not tracked in
+                    // _missionsObjects, so it is destroyed here.
+                    Destroy(missionObject);
                     return;
                 }
                 // Decodes the index made in getEmptyCell as i + GRID_LENGTH * j; with 10 columns,
