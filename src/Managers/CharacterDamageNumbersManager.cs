@@ -82,10 +82,12 @@ namespace Assets.Scripts.Managers
         {
             _queue.Enqueue(record);
 
-            // The window starts at the first hit and is not extended by later ones.
+            // The window starts at the first hit and is not extended by later ones; the slot
+            // takes that hit's element at once.
             if (_timer == null)
             {
                 _timer = new GameTimer(_timeService, UNION_TIME, false);
+                DamageType = record.DamageType;
             }
         }
 
@@ -104,7 +106,7 @@ namespace Assets.Scripts.Managers
 
         public bool IsFree()
         {
-            return !_numbers.Any();
+            return !_numbers.Any() && !_queue.Any();
         }
 
         public Vector3 GetShift()
@@ -174,8 +176,8 @@ namespace Assets.Scripts.Managers
         /// </summary>
         private DamageNumberSpawn findDamageNumberSpawn(ESpecialDamageType damageType)
         {
-            // A new slot keeps the default DamageType until its first number is added, so it can
-            // match that element before showing anything.
+            // A slot takes the element of the hits it is summing as soon as the first one comes,
+            // and is not free while it sums them.
             DamageNumberSpawn spawn = _spawnPoints.Where(p => p.DamageType == damageType).FirstOrDefault();
 
             if (spawn != null)

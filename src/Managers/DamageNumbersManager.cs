@@ -51,6 +51,7 @@ namespace Assets.Scripts.Managers
         }
         public void Dispose()
         {
+            _subscriptions.Dispose();
             _numbersManagers.Clear();
         }
 
@@ -70,7 +71,7 @@ namespace Assets.Scripts.Managers
         {
             CharacterBehaviour characterBeh = e.Character.GetComponent<CharacterBehaviour>();
             if (!_numbersManagers.ContainsKey(characterBeh))
-                _numbersManagers[characterBeh] = null;
+                _numbersManagers[characterBeh] = new CharacterDamageNumbersManager(_objectFactory, _canvas, _timeService);
             return true;
         }
 

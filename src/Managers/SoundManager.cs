@@ -271,6 +271,8 @@ namespace Assets.Scripts.Managers
                 _audioSources[i].Stop();
             }
             _audioSourceMusic.Stop();
+            _audioSourceMusicRandomFon.Stop();
+            _fonMusicTimer = 0;
         }
 
         /// <summary>

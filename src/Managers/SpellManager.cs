@@ -20,7 +20,7 @@ namespace Assets.Scripts.Managers
     /// Counts down one replenish timer per spell below its charge cap and resyncs with the server
     /// when any timer fires.
     /// </summary>
-    public class SpellManager : ITickable
+    public class SpellManager : ITickable, IDisposable
     {
         private const string SPELLS_CATALOG = "Spell";
         private const float FX_OFFSET_Y = -5.0f;
