@@ -135,6 +135,15 @@ namespace Game.Tests
             touch(finger(0, 550, TouchPhase.Ended), finger(1, 750, TouchPhase.Ended));
             run("frames 1");
             Assert.Equal(150, camera.orthographicSize);
+
+            // one finger of two lifted and the other moved on: no drag began, so the camera stays
+            var position = camera.transform.position;
+            touch(finger(0, 600, TouchPhase.Began), finger(1, 700, TouchPhase.Began));
+            touch(finger(0, 600, TouchPhase.Ended), finger(1, 700, TouchPhase.Moved));
+            touch(finger(1, 1000, TouchPhase.Moved, 300));
+            touch(finger(1, 1000, TouchPhase.Ended));
+            run("frames 1");
+            Assert.Equal(position, camera.transform.position);
         }
 
         [Fact]

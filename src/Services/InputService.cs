@@ -57,19 +57,20 @@ namespace Assets.Scripts.Services
               _inputController.Move(EMovePhase.Begin, _startTouchPosition, touch.Value.position);
             }
           }
-          else
+          else if (_singleTouchHappened)
           {
             _inputController.Move(EMovePhase.Update, _startTouchPosition, touch.Value.position);
           }
           break;
 
         case TouchPhase.Ended:
-          // A drag, or an earlier two-finger gesture, suppresses the tap on release.
+          // A drag, or an earlier two-finger gesture, suppresses the tap on release; only a drag
+          // that began is ended.
           if (!_isMoved)
           {
             _inputController.Touch(touch.Value.position);
           }
-          else
+          else if (_singleTouchHappened)
           {
             _inputController.Move(EMovePhase.End, _startTouchPosition, touch.Value.position);
           }
