@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Assets.Scripts.Factories;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Models;
 using Assets.Scripts.Server;
@@ -51,6 +52,19 @@ namespace Game.Tests
                 }
             Assert.True(_balance.CheckoutMaxTowerLevel() >= 3);
             Assert.All(_data.TowerLevelModel, t => Assert.True(t.Health > 0));
+        }
+
+        [Fact]
+        public void AnEnemysHealthAndDamageScaleByItsLevelsCoefficientsEvenFractionalOnes()
+        {
+            _data.BalanceCoefficients.Single(c => c.Type == "EnemyHealth").Value[1] = 1.2f;
+            _data.BalanceCoefficients.Single(c => c.Type == "EnemyDamage").Value[1] = 0.6f;
+            _data.BalanceCoefficients.Single(c => c.Type == "EnemyTowerDamage").Value[1] = 1.5f;
+
+            var spearman = _balance.GetEnemyModel(new EnemyDescriptor(EEnemyRace.Human, EEnemyType.Melee, "Spearman", 2));
+
+            // 55 health, 5 damage and 6 tower damage at level 1
+            Assert.Equal(new[] { 66, 66, 3, 9 }, new[] { spearman.Health.MaxValue, spearman.Health.Value, spearman.Weapon.Damage, spearman.Weapon.TowerDamage });
         }
 
         [Fact]

@@ -98,7 +98,7 @@ namespace Assets.Scripts.Services
                     if (int.Parse(kindContainer[level - 1]["UpgradeLevel"].ToString()) != level)
                     {
                         Debug.LogError("Missed upgrade level " + level + " for entity with kind = " + kind);
-                        return;
+                        break;
                     }
 
                     if (level != 1)
@@ -106,7 +106,7 @@ namespace Assets.Scripts.Services
                         if (!kindContainer[level - 1].ContainsKey("UpgradeCost"))
                         {
                             Debug.LogError("Missed upgrade cost for level " + level + " for entity with kind = " + kind);
-                            return;
+                            break;
                         }
 
                         var upgradeCost = JsonConvert.SerializeObject(kindContainer[level - 1]["UpgradeCost"]);

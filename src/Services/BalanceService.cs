@@ -75,13 +75,13 @@ namespace Assets.Scripts.Services
             var towerDamageKoefficient = _balanceData.BalanceCoefficients.FirstOrDefault(e => e.Type == "EnemyTowerDamage").Value;
             var healthKoefficient = _balanceData.BalanceCoefficients.FirstOrDefault(e => e.Type == "EnemyHealth").Value;
 
-            returnModel.Health.MaxValue *= Mathf.RoundToInt(healthKoefficient[enemyDescriptor.Level - 1]);
+            returnModel.Health.MaxValue = Mathf.RoundToInt(returnModel.Health.MaxValue * healthKoefficient[enemyDescriptor.Level - 1]);
             returnModel.Health.Value = returnModel.Health.MaxValue;
 
             if (returnModel.Weapon != null)
             {
-                returnModel.Weapon.Damage *= Mathf.RoundToInt(damageKoefficient[enemyDescriptor.Level - 1]);
-                returnModel.Weapon.TowerDamage *= Mathf.RoundToInt(towerDamageKoefficient[enemyDescriptor.Level - 1]);
+                returnModel.Weapon.Damage = Mathf.RoundToInt(returnModel.Weapon.Damage * damageKoefficient[enemyDescriptor.Level - 1]);
+                returnModel.Weapon.TowerDamage = Mathf.RoundToInt(returnModel.Weapon.TowerDamage * towerDamageKoefficient[enemyDescriptor.Level - 1]);
             }
 
             return returnModel;
