@@ -46,14 +46,15 @@ namespace Assets.Scripts.Factories
         }
 
         /// <summary>
-        /// Resets a pooled object for a new use. Rotation is always reset to zero, but scale and
-        /// component state are left as they were.
+        /// Resets a pooled object for a new use: it keeps its local values under the new parent, as
+        /// a new one does, and its model holders get the new model. Rotation is always reset to
+        /// zero, but scale and other component state are left as they were.
         /// </summary>
         public virtual void InitOnReuse(GameObject obj, FactoryDescription description)
         {
             if (description.Parent != null)
             {
-                obj.transform.SetParent(description.Parent.transform);
+                obj.transform.SetParent(description.Parent.transform, false);
             }
 
             if (description.Position != null)
@@ -65,6 +66,7 @@ namespace Assets.Scripts.Factories
             }
 
             obj.transform.localEulerAngles = Vector3.zero;
+            handleCreated(obj, description);
         }
 
         /// <summary>
