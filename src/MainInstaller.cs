@@ -62,7 +62,9 @@ namespace Assets.Scripts
             Container.Bind<PurchaseManager>().AsSingle();
 
             Container.Bind<TutorialService>().AsSingle();
-            Container.Bind<GameManager>().AsSingle();
+            // The GameManager is the scene's object, bound as an instance (null without one).
+            var gameManager = GameObject.Find("GameManager");
+            Container.BindInstance(gameManager != null ? gameManager.GetComponent<GameManager>() : null);
             Container.Bind<StartupManager>().AsSingle();
 
             // NonLazy makes this manager be created at startup even when nothing requests it.

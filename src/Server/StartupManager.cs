@@ -77,8 +77,8 @@ namespace Assets.Scripts.Server {
         public void StartLogin() {
             if (!_loading) {
                 _timeService.Active = false;
-                _backendClient.Login(handleLogin);
                 _loading = true;
+                _backendClient.Login(handleLogin);
             } else {
                 Debug.LogError("Trying to load second time while loading is in progress");
             }
@@ -195,12 +195,14 @@ namespace Assets.Scripts.Server {
         }
 
         /// <summary>
-        /// Reports failure through the same event with the error text; this needs the loading
-        /// screen to exist, because ShowAccountID is called on it.
+        /// Reports failure through the same event with the error text; the loading screen, when
+        /// there is one, shows the account id.
         /// </summary>
         private void sendError(string error) {
             _eventService.SendMessage(new LoadedPlayerModelEvent(error));
-            _loadingScreenBehaviour.ShowAccountID();
+            if (_loadingScreenBehaviour != null) {
+                _loadingScreenBehaviour.ShowAccountID();
+            }
             _loading = false;
         }
     }

@@ -77,11 +77,15 @@ namespace Assets.Scripts.Services
             var backstack = result.GetComponent<BackstackHandlerBehaviour>();
 
             // A prefab without BackstackHandlerBehaviour is destroyed and the caller gets null;
-            // the stack is left unchanged.
+            // the stack is left unchanged, and an empty one unblocks the camera again.
             if (backstack == null)
             {
                 Debug.Log("Wrong object added to backstack");
                 UnityEngine.Object.Destroy(result);
+                if (!_stack.Any())
+                {
+                    _cameraService.EnablePtz = true;
+                }
                 return null;
             }
 

@@ -25,9 +25,9 @@ namespace Assets.Scripts.Tutorial
 		public void SetRect(RectTransform rt)
 		{
 			var realTransform = rt.transform;
-			LeftPanel.minWidth = realTransform.position.x / 2 - rt.rect.width/2;
+			LeftPanel.minWidth = realTransform.position.x - rt.rect.width/2;
 			CenterPanel.minWidth = rt.rect.width;
-			UpPanel.minHeight = realTransform.position.y*2  + rt.rect.height/2;
+			UpPanel.minHeight = realTransform.position.y + rt.rect.height/2;
 			CorePanel.minHeight = rt.rect.height;
 			Debug.Log(LeftPanel.minWidth + " " + CenterPanel.minWidth + " " + UpPanel.minHeight + " " + CorePanel.minHeight);
 			Debug.Log(realTransform.position);
