@@ -58,6 +58,19 @@ namespace Game.Tests
             return GameObject.Find(path).GetComponent<Text>().text;
         }
 
+        /// <summary>A copy of the game's Resources under the test's data folder, for a test to change before it points Resources.Root at it.</summary>
+        internal static string copyOfResources()
+        {
+            var resources = Path.Combine(Application.persistentDataPath, "Resources");
+            foreach (var file in Directory.EnumerateFiles(Resources.Root, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return resources;
+        }
+
         /// <summary>One frame with these fingers on the screen.</summary>
         private void touch(params Touch[] fingers)
         {
@@ -122,6 +135,15 @@ namespace Game.Tests
             touch(finger(0, 550, TouchPhase.Ended), finger(1, 750, TouchPhase.Ended));
             run("frames 1");
             Assert.Equal(150, camera.orthographicSize);
+
+            // one finger of two lifted and the other moved on: no drag began, so the camera stays
+            var position = camera.transform.position;
+            touch(finger(0, 600, TouchPhase.Began), finger(1, 700, TouchPhase.Began));
+            touch(finger(0, 600, TouchPhase.Ended), finger(1, 700, TouchPhase.Moved));
+            touch(finger(1, 1000, TouchPhase.Moved, 300));
+            touch(finger(1, 1000, TouchPhase.Ended));
+            run("frames 1");
+            Assert.Equal(position, camera.transform.position);
         }
 
         [Fact]
@@ -186,6 +208,25 @@ namespace Game.Tests
             get { return GameObject.Find(Map + "/Objects").GetComponentsInChildren<Transform>().Where(t => t.name == "MissionTemplate(Clone)").ToList(); }
         }
 
+        /// <summary>Starts the game with the test backend's missions as the change leaves them.</summary>
+        private void startWithMissions(Action<MissionsData> change)
+        {
+            var resources = copyOfResources();
+            var file = Path.Combine(resources, "TestGameModel", "Missions.json");
+            var data = JsonConvert.DeserializeObject<MissionsData>(File.ReadAllText(file));
+            change(data);
+            File.WriteAllText(file, JsonConvert.SerializeObject(data));
+            Resources.Root = resources;
+            start();
+        }
+
+        private static Mission copy(Mission mission, int id)
+        {
+            var copy = JsonConvert.DeserializeObject<Mission>(JsonConvert.SerializeObject(mission));
+            copy.Id = id;
+            return copy;
+        }
+
         [Fact]
         public void TheMapPlacesTheMissionsOnTheGridAndASecondStartPlacesThemWhereTheFirstDid()
         {
@@ -205,6 +246,16 @@ namespace Game.Tests
             start();
             run("click Canvas/MainUi/MapButton");
             Assert.Equal(first, missions.Select(m => m.localPosition));
+        }
+
+        [Fact]
+        public void MissionsBeyondTheMapsFreeCellsAreLeftOffIt()
+        {
+            startWithMissions(data => data.Missions.AddRange(Enumerable.Range(4, 17).Select(id => copy(data.Missions[0], id))));
+            run("click Canvas/MainUi/MapButton");
+            var kept = JsonConvert.DeserializeObject<List<MissionPrefs>>(PlayerPrefs.GetString("Missions"));
+            Assert.InRange(kept.Count, 3, 19);
+            Assert.Equal(kept.Select(m => new Vector3(m.X, m.Y, 0)), missions.Select(m => m.localPosition));
         }
 
         [Fact]
@@ -263,6 +314,22 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find(Map + "/Info"));
             Assert.NotNull(GameObject.Find("Canvas/MainUi/MapButton"));
             Assert.NotNull(GameObject.Find("Townsman(Clone)"));
+        }
+
+        [Fact]
+        public void WhenACooldownEndsEveryMissionOfItsTypeIsUnlocked()
+        {
+            // a second mission of the restricted type, whose cooldown ends in a second
+            startWithMissions(data =>
+            {
+                data.Missions.Add(copy(data.Missions[2], 4));
+                data.MissionRestricts.Single(r => r.Type == "Hard").TimeLeft = 1;
+            });
+            run("click Canvas/MainUi/MapButton");
+            Func<IEnumerable<string>> icons = () => missions.Skip(2).Select(m => m.GetComponent<Image>().sprite.name);
+            Assert.Equal(new[] { "icon_Hard_un", "icon_Hard_un" }, icons());
+            run("frames 60");
+            Assert.Equal(new[] { "icon_Hard", "icon_Hard" }, icons());
         }
 
         private static AudioSource[] sources
@@ -351,13 +418,7 @@ namespace Game.Tests
         [Fact]
         public void AKeyMissingFromTheLocalizationShowsAsTheKeyInBrackets()
         {
-            var resources = Path.Combine(Application.persistentDataPath, "Resources");
-            foreach (var file in Directory.EnumerateFiles(Resources.Root, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(resources, Path.GetRelativePath(Resources.Root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            var resources = copyOfResources();
             var ru = JObject.Parse(File.ReadAllText(Path.Combine(resources, "Localization", "ru.json")));
             ru.Remove("settings-title");
             ru.Remove("missioninfo-missiontype-Fast");
