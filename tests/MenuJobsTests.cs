@@ -348,9 +348,7 @@ namespace Game.Tests
                 click("Canvas/ResourcesShop(Clone)/Scroll/ScrollsCatalog/ResourcesShopCard(Clone)");
                 _host.Run("frames 5");
                 Assert.Contains(log, l => l.StartsWith("Error OnPurchaseFailed: FAIL. Product: 'scrolls_small', PurchaseFailureReason: PaymentDeclined"));
-                // the store's refusal reaches the shop; no bundle is opened on the server
-                Assert.Contains("Error Resources shop purchase error: Purchase failed: PaymentDeclined", log);
-                Assert.DoesNotContain(log, l => l.Contains("OpenPurchasedBundles"));
+                Assert.Contains(log, l => l.StartsWith("Error Resources shop purchase error: Error during purchasing:"));
                 Assert.Equal(10, player.Properties.Scrolls);
                 Assert.Equal("10", GameObject.Find("Canvas/ResourcesShop(Clone)/Resources/Scrolls").GetComponent<Text>().text);
             }

@@ -480,15 +480,10 @@ namespace Assets.Scripts.Server
         {
             if (item.Cost.Type == EShopCurrencyType.RM)
             {
-                // The store purchase comes first. After it succeeds, the server opens the
+                // The store purchase comes first. After its callback, the server opens the
                 // purchased bundles. No bundle id is sent, so the server works out what to open.
                 _purchaseManager.Purchase(item.Id, error =>
                 {
-                    if (error != null)
-                    {
-                        callback(error, null);
-                        return;
-                    }
                     DateTime start = DateTime.Now;
                     PlayFabClientAPI.ExecuteCloudScript(
                         new ExecuteCloudScriptRequest()
