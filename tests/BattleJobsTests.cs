@@ -239,6 +239,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWaveKilledBeforeItsLastSquadWalksInEndsAndTheNextWaveComes()
+        {
+            startMission(0);
+            until(() => enemies("Ranged_Archer").Count == 2, 100);
+            // the archers fall before their squad's turn to walk in, then the swordsmen
+            foreach (var enemy in enemies("Ranged_Archer").Concat(enemies("Melee_Swordsman")))
+                events.SendMessage(new CharacterDamageInflictedEvent(enemy, new WeaponModel { Damage = 100 }));
+
+            until(() => bannerStates().SequenceEqual(new[] { 2, 1 }), 100);
+        }
+
+        [Fact]
         public void LeavingThroughThePauseMenuEndsTheBattleAndTheEnemiesWalkAway()
         {
             startMission(0);

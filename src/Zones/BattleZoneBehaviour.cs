@@ -161,12 +161,10 @@ namespace Assets.Scripts.Zones
             var squads = _squads.Keys.ToArray();
             for (int i = 0; i < squads.Length; i++)
             {
-                // Once the wave is wiped or abandoned (_squads empty), the remaining squads are
-                // not sent in.
-                if (_squads.Count > 0)
+                // Squads no longer in _squads (dead before their turn, or the wave wiped,
+                // abandoned or replaced) are not sent in.
+                if (_squads.ContainsKey(squads[i]))
                 {
-                    // Squads already removed from _squads would still be moved and would throw at
-                    // _squads[squad] inside moveSquad.
                     moveSquad(squads[i], Sectors[_initialPositions[squads[i]]], true);
                     yield return new WaitForSeconds(0.5f * squads[i].GetAll().Count + 0.5f);
                 }

@@ -466,7 +466,10 @@ namespace Assets.Scripts.AI.Character
             _slaves.Remove(cb);
             if (!_slaves.Any())
             {
-                _sector.Squad = null;
+                if (_sector != null)
+                {
+                    _sector.Squad = null;
+                }
 
                 var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
                 _eventService.SendMessage(squadDestroyedEvent);
