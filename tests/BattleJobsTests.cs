@@ -146,6 +146,14 @@ namespace Game.Tests
             return value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A wave of the backend's missions, to be changed and started alone.</summary>
+        private static Wave backendWave(int mission, int wave)
+        {
+            MissionsData missions = null;
+            member<IBackendClient>(scene<BattleResultPanelBehaviour>("Canvas/BattleResultPanel"), "_backendClient").GetMissions((error, data) => missions = data);
+            return missions.Missions[mission].Waves[wave];
+        }
+
         private static List<string> damageNumbers()
         {
             return GameObject.Find("DamageNumbersCanvas").GetComponentsInChildren<DamageNumberBehaviour>().Select(n => n.Damage.text).ToList();
@@ -248,6 +256,21 @@ namespace Game.Tests
                 events.SendMessage(new CharacterDamageInflictedEvent(enemy, new WeaponModel { Damage = 100 }));
 
             until(() => bannerStates().SequenceEqual(new[] { 2, 1 }), 100);
+        }
+
+        [Fact]
+        public void ASquadWiderThanItsSectorAttacksWithTheMembersThatFoundAPlace()
+        {
+            var wave = backendWave(0, 0);
+            wave.Squads.First(s => s.Kind == "Swordsman").Count = 10;
+            wave.Squads.First(s => s.Kind == "Archer").Count = 0;
+            scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 1, Level = 1, Waves = new List<Wave> { wave } });
+            walk(20);
+
+            // ten swordsmen do not fit the first lane; those placed arrive and hit the tower
+            var placed = scene<BattleZoneSectorBehaviour>("BattleZone/Sector1").GetEnemies().Count;
+            Assert.InRange(placed, 1, 9);
+            Assert.True(model.PlayerModel.Properties.Health.Value < 250);
         }
 
         [Fact]
@@ -433,9 +456,7 @@ namespace Game.Tests
         [Fact]
         public void TheCatapultOfTheThirdMissionsSecondWaveThrowsFromItsLaneAndItsStoneHitsAFloorsDefenderAndTheTower()
         {
-            MissionsData missions = null;
-            member<IBackendClient>(scene<BattleResultPanelBehaviour>("Canvas/BattleResultPanel"), "_backendClient").GetMissions((error, data) => missions = data);
-            var wave = missions.Missions[2].Waves[1];
+            var wave = backendWave(2, 1);
             // the swordsmen would take the tower before the catapult is in place
             wave.Squads.First(s => s.Kind == "Swordsman").Count = 0;
             scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 3, Level = 3, Waves = new List<Wave> { wave } });

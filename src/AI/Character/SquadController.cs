@@ -138,7 +138,7 @@ namespace Assets.Scripts.AI.Character
             _sector.Squad = this;
 
             // Set to the member count before the attach loop. If an attach fails, the loop returns
-            // early and the count stays too high, so arrival is never reported.
+            // early and the count is cut to the members already sent, so their arrival is reported.
             _moveStateCounter = _slaves.Count;
             var slaves = _slaves.Keys.ToList();
 
@@ -149,6 +149,7 @@ namespace Assets.Scripts.AI.Character
                 if (position == null)
                 {
                     LogUtil.Debug("Can't attach game object {0} to sector {1}", cb, _sector);
+                    _moveStateCounter = i;
                     return;
                 }
 
