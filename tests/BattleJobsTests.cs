@@ -11,6 +11,7 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
+using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.UI;
@@ -218,6 +219,36 @@ namespace Game.Tests
             Assert.InRange(dead.Count + 5 - fought.Count, 2, 5);
             _host.Run("frames 160");
             Assert.All(dead, e => Assert.True(e == null));
+        }
+
+        [Fact]
+        public void TheAmmunitionRelayGoesOnPastItsDeadEachWalkerReturningToItsOwnPlace()
+        {
+            var mortar = model.PlayerModel.TowerZones.Single(z => z.ZoneType == EZoneType.Mortar);
+            mortar.AssignedDefenders[1] = model.PlayerModel.Defenders.Single(d => d.Kind == "ranger").Id;
+            mortar.AssignedDefenders[2] = model.PlayerModel.Defenders.Single(d => d.Kind == "veteran").Id;
+            startMission(0);
+            _host.Run("frames 1");
+            Func<string, CharacterBehaviour> man = name => GameObject.Find("Tower/MortarFloor_1(Clone)/" + name + "(Clone)").GetComponent<CharacterBehaviour>();
+            CharacterBehaviour gunner = man("gunner"), ranger = man("ranger"), veteran = man("veteran");
+            Action<CharacterBehaviour> kill = c => events.SendMessage(new CharacterDamageInflictedEvent(c, new WeaponModel { Damage = 1000 }));
+            Func<CharacterBehaviour, float> x = c => c.transform.position.x;
+            var place = x(veteran);
+
+            // the gunner carries first; the ranger between them dies meanwhile, so the veteran carries
+            // next and comes back to its own place as the gunner sets off again
+            kill(ranger);
+            walkUntil(() => x(veteran) != place, 20);
+            var rest = x(gunner);
+            walkUntil(() => x(gunner) != rest, 20);
+            Assert.InRange(x(veteran), place - 15, place + 15);
+
+            // the veteran, last in the roster, dies on its next trip: the gunner carries on alone
+            place = x(veteran);
+            walkUntil(() => x(veteran) != place, 20);
+            rest = x(gunner);
+            kill(veteran);
+            walkUntil(() => x(gunner) != rest, 5);
         }
 
         [Fact]

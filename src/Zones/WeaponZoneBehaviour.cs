@@ -185,6 +185,9 @@ namespace Assets.Scripts.Zones
             // and the cycle is back at GetBox, so it changes only between trips.
             if ((_howManyDied > 0 && _moveDirection == EMoveDirection.GetBox) || forceReset)
             {
+                // The positions of the dead go with them, so _rememberPositions[i] still belongs
+                // to _defendersList[i] after the refresh.
+                _rememberPositions = _rememberPositions.Where((x, i) => _defendersList[i].Model.Health.Value > 0).ToList();
                 updateDefendersList();
                 if (_defendersList.Count == 0)
                 {
@@ -194,6 +197,11 @@ namespace Assets.Scripts.Zones
                 }
                 _howManyDied = 0;                
                 _moveDirection = EMoveDirection.GetBox;
+                // A shorter roster may end before the walker's index; the first defender walks.
+                if (_currentWalkerIndex >= _defendersList.Count)
+                {
+                    _currentWalkerIndex = 0;
+                }
             }
 
             var defender = GetCurrentDefender();
