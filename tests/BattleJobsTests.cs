@@ -428,6 +428,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APooledShotRollsItsOwnHitAndHoldsOneDeathHandlerAndAnArrowHurtsTheTowerOnceAsItStrikes()
+        {
+            var wave = backendWave(0, 0);
+            wave.Squads.First(s => s.Kind == "Swordsman").Count = 0;
+            scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 1, Level = 1, Waves = new List<Wave> { wave } });
+            walk(20);
+            var balance = member<BalanceService>(model, "_balanceService");
+            var time = member<TimeService>(scene<BattleZoneBehaviour>("BattleZone"), "_timeService");
+            var archer = enemies("Ranged_Archer")[0];
+            var musketeer = new CharacterView(GameObject.Find("Tower/RifleFloor_1(Clone)/musketeer(Clone)"), time);
+            Func<float, WeaponModel> rifle = accuracy => { var r = balance.GetWeaponModel("rifle-1", 1); r.Accuracy = accuracy; return r; };
+            Func<int> deathHandlers = () => ((Array)((System.Collections.IDictionary)member<object>(events, "_subscriptions"))[typeof(CharacterDeadEvent)]).Length;
+
+            // a sure shot hits; the same pooled bullet then fired by a rifle that cannot hit misses
+            events.SendMessage(new ShotEvent(rifle(1), musketeer, archer.gameObject));
+            _host.Run("frames 50");
+            Assert.Equal(16, archer.Model.Health.Value);
+            var handlers = deathHandlers();
+            events.SendMessage(new ShotEvent(rifle(0), musketeer, archer.gameObject));
+            _host.Run("frames 50");
+            Assert.Equal(16, archer.Model.Health.Value);
+            Assert.Equal(handlers, deathHandlers());
+
+            // an archer's arrow that damages the tower too does so once, as it strikes a defender
+            var arrow = balance.GetEnemyModel(new EnemyDescriptor(EEnemyRace.Human, EEnemyType.Ranged, "Archer", 1)).Weapon;
+            arrow.TowerDamage = 5;
+            var hunter = GameObject.Find("Tower/BowFloor_1(Clone)/hunter(Clone)");
+            events.SendMessage(new ShotEvent(arrow, new CharacterView(archer.gameObject, time), hunter));
+            _host.Run("frames 100");
+            Assert.Equal(245, model.PlayerModel.Properties.Health.Value);
+        }
+
+        [Fact]
         public void ImpactsBurnSlowStunHealAndBoostForTheirTimeAndAllEndWithTheBattle()
         {
             startMission(0);

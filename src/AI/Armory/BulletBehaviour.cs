@@ -67,6 +67,8 @@ namespace Assets.Scripts.AI.Armory
         {
             _eventService = eventService;
             _subscriptons = new SubscriptionHolder(eventService);
+            // Subscribed once, not on every Initialize, so a pooled bullet holds one handler.
+            _subscriptons.Subscribe<CharacterDeadEvent>(message => handleEnemyDeath(message));
             _timeService = timeService;
             _effectsManager = effectsManager;
             _soundManager = soundManager;
@@ -75,15 +77,13 @@ namespace Assets.Scripts.AI.Armory
 
         public void Initialize(WeaponModel weapon, GameObject target)
         {
-            // Subscribes again on every Initialize; the holder is only disposed in OnDestroy, so
-            // pooled reuse accumulates handlers.
-            _subscriptons.Subscribe<CharacterDeadEvent>(message => handleEnemyDeath(message));
             _weapon = weapon;
             _target = target;
             _targetTag = target.tag;
             _destinationPoint = target.transform.position;
             // Must run before _initialPoint is read, because the Explosion branch can shift
-            // transform.position by (-70, +70).
+            // transform.position by (-70, +70). The hit roll starts false on every shot.
+            _willHit = false;
             applySettings();
             _stopTimerActive = false;
             _stopTimer = StopTime;
@@ -431,12 +431,6 @@ namespace Assets.Scripts.AI.Armory
                 switch (_weapon.CollisionType)
                 {
                     case ECollisionType.Arrow:
-                        // Sent before the tag check as well as after a hit, so an arrow that
-                        // reaches its target tag can send tower damage twice.
-                        if (_weapon.TowerDamage > 0)
-                        {
-                            _eventService.SendMessage(new TowerTakesDamageEvent(_weapon));
-                        }
                         // Arrows pass through anything that does not carry the original target's
                         // tag.
                         if (collision.tag != _targetTag)
@@ -526,10 +520,10 @@ namespace Assets.Scripts.AI.Armory
                                         enemies.RemoveAt(index);
                                     }
                                 }
-                                if (_weapon.Explodes)
+                                if (_weapon.Explodes && floorToDamage == floor)
                                 {
-                                    // Runs once per damaged floor, so a splash hit can explode and
-                                    // damage the tower several times.
+                                    // Explodes once, at the floor hit; the tower damage below is
+                                    // still sent once per damaged floor.
                                     Explode(collision);
                                 }
                                 if (_weapon.TowerDamage > 0)
