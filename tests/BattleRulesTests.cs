@@ -4,6 +4,7 @@ using System.Reflection;
 using Assets.Scripts.AI.Character;
 using Assets.Scripts.Models;
 using Assets.Scripts.Pathfinding;
+using Assets.Scripts.Pathfinding.SimplePath;
 using Assets.Scripts.Services;
 using Assets.Scripts.Zones;
 using UnityEngine;
@@ -30,8 +31,8 @@ namespace Game.Tests
             return go;
         }
 
-        [Fact]
-        public void APathCrossesThePortalBetweenTwoGroundRows()
+        /// <summary>A grid whose rows 1 and 3 can be walked from x 0 to 9.</summary>
+        private static GameGrid twoGroundRows()
         {
             var grid = new GameGrid();
             for (var x = 0; x < 10; x++)
@@ -39,12 +40,43 @@ namespace Game.Tests
                 grid.GetCell(x, 1).CanWalk = true;
                 grid.GetCell(x, 3).CanWalk = true;
             }
+            return grid;
+        }
+
+        private static IEnumerable<string> cells(WalkingPath path)
+        {
+            return path.Points.Select(p => p.Coordinates.X + "," + p.Coordinates.Y + (p.PortalPoint ? " portal" : ""));
+        }
+
+        [Fact]
+        public void APathCrossesThePortalBetweenTwoGroundRows()
+        {
+            var grid = twoGroundRows();
             grid.LinkCells(8, 1, 2, 3);
 
             var path = grid.BuildPath(new Vector3(52 + 10, 52 + 5), new Vector3(52 * 5 + 10, 52 * 3 + 5));
 
-            Assert.Equal(new[] { "1,1", "2,1", "3,1", "4,1", "5,1", "6,1", "7,1", "8,1", "2,3 portal", "3,3", "4,3", "5,3" },
-                path.Points.Select(p => p.Coordinates.X + "," + p.Coordinates.Y + (p.PortalPoint ? " portal" : "")));
+            Assert.Equal(new[] { "1,1", "2,1", "3,1", "4,1", "5,1", "6,1", "7,1", "8,1", "2,3 portal", "3,3", "4,3", "5,3" }, cells(path));
+        }
+
+        [Fact]
+        public void APathTakesTheNearerOfTwoPortals()
+        {
+            var grid = twoGroundRows();
+            grid.LinkCells(0, 1, 0, 3);
+            grid.LinkCells(7, 1, 7, 3);
+
+            var path = grid.BuildPath(new Vector3(52 * 3 + 10, 52 + 5), new Vector3(52 * 2 + 10, 52 * 3 + 5));
+
+            Assert.Equal(new[] { "3,1", "2,1", "1,1", "0,1", "0,3 portal", "1,3", "2,3" }, cells(path));
+        }
+
+        [Fact]
+        public void AFloorPathRunsCellByCellFromTheStartsCellToTheTargets()
+        {
+            var path = new SimplePathFinding().BuildPath(new Vector3(10, 0), new Vector3(52 * 2 + 10, 0));
+
+            Assert.Equal(new[] { 0, 1, 2 }, path.Points.Select(p => p.Coordinates.X));
         }
 
         [Fact]

@@ -23,11 +23,11 @@ namespace Assets.Scripts.Pathfinding {
             }
 
             /// <summary>
-            /// Inverted comparison: the higher score compares as smaller, so Min() picks the node
-            /// with the highest heuristic score.
+            /// The lower score compares as smaller, so Min() picks the node with the lowest
+            /// heuristic score, the one nearest the target.
             /// </summary>
             public int CompareTo(PathData other) {
-                return other._pathScore - _pathScore;
+                return _pathScore - other._pathScore;
             }
 
             public Waypoint Waypoint { get; private set; }

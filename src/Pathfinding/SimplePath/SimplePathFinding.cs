@@ -12,8 +12,8 @@ namespace Assets.Scripts.Pathfinding.SimplePath
         }
 
         /// <summary>
-        /// Builds one ground waypoint per whole cell of horizontal distance, plus one; only X is
-        /// set, Y and target height are ignored.
+        /// Builds one ground waypoint per whole cell of horizontal distance, plus one, from the
+        /// start's cell on; only X is set, Y and target height are ignored.
         /// </summary>
         public WalkingPath BuildPath(Vector3 from, Vector3 to)
         {
@@ -31,7 +31,7 @@ namespace Assets.Scripts.Pathfinding.SimplePath
             {
                 var idx = new GridCoordinates
                 {
-                    X = Mathf.FloorToInt(@from.x/(float)GridDimensions.X_SIZE) + direction + i*direction
+                    X = Mathf.FloorToInt(@from.x/(float)GridDimensions.X_SIZE) + i*direction
                 };
 
                 Waypoint pth = new Waypoint(idx, false); //ground point
