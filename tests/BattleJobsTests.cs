@@ -461,6 +461,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEnemySentWalkingKeepsWalkingWhenTheDefenderItAttackedDies()
+        {
+            startMission(0);
+            walk(20);
+            var archer = enemies("Ranged_Archer")[0];
+            var hunter = GameObject.Find("Tower/BowFloor_1(Clone)/hunter(Clone)").GetComponent<CharacterBehaviour>();
+            archer.Attack(hunter.gameObject);
+            _host.Run("frames 1");
+            archer.Move(archer.transform.position - new Vector3(150, 0, 0));
+            _host.Run("frames 1");
+            var x = archer.transform.position.x;
+
+            events.SendMessage(new CharacterDamageInflictedEvent(hunter, new WeaponModel { Damage = 1000 }));
+            _host.Run("frames 10");
+            Assert.True(archer.IsMoving());
+            Assert.True(archer.transform.position.x < x);
+        }
+
+        [Fact]
         public void ImpactsBurnSlowStunHealAndBoostForTheirTimeAndAllEndWithTheBattle()
         {
             startMission(0);

@@ -419,11 +419,16 @@ namespace Assets.Scripts.AI.Character
                 detachPoolObjects();
                return true;
             }
-            // When the character this one is attacking dies, the attack state ends.
+            // When the character this one is attacking dies, the attack state ends; a state
+            // taken up since (a walk, a death) is left to run.
             var lastAssignedTarget = _lastAssignedTarget as GameObject;
             if (lastAssignedTarget == e.Character)
             {
-                _stateMachine.ExitState((int)ECharacterState.IDLE);
+                _lastAssignedTarget = null;
+                if (_stateMachine.GetState() == (int)ECharacterState.ATTACK)
+                {
+                    _stateMachine.ExitState((int)ECharacterState.IDLE);
+                }
             }
             return true;
         }
