@@ -400,9 +400,12 @@ namespace Assets.Scripts.AI.Character
                 var defenderModel = _model as DefenderModel;
                 var defenderZone = _gameModelService.PlayerModel.TowerZones.FirstOrDefault(z => z.AssignedDefenders.Contains(defenderModel.Id));
                 var zoneType = defenderZone.ZoneType;
-                // Only takes the new weapon if it belongs to this defender's zone.
+                // Only takes the new weapon if it belongs to this defender's zone; it fires as
+                // ranged and carries the defender's skills, as at setup.
                 if (weaponModel.ZoneType == zoneType)
                 {
+                    weaponModel.Type = EWeaponType.Range;
+                    _battleManager.ApplySkillsOnWeapon(defenderModel, weaponModel);
                     _context.Data.WeaponController = new WeaponController(_timeService, weaponModel, _eventService);
                 }
             }
@@ -451,6 +454,7 @@ namespace Assets.Scripts.AI.Character
         {
             WeaponModel weaponModel = _gameModelService.GetWeapon(newWeapon);
             var defenderModel = _model as DefenderModel;
+            weaponModel.Type = EWeaponType.Range;
             _battleManager.ApplySkillsOnWeapon(defenderModel, weaponModel);
             _context.Data.WeaponController = new WeaponController(_timeService, weaponModel, _eventService);
         }
