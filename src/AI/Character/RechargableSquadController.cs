@@ -114,8 +114,8 @@ namespace Assets.Scripts.AI.Character
                 }
             }
 
-            // This block runs in every state. In Move the timer has just been cleared, so
-            // _chargeTimer can be null when the pause ends.
+            // This block runs in every state. A stopped charge ends its pause too, so
+            // _chargeTimer is still set when the pause ends.
             if (_delayTimer != null)
             {
                 if (_delayTimer.Update())
@@ -191,6 +191,7 @@ namespace Assets.Scripts.AI.Character
         private void stopRecharge()
         {
             _chargeTimer = null;
+            _delayTimer = null;
             var state = new ProgressbarRechargeStateEvent(ERechargeState.Finish, this);
             _eventService.SendMessage(state);
         }
