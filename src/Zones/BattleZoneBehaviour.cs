@@ -80,8 +80,9 @@ namespace Assets.Scripts.Zones
         public void StartWave(EnemyWave wave)
         {
             _currentWave = wave;
-            // _initialPositions and _waitingStopSquads are not cleared here, so entries from
-            // earlier waves remain in them.
+            // Entries from earlier waves are dropped, so only this wave's squads wait to stop.
+            _initialPositions.Clear();
+            _waitingStopSquads.Clear();
             _squads.Clear();
             clearSectors();
 

@@ -125,12 +125,13 @@ namespace Assets.Scripts.Zones
 
         private void buildTower()
         {
-            // Removes the previous floors, backgrounds and panels before building again, because
-            // this also runs on every tower upgrade.
+            // Removes the previous floors (with their selectors), backgrounds and panels before
+            // building again, because this also runs on every tower upgrade.
             _repo.RemoveAll();
             clearTowerBackList();
             _towerBacks = new List<GameObject>();
             _zoneIndication = new List<GameObject>();
+            _selectors = new List<DefenceZoneSelectorBehaviour>();
 
             // Assumes Levels is sorted ascending and picks the highest threshold not above the
             // player's level. For Levels [1, 5, 10] and player level 7 the result is 5. If the

@@ -72,7 +72,7 @@ namespace Assets.Scripts.AI.Impacts
                 _model.AdditionalValue = model.AdditionalValue;
             }
 
-            _myEffect.UpdateEffect(_model.Duration);
+            _myEffect.UpdateEffect(model.Duration);
         }
 
         protected override void finish()
