@@ -11,6 +11,7 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
+using Assets.Scripts.Models.Enums;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.UI;
@@ -146,6 +147,14 @@ namespace Game.Tests
             return value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A wave of the backend's missions, to be changed and started alone.</summary>
+        private static Wave backendWave(int mission, int wave)
+        {
+            MissionsData missions = null;
+            member<IBackendClient>(scene<BattleResultPanelBehaviour>("Canvas/BattleResultPanel"), "_backendClient").GetMissions((error, data) => missions = data);
+            return missions.Missions[mission].Waves[wave];
+        }
+
         private static List<string> damageNumbers()
         {
             return GameObject.Find("DamageNumbersCanvas").GetComponentsInChildren<DamageNumberBehaviour>().Select(n => n.Damage.text).ToList();
@@ -229,6 +238,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheAmmunitionRelayGoesOnPastItsDeadEachWalkerReturningToItsOwnPlace()
+        {
+            var mortar = model.PlayerModel.TowerZones.Single(z => z.ZoneType == EZoneType.Mortar);
+            mortar.AssignedDefenders[1] = model.PlayerModel.Defenders.Single(d => d.Kind == "ranger").Id;
+            mortar.AssignedDefenders[2] = model.PlayerModel.Defenders.Single(d => d.Kind == "veteran").Id;
+            startMission(0);
+            _host.Run("frames 1");
+            Func<string, CharacterBehaviour> man = name => GameObject.Find("Tower/MortarFloor_1(Clone)/" + name + "(Clone)").GetComponent<CharacterBehaviour>();
+            CharacterBehaviour gunner = man("gunner"), ranger = man("ranger"), veteran = man("veteran");
+            Action<CharacterBehaviour> kill = c => events.SendMessage(new CharacterDamageInflictedEvent(c, new WeaponModel { Damage = 1000 }));
+            Func<CharacterBehaviour, float> x = c => c.transform.position.x;
+            var place = x(veteran);
+
+            // the gunner carries first; the ranger between them dies meanwhile, so the veteran carries
+            // next and comes back to its own place as the gunner sets off again
+            kill(ranger);
+            walkUntil(() => x(veteran) != place, 20);
+            var rest = x(gunner);
+            walkUntil(() => x(gunner) != rest, 20);
+            Assert.InRange(x(veteran), place - 15, place + 15);
+
+            // the veteran, last in the roster, dies on its next trip: the gunner carries on alone
+            place = x(veteran);
+            walkUntil(() => x(veteran) != place, 20);
+            rest = x(gunner);
+            kill(veteran);
+            walkUntil(() => x(gunner) != rest, 5);
+        }
+
+        [Fact]
         public void WinningEveryWaveShowsTheVictoryWithRewardsWavesAndKillsAndGoesBackToTheTown()
         {
             startMission(0);
@@ -252,6 +291,33 @@ namespace Game.Tests
             Assert.Null(GameObject.Find("Canvas/BattleResultPanel/All"));
             Assert.Equal(new[] { 170, 40 }, new[] { model.PlayerModel.Properties.Gold, model.PlayerModel.Properties.Food });
             Assert.Equal("170; 40; 12", texts("MainUi/ResourcesBar"));
+        }
+
+        [Fact]
+        public void AWaveKilledBeforeItsLastSquadWalksInEndsAndTheNextWaveComes()
+        {
+            startMission(0);
+            until(() => enemies("Ranged_Archer").Count == 2, 100);
+            // the archers fall before their squad's turn to walk in, then the swordsmen
+            foreach (var enemy in enemies("Ranged_Archer").Concat(enemies("Melee_Swordsman")))
+                events.SendMessage(new CharacterDamageInflictedEvent(enemy, new WeaponModel { Damage = 100 }));
+
+            until(() => bannerStates().SequenceEqual(new[] { 2, 1 }), 100);
+        }
+
+        [Fact]
+        public void ASquadWiderThanItsSectorAttacksWithTheMembersThatFoundAPlace()
+        {
+            var wave = backendWave(0, 0);
+            wave.Squads.First(s => s.Kind == "Swordsman").Count = 10;
+            wave.Squads.First(s => s.Kind == "Archer").Count = 0;
+            scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 1, Level = 1, Waves = new List<Wave> { wave } });
+            walk(20);
+
+            // ten swordsmen do not fit the first lane; those placed arrive and hit the tower
+            var placed = scene<BattleZoneSectorBehaviour>("BattleZone/Sector1").GetEnemies().Count;
+            Assert.InRange(placed, 1, 9);
+            Assert.True(model.PlayerModel.Properties.Health.Value < 250);
         }
 
         [Fact]
@@ -378,6 +444,58 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APooledShotRollsItsOwnHitAndHoldsOneDeathHandlerAndAnArrowHurtsTheTowerOnceAsItStrikes()
+        {
+            var wave = backendWave(0, 0);
+            wave.Squads.First(s => s.Kind == "Swordsman").Count = 0;
+            scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 1, Level = 1, Waves = new List<Wave> { wave } });
+            walk(20);
+            var balance = member<BalanceService>(model, "_balanceService");
+            var time = member<TimeService>(scene<BattleZoneBehaviour>("BattleZone"), "_timeService");
+            var archer = enemies("Ranged_Archer")[0];
+            var musketeer = new CharacterView(GameObject.Find("Tower/RifleFloor_1(Clone)/musketeer(Clone)"), time);
+            Func<float, WeaponModel> rifle = accuracy => { var r = balance.GetWeaponModel("rifle-1", 1); r.Accuracy = accuracy; return r; };
+            Func<int> deathHandlers = () => ((Array)((System.Collections.IDictionary)member<object>(events, "_subscriptions"))[typeof(CharacterDeadEvent)]).Length;
+
+            // a sure shot hits; the same pooled bullet then fired by a rifle that cannot hit misses
+            events.SendMessage(new ShotEvent(rifle(1), musketeer, archer.gameObject));
+            _host.Run("frames 50");
+            Assert.Equal(16, archer.Model.Health.Value);
+            var handlers = deathHandlers();
+            events.SendMessage(new ShotEvent(rifle(0), musketeer, archer.gameObject));
+            _host.Run("frames 50");
+            Assert.Equal(16, archer.Model.Health.Value);
+            Assert.Equal(handlers, deathHandlers());
+
+            // an archer's arrow that damages the tower too does so once, as it strikes a defender
+            var arrow = balance.GetEnemyModel(new EnemyDescriptor(EEnemyRace.Human, EEnemyType.Ranged, "Archer", 1)).Weapon;
+            arrow.TowerDamage = 5;
+            var hunter = GameObject.Find("Tower/BowFloor_1(Clone)/hunter(Clone)");
+            events.SendMessage(new ShotEvent(arrow, new CharacterView(archer.gameObject, time), hunter));
+            _host.Run("frames 100");
+            Assert.Equal(245, model.PlayerModel.Properties.Health.Value);
+        }
+
+        [Fact]
+        public void AnEnemySentWalkingKeepsWalkingWhenTheDefenderItAttackedDies()
+        {
+            startMission(0);
+            walk(20);
+            var archer = enemies("Ranged_Archer")[0];
+            var hunter = GameObject.Find("Tower/BowFloor_1(Clone)/hunter(Clone)").GetComponent<CharacterBehaviour>();
+            archer.Attack(hunter.gameObject);
+            _host.Run("frames 1");
+            archer.Move(archer.transform.position - new Vector3(150, 0, 0));
+            _host.Run("frames 1");
+            var x = archer.transform.position.x;
+
+            events.SendMessage(new CharacterDamageInflictedEvent(hunter, new WeaponModel { Damage = 1000 }));
+            _host.Run("frames 10");
+            Assert.True(archer.IsMoving());
+            Assert.True(archer.transform.position.x < x);
+        }
+
+        [Fact]
         public void ImpactsBurnSlowStunHealAndBoostForTheirTimeAndAllEndWithTheBattle()
         {
             startMission(0);
@@ -437,9 +555,7 @@ namespace Game.Tests
         [Fact]
         public void TheCatapultOfTheThirdMissionsSecondWaveThrowsFromItsLaneAndItsStoneHitsAFloorsDefenderAndTheTower()
         {
-            MissionsData missions = null;
-            member<IBackendClient>(scene<BattleResultPanelBehaviour>("Canvas/BattleResultPanel"), "_backendClient").GetMissions((error, data) => missions = data);
-            var wave = missions.Missions[2].Waves[1];
+            var wave = backendWave(2, 1);
             // the swordsmen would take the tower before the catapult is in place
             wave.Squads.First(s => s.Kind == "Swordsman").Count = 0;
             scene<WavesControllerBehaviour>("BattleZone").StartBattle(new Mission { Id = 3, Level = 3, Waves = new List<Wave> { wave } });

@@ -80,8 +80,9 @@ namespace Assets.Scripts.Zones
         public void StartWave(EnemyWave wave)
         {
             _currentWave = wave;
-            // _initialPositions and _waitingStopSquads are not cleared here, so entries from
-            // earlier waves remain in them.
+            // Entries from earlier waves are dropped, so only this wave's squads wait to stop.
+            _initialPositions.Clear();
+            _waitingStopSquads.Clear();
             _squads.Clear();
             clearSectors();
 
@@ -161,12 +162,10 @@ namespace Assets.Scripts.Zones
             var squads = _squads.Keys.ToArray();
             for (int i = 0; i < squads.Length; i++)
             {
-                // Once the wave is wiped or abandoned (_squads empty), the remaining squads are
-                // not sent in.
-                if (_squads.Count > 0)
+                // Squads no longer in _squads (dead before their turn, or the wave wiped,
+                // abandoned or replaced) are not sent in.
+                if (_squads.ContainsKey(squads[i]))
                 {
-                    // Squads already removed from _squads would still be moved and would throw at
-                    // _squads[squad] inside moveSquad.
                     moveSquad(squads[i], Sectors[_initialPositions[squads[i]]], true);
                     yield return new WaitForSeconds(0.5f * squads[i].GetAll().Count + 0.5f);
                 }

@@ -400,9 +400,12 @@ namespace Assets.Scripts.AI.Character
                 var defenderModel = _model as DefenderModel;
                 var defenderZone = _gameModelService.PlayerModel.TowerZones.FirstOrDefault(z => z.AssignedDefenders.Contains(defenderModel.Id));
                 var zoneType = defenderZone.ZoneType;
-                // Only takes the new weapon if it belongs to this defender's zone.
+                // Only takes the new weapon if it belongs to this defender's zone; it fires as
+                // ranged and carries the defender's skills, as at setup.
                 if (weaponModel.ZoneType == zoneType)
                 {
+                    weaponModel.Type = EWeaponType.Range;
+                    _battleManager.ApplySkillsOnWeapon(defenderModel, weaponModel);
                     _context.Data.WeaponController = new WeaponController(_timeService, weaponModel, _eventService);
                 }
             }
@@ -419,11 +422,16 @@ namespace Assets.Scripts.AI.Character
                 detachPoolObjects();
                return true;
             }
-            // When the character this one is attacking dies, the attack state ends.
+            // When the character this one is attacking dies, the attack state ends; a state
+            // taken up since (a walk, a death) is left to run.
             var lastAssignedTarget = _lastAssignedTarget as GameObject;
             if (lastAssignedTarget == e.Character)
             {
-                _stateMachine.ExitState((int)ECharacterState.IDLE);
+                _lastAssignedTarget = null;
+                if (_stateMachine.GetState() == (int)ECharacterState.ATTACK)
+                {
+                    _stateMachine.ExitState((int)ECharacterState.IDLE);
+                }
             }
             return true;
         }
@@ -446,6 +454,7 @@ namespace Assets.Scripts.AI.Character
         {
             WeaponModel weaponModel = _gameModelService.GetWeapon(newWeapon);
             var defenderModel = _model as DefenderModel;
+            weaponModel.Type = EWeaponType.Range;
             _battleManager.ApplySkillsOnWeapon(defenderModel, weaponModel);
             _context.Data.WeaponController = new WeaponController(_timeService, weaponModel, _eventService);
         }

@@ -138,7 +138,7 @@ namespace Assets.Scripts.AI.Character
             _sector.Squad = this;
 
             // Set to the member count before the attach loop. If an attach fails, the loop returns
-            // early and the count stays too high, so arrival is never reported.
+            // early and the count is cut to the members already sent, so their arrival is reported.
             _moveStateCounter = _slaves.Count;
             var slaves = _slaves.Keys.ToList();
 
@@ -149,6 +149,7 @@ namespace Assets.Scripts.AI.Character
                 if (position == null)
                 {
                     LogUtil.Debug("Can't attach game object {0} to sector {1}", cb, _sector);
+                    _moveStateCounter = i;
                     return;
                 }
 
@@ -466,7 +467,10 @@ namespace Assets.Scripts.AI.Character
             _slaves.Remove(cb);
             if (!_slaves.Any())
             {
-                _sector.Squad = null;
+                if (_sector != null)
+                {
+                    _sector.Squad = null;
+                }
 
                 var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
                 _eventService.SendMessage(squadDestroyedEvent);
