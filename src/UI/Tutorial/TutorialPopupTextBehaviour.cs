@@ -168,8 +168,9 @@ namespace Assets.Scripts.UI.Tutorial {
         _timer = 0.0f;
         // The typed prefix is visible and the rest stays transparent, so line wrapping never
         // shifts while characters appear.
-        PopupText.text = _text.Substring(0, Mathf.Min(_caret + 1, _text.Length)) + "<color=#00000000>" +
-                               _text.Substring(Mathf.Min(_caret + 1, _text.Length)) + "</color>";
+        var typed = Mathf.Min(_caret + 1, _text.Length);
+        PopupText.text = _text.Substring(0, typed) + "<color=#00000000>" +
+                               _text.Substring(typed) + "</color>";
         ++_caret;
         if (_caret >= _text.Length) {
           _state = ETutorialPopupTextState.None;
