@@ -73,8 +73,8 @@ namespace Assets.Scripts.AI.Town
             }
 
             // Picks an index in [0, Actions.Count).
-            var chance = Mathf.RoundToInt(Random.Range(0, _model.Actions.Count));
-            _currentAction = _model.Actions[chance];
+            var actionIndex = Mathf.RoundToInt(Random.Range(0, _model.Actions.Count));
+            _currentAction = _model.Actions[actionIndex];
             _index = 0;
 
             performActionStep();

@@ -20,9 +20,9 @@ namespace Assets.Scripts.AI.Town
         {
             if (parameter != null)
             {
-                var array = parameter as TownSpecialStruct;
-                _counter = array.AnimationCount;
-                _setup = array.AnimationSetup;
+                var specialStruct = parameter as TownSpecialStruct;
+                _counter = specialStruct.AnimationCount;
+                _setup = specialStruct.AnimationSetup;
             }
             else
             {
