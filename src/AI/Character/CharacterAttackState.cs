@@ -68,10 +68,10 @@ namespace Assets.Scripts.AI.Character
             var targetSearcher = _target as TargetSearcherFactory.ITargetSearcher;
             if (targetSearcher != null)
             {
-                var gameObject = targetSearcher.FindNextTarget();
-                if (gameObject != null)
+                var nextTarget = targetSearcher.FindNextTarget();
+                if (nextTarget != null)
                 {
-                    Context.Data.WeaponController.Attack(Context.CharacterView, gameObject);
+                    Context.Data.WeaponController.Attack(Context.CharacterView, nextTarget);
                     checkChangeTargetByAttacks();
                     return;
                 }

@@ -144,25 +144,25 @@ namespace Assets.Scripts.AI.Character
 
             for (var i = 0; i < _slaves.Count; i++)
             {
-                var cb = slaves[i];
-                var position = _sector.Attach(cb.gameObject);
+                var character = slaves[i];
+                var position = _sector.Attach(character.gameObject);
                 if (position == null)
                 {
-                    LogUtil.Debug("Can't attach game object {0} to sector {1}", cb, _sector);
+                    LogUtil.Debug("Can't attach game object {0} to sector {1}", character, _sector);
                     _moveStateCounter = i;
                     return;
                 }
 
-                var slaveData = _slaves[cb];
+                var slaveData = _slaves[character];
                 // Each member is detached from its old sector only after it has a place in the new
                 // one.
                 if (slaveData.LastSector != null)
                 {
-                    slaveData.LastSector.Detach(cb.gameObject);
+                    slaveData.LastSector.Detach(character.gameObject);
                 }
                 slaveData.LastSector = _sector;
 
-                cb.Move((Vector3)position);
+                character.Move((Vector3)position);
             }
         }
 
@@ -274,10 +274,10 @@ namespace Assets.Scripts.AI.Character
             var model = GetModel();
             if (model.Impact != null)
             {
-                var tager = _targetSearcherFactory.Create(this, model.Impact);
-                if (tager != null)
+                var targets = _targetSearcherFactory.Create(this, model.Impact);
+                if (targets != null)
                 {
-                    _impactManager.Cast(model.Impact, tager);
+                    _impactManager.Cast(model.Impact, targets);
                 }
             }
 
@@ -304,12 +304,12 @@ namespace Assets.Scripts.AI.Character
             return false;
         }
 
-        private bool performAttack(CharacterBehaviour cb, GameObject target)
+        private bool performAttack(CharacterBehaviour character, GameObject target)
         {
             if (target == null)
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
+                character.Stop();
 
                 var squadFinishedTarget = new SquadFinishedTargetEvent(this);
                 _eventService.SendMessage(squadFinishedTarget);
@@ -319,12 +319,12 @@ namespace Assets.Scripts.AI.Character
 
             if (canAttackFromSector())
             {
-                cb.Attack(target);
+                character.Attack(target);
             }
             else
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
+                character.Stop();
             }
 
             return true;
@@ -359,9 +359,9 @@ namespace Assets.Scripts.AI.Character
         /// </summary>
         private bool handleCharacterStateFinished(CharacterStateFinishedEvent characterStateFinishedEvent)
         {
-            var cb = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterStateFinishedEvent.Character);
+            var character = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterStateFinishedEvent.Character);
 
-            if (cb == null)
+            if (character == null)
             {
                 return true;
             }
@@ -381,7 +381,7 @@ namespace Assets.Scripts.AI.Character
                 var model = GetModel();
                 // Once a member has made enough attacks to change target, the whole squad stops
                 // and asks for a new target.
-                if (cb.CanChangeTargetByAttacks())
+                if (character.CanChangeTargetByAttacks())
                 {
                     _state = ESquadState.Idle;
                     foreach (var slave in _slaves)
@@ -407,7 +407,7 @@ namespace Assets.Scripts.AI.Character
                     // ends.
                     if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                     {
-                        performAttack(cb, _targetSearcher.FindNextTarget());
+                        performAttack(character, _targetSearcher.FindNextTarget());
                     }
                 }
                 else if (model.Type == EEnemyType.Ranged)
@@ -418,7 +418,7 @@ namespace Assets.Scripts.AI.Character
                         // each attack.
                         case EEnemyTargetType.Any:
                             _state = ESquadState.Idle;
-                            cb.Stop();
+                            character.Stop();
 
                             var squadFinishedTarget = new SquadFinishedTargetEvent(this);
                             _eventService.SendMessage(squadFinishedTarget);
@@ -427,7 +427,7 @@ namespace Assets.Scripts.AI.Character
                         case EEnemyTargetType.AnyOnFloor:
                             if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                             {
-                                performAttack(cb, _targetSearcher.FindNextTarget());
+                                performAttack(character, _targetSearcher.FindNextTarget());
                             }
                             break;
                     }
@@ -437,14 +437,14 @@ namespace Assets.Scripts.AI.Character
             {
                 if (_targetSearcher != null)
                 {
-                    performAttack(cb, _targetSearcher.FindNextTarget());
+                    performAttack(character, _targetSearcher.FindNextTarget());
                 }
                 decreaseMoveStateCounter();
             }
             else if (_state == ESquadState.SpecialSkill)
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
+                character.Stop();
                 var message = new SquadFinishedTargetEvent(this);
                 _eventService.SendMessage(message);
             }
@@ -458,13 +458,13 @@ namespace Assets.Scripts.AI.Character
         /// </summary>
         private bool handleCharacterDeath(CharacterDeadEvent characterDeadEvent)
         {
-            var cb = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterDeadEvent.Character);
-            if (cb == null)
+            var character = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterDeadEvent.Character);
+            if (character == null)
             {
                 return true;
             }
 
-            _slaves.Remove(cb);
+            _slaves.Remove(character);
             if (!_slaves.Any())
             {
                 if (_sector != null)
