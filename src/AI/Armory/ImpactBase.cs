@@ -91,8 +91,7 @@ namespace Assets.Scripts.AI.Armory
                 {
                     // Cleared so that PrepareToFinish is sent only once.
                     _blinkTimer = null;
-                    var eventArgs = new ImpactStateChangeEvent(EImpactState.PrepareToFinish, _target, _model);
-                    _eventService.SendMessage(eventArgs);
+                    _eventService.SendMessage(new ImpactStateChangeEvent(EImpactState.PrepareToFinish, _target, _model));
                 }
             }
         }
@@ -142,8 +141,7 @@ namespace Assets.Scripts.AI.Armory
                 return;
             }
 
-            var eventArgs = new ImpactStateChangeEvent(EImpactState.Start, _target, _model);
-            _eventService.SendMessage(eventArgs);
+            _eventService.SendMessage(new ImpactStateChangeEvent(EImpactState.Start, _target, _model));
 
             foreach (var character in _target.GetSlaves())
             {
@@ -161,8 +159,7 @@ namespace Assets.Scripts.AI.Armory
 
         void finishAll()
         {
-            var eventArgs = new ImpactStateChangeEvent(EImpactState.Finish, _target, _model);
-            _eventService.SendMessage(eventArgs);
+            _eventService.SendMessage(new ImpactStateChangeEvent(EImpactState.Finish, _target, _model));
 
             foreach (var character in _target.GetSlaves())
             {

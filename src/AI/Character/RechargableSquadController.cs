@@ -124,8 +124,7 @@ namespace Assets.Scripts.AI.Character
 
                     // Resumes the progress bar from the elapsed charge time, so the bar does not
                     // restart from zero after the pause.
-                    var state = new ProgressbarRechargeStateEvent(ERechargeState.Start, this, _chargeTimer.GetTimer(), _chargeTime);
-                    _eventService.SendMessage(state);
+                    _eventService.SendMessage(new ProgressbarRechargeStateEvent(ERechargeState.Start, this, _chargeTimer.GetTimer(), _chargeTime));
                 }
             }
         }
@@ -140,8 +139,7 @@ namespace Assets.Scripts.AI.Character
             if (stunned != _hasStunned)
             {
                 _hasStunned = stunned;
-                var state = new ProgressbarRechargeStateEvent(_hasStunned ? ERechargeState.Pause : ERechargeState.Continue, this);
-                _eventService.SendMessage(state);
+                _eventService.SendMessage(new ProgressbarRechargeStateEvent(_hasStunned ? ERechargeState.Pause : ERechargeState.Continue, this));
             }
             return stunned;
         }
@@ -175,8 +173,7 @@ namespace Assets.Scripts.AI.Character
 
             _delayTimer = new GameTimer(_timeService, DELAY_AFTER_DAMAGE, false);
 
-            var state = new ProgressbarRechargeStateEvent(ERechargeState.Pause, this);
-            _eventService.SendMessage(state);
+            _eventService.SendMessage(new ProgressbarRechargeStateEvent(ERechargeState.Pause, this));
 
             return true;
         }
@@ -184,16 +181,14 @@ namespace Assets.Scripts.AI.Character
         private void startRecharge()
         {
             _chargeTimer = new GameTimerAdvanced(_timeService, _chargeTime);
-            var state = new ProgressbarRechargeStateEvent(ERechargeState.Start, this, 0, _chargeTime);
-            _eventService.SendMessage(state);
+            _eventService.SendMessage(new ProgressbarRechargeStateEvent(ERechargeState.Start, this, 0, _chargeTime));
         }
 
         private void stopRecharge()
         {
             _chargeTimer = null;
             _delayTimer = null;
-            var state = new ProgressbarRechargeStateEvent(ERechargeState.Finish, this);
-            _eventService.SendMessage(state);
+            _eventService.SendMessage(new ProgressbarRechargeStateEvent(ERechargeState.Finish, this));
         }
 
         /// <summary>
@@ -207,8 +202,7 @@ namespace Assets.Scripts.AI.Character
             timer = Mathf.Max(timer - tenPercent, 0);
             _chargeTimer.Reset(timer);
 
-            var state = new ProgressbarRechargeStateEvent(ERechargeState.Start, this, timer, _chargeTime);
-            _eventService.SendMessage(state);
+            _eventService.SendMessage(new ProgressbarRechargeStateEvent(ERechargeState.Start, this, timer, _chargeTime));
         }
 
         /// <summary>
@@ -218,8 +212,7 @@ namespace Assets.Scripts.AI.Character
         private void action()
         {
             _chargeTimer = null;
-            var message = new SquadFinishedTargetEvent(this);
-            _eventService.SendMessage(message);
+            _eventService.SendMessage(new SquadFinishedTargetEvent(this));
         }
     }
 }

@@ -311,8 +311,7 @@ namespace Assets.Scripts.AI.Character
                 _state = ESquadState.Idle;
                 character.Stop();
 
-                var squadFinishedTarget = new SquadFinishedTargetEvent(this);
-                _eventService.SendMessage(squadFinishedTarget);
+                _eventService.SendMessage(new SquadFinishedTargetEvent(this));
 
                 return false;
             }
@@ -348,8 +347,7 @@ namespace Assets.Scripts.AI.Character
                     Stop();
                 }
 
-                var squadChangedSectorEvent = new SquadChangedSectorEvent(this, _sector.gameObject);
-                _eventService.SendMessage(squadChangedSectorEvent);
+                _eventService.SendMessage(new SquadChangedSectorEvent(this, _sector.gameObject));
             }
         }
 
@@ -372,8 +370,7 @@ namespace Assets.Scripts.AI.Character
                 UnityEngine.Object.Destroy(characterStateFinishedEvent.Character);
                 if (!_slaves.Any())
                 {
-                    var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
-                    _eventService.SendMessage(squadDestroyedEvent);
+                    _eventService.SendMessage(new SquadDestroyedEvent(this, _sector));
                 }
             }
             else if (_state == ESquadState.Attack)
@@ -388,8 +385,7 @@ namespace Assets.Scripts.AI.Character
                     {
                         slave.Key.Stop();
                     }
-                    var message = new SquadFinishedTargetEvent(this);
-                    _eventService.SendMessage(message);
+                    _eventService.SendMessage(new SquadFinishedTargetEvent(this));
                     return true;
                 }
 
@@ -420,8 +416,7 @@ namespace Assets.Scripts.AI.Character
                             _state = ESquadState.Idle;
                             character.Stop();
 
-                            var squadFinishedTarget = new SquadFinishedTargetEvent(this);
-                            _eventService.SendMessage(squadFinishedTarget);
+                            _eventService.SendMessage(new SquadFinishedTargetEvent(this));
                             break;
 
                         case EEnemyTargetType.AnyOnFloor:
@@ -445,8 +440,7 @@ namespace Assets.Scripts.AI.Character
             {
                 _state = ESquadState.Idle;
                 character.Stop();
-                var message = new SquadFinishedTargetEvent(this);
-                _eventService.SendMessage(message);
+                _eventService.SendMessage(new SquadFinishedTargetEvent(this));
             }
 
             return false;
@@ -472,8 +466,7 @@ namespace Assets.Scripts.AI.Character
                     _sector.Squad = null;
                 }
 
-                var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
-                _eventService.SendMessage(squadDestroyedEvent);
+                _eventService.SendMessage(new SquadDestroyedEvent(this, _sector));
             }
 
             // A member that dies while moving still counts as arrived, so arrival is reported once
