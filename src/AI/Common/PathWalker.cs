@@ -84,25 +84,25 @@ namespace Assets.Scripts.AI.Common
             _portalMovementTimer.Update();
             // Always divided by APPEAR_TIME, even in the Teleport phase, so the fraction is scaled
             // against 0.6 s rather than 0.4 s.
-            var totalTime = _portalMovementTimer.GetCurrentTime() / APPEAR_TIME; 
+            var fractionLeft = _portalMovementTimer.GetCurrentTime() / APPEAR_TIME; 
             switch (_currentTeleportState)
             {
                 case ETeleportState.Hide:
                     {
-                        _characterView.SetOpacity(totalTime);
+                        _characterView.SetOpacity(fractionLeft);
                     } 
                     break;
 
                 case ETeleportState.Show:
                     {
-                        _characterView.SetOpacity(1.0f - totalTime);
+                        _characterView.SetOpacity(1.0f - fractionLeft);
                     } 
                     break;
             }
 
             // A phase ends when the fraction reaches zero. The state then moves on Hide, Teleport,
             // Show, and after Show it resets to Hide for the next portal.
-            if (totalTime <= 0.0f)
+            if (fractionLeft <= 0.0f)
             {
                 _portalMovementTimer = null;
                 if (_currentTeleportState >= ETeleportState.Show)
