@@ -19,8 +19,8 @@ namespace Assets.Scripts.AI
         private const string BULLET_MARKER = "BulletMarker";
 
         /// <summary>
-        /// Animator state names by the animation ints PlayAnimation gets (AnimationStates,
-        /// EAnimationType and the raw 0 and 1 of PathWalker).
+        /// Animator state names by the animation ints PlayAnimation gets (AnimationStates and
+        /// EAnimationType).
         /// </summary>
         private static readonly Dictionary<int, string> _animationNames = new Dictionary<int, string>
         {

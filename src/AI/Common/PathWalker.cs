@@ -68,7 +68,7 @@ namespace Assets.Scripts.AI.Common
                     case ETeleportState.Hide:
                     case ETeleportState.Show:
                         {
-                            _characterView.PlayAnimation(0);
+                            _characterView.PlayAnimation(AnimationStates.IDLE);
                             _portalMovementTimer = new GameTimer(_timeService, APPEAR_TIME);
                         }
                         break;
@@ -111,7 +111,7 @@ namespace Assets.Scripts.AI.Common
                     // next line is overwritten by the assignment to Hide.
                     _destinationIndex++;
                     _currentTeleportState++;
-                    _characterView.PlayAnimation(1);
+                    _characterView.PlayAnimation(AnimationStates.WALK);
                     _currentTeleportState = ETeleportState.Hide;
                     return isArrivedToFinalDestination();
                 }
