@@ -79,10 +79,10 @@ public class EffectRepeatScript : MonoBehaviour
         // _dontDestroy is never set true here, so the effect is always removed when time runs out.
         if (_duration <= 0f && !this._dontDestroy)
         {
-            var po = gameObject.GetComponent<PoolObject>();
-            if (po != null)
+            var poolObject = gameObject.GetComponent<PoolObject>();
+            if (poolObject != null)
             {
-                po.Hide();
+                poolObject.Hide();
             }
             else
             {

@@ -16,7 +16,7 @@ namespace Assets.Scripts.AI.Armory
 
         private float _currentTime;
 
-        private SpriteRenderer _mySprite;
+        private SpriteRenderer _spriteRenderer;
 
         public float Speed = 1f;
 
@@ -24,7 +24,7 @@ namespace Assets.Scripts.AI.Armory
 
         public void Awake()
         {
-            _mySprite = GetComponent<SpriteRenderer>();
+            _spriteRenderer = GetComponent<SpriteRenderer>();
         }
 
         private void OnEnable()
@@ -41,10 +41,10 @@ namespace Assets.Scripts.AI.Armory
                 // frame.
                 if (_currentIndex >= Sprites.Length)
                 {
-                    var po = gameObject.GetComponent<PoolObject>();
-                    if (po != null)
+                    var poolObject = gameObject.GetComponent<PoolObject>();
+                    if (poolObject != null)
                     {
-                        po.Hide();
+                        poolObject.Hide();
                     }
                     else
                     {
@@ -52,7 +52,7 @@ namespace Assets.Scripts.AI.Armory
                     }
                     return;
                 }
-                _mySprite.sprite = Sprites[_currentIndex];
+                _spriteRenderer.sprite = Sprites[_currentIndex];
                 _currentIndex++;
                 _currentTime = _delay;
             }

@@ -35,8 +35,8 @@ namespace Assets.Scripts.AI.Armory
                 _timer -= Time.deltaTime;
                 if (_timer <= 0f)
                 {
-                    var po = gameObject.GetComponent<PoolObject>();
-                    if (po != null)
+                    var poolObject = gameObject.GetComponent<PoolObject>();
+                    if (poolObject != null)
                     {
                         var marker = transform.Find("trailMarker");
                         if(marker != null && transform.childCount >= 2)
@@ -46,13 +46,13 @@ namespace Assets.Scripts.AI.Armory
                             var child = transform.GetChild(0).name == "trailMarker" ? transform.GetChild(1) : transform.GetChild(0);
                             if (child != null)
                             {
-                                var poolObj = child.GetComponent<PoolObject>();
-                                if (poolObj != null) poolObj.Hide();
+                                var childPoolObject = child.GetComponent<PoolObject>();
+                                if (childPoolObject != null) childPoolObject.Hide();
                             }
                         }
                         // Reset so the pooled instance does not hide again on its next use.
                         _timer = 0f;
-                        po.Hide();
+                        poolObject.Hide();
                     }
                 }
             }
