@@ -98,13 +98,13 @@ namespace Assets.Scripts.AI.Armory
             gameObject.GetComponent<BoxCollider2D>().enabled = true;
             if (gameObject.transform.childCount > 0 )
             {
-                var tr = gameObject.transform.GetChild(0).Find("trail");
-                if (tr != null)
+                var trail = gameObject.transform.GetChild(0).Find("trail");
+                if (trail != null)
                 {
-                    var tr2 = tr.gameObject.GetComponent<TrailRenderer>();
+                    var trailRenderer = trail.gameObject.GetComponent<TrailRenderer>();
                     // Clearing the trail stops a line being drawn from the position where this
                     // pooled object last died.
-                    if(tr2 != null) tr2.Clear();
+                    if(trailRenderer != null) trailRenderer.Clear();
                 }
             }
             
@@ -132,7 +132,7 @@ namespace Assets.Scripts.AI.Armory
         /// </summary>
         private void applySettings()
         {
-            const float a = 50f;
+            const float maxSpread = 50f;
             switch (_weapon.CollisionType)
             {
                 case ECollisionType.Explosion:
@@ -146,17 +146,17 @@ namespace Assets.Scripts.AI.Armory
                     }
                     else
                     {
-                        _destinationPoint.x = UnityEngine.Random.Range(_destinationPoint.x - a, _destinationPoint.x + a);
+                        _destinationPoint.x = UnityEngine.Random.Range(_destinationPoint.x - maxSpread, _destinationPoint.x + maxSpread);
                     }
                     break;
                 case ECollisionType.Arrow:
                     _willHit = true;
                     transform.GetComponent<SpriteRenderer>().sortingOrder = 1;
-                    var p = a;
+                    var spread = maxSpread;
                     // Spread shrinks with accuracy: Accuracy 0.8 gives ±10 units, Accuracy 1 gives
                     // no spread.
-                    p *= 1f - _weapon.Accuracy;
-                    _destinationPoint.x = UnityEngine.Random.Range(_destinationPoint.x - p, _destinationPoint.x + p);
+                    spread *= 1f - _weapon.Accuracy;
+                    _destinationPoint.x = UnityEngine.Random.Range(_destinationPoint.x - spread, _destinationPoint.x + spread);
                     break;
 
                 case ECollisionType.Bullet:
@@ -270,10 +270,10 @@ namespace Assets.Scripts.AI.Armory
             var vCurrent = new Vector3(-_initialPoint.x + transform.position.x, -_initialPoint.y + transform.position.y, 0f);
             var currentDistanceAbsolute = (float)Math.Sqrt(vCurrent.x*vCurrent.x + vCurrent.y*vCurrent.y);
             
-            var q = 2f - currentDistanceAbsolute/destinationDistanceAbsolute*2f;
-            if (q <= 1f)
+            var alpha = 2f - currentDistanceAbsolute/destinationDistanceAbsolute*2f;
+            if (alpha <= 1f)
             {
-                gameObject.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, q);
+                gameObject.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, alpha);
             }
         }
 
@@ -287,8 +287,8 @@ namespace Assets.Scripts.AI.Armory
             var velocity = _rigidbody2D.velocity;
             if (velocity != Vector2.zero)
             {
-                float z = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg;
-                transform.rotation = Quaternion.AngleAxis(z, Vector3.forward);
+                float angle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg;
+                transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
             }
             
             // Hides the bullet once it passes 20 units beyond the aim point horizontally, in
@@ -515,8 +515,8 @@ namespace Assets.Scripts.AI.Armory
                                     for (var i = 0; i < count; i++)
                                     {
                                         var index = UnityEngine.Random.Range(0, enemies.Count);
-                                        var enemy2 = enemies[index];
-                                        _eventService.SendMessage<CharacterDamageInflictedEvent>(new CharacterDamageInflictedEvent(enemy2, _weapon));
+                                        var character = enemies[index];
+                                        _eventService.SendMessage<CharacterDamageInflictedEvent>(new CharacterDamageInflictedEvent(character, _weapon));
                                         enemies.RemoveAt(index);
                                     }
                                 }
