@@ -141,8 +141,7 @@ namespace Assets.Scripts.AI.Armory
                     if (Mathf.Abs(_target.transform.position.x - transform.position.x) < 250f)
                     {
                         _destinationPoint.x -= 20f;
-                        Vector3 v = new Vector3(-1f, 1f, 0);
-                        transform.position = transform.position + v * 70f;
+                        transform.position = transform.position + new Vector3(-1f, 1f, 0) * 70f;
                     }
                     else
                     {
@@ -215,8 +214,7 @@ namespace Assets.Scripts.AI.Armory
                 var dist = Math.Sqrt(dx*dx + dy*dy);
                 dx = (float)(dx/dist);
                 dy = (float)(dy/dist);
-                Vector3 result = new Vector3(dx*force, dy*force, 0f);
-                return result;
+                return new Vector3(dx*force, dy*force, 0f);
             }
             var gravity = _rigidbody2D.gravityScale*Physics.gravity.y;
             var dY = targetPosition.y - originPosition.y;
@@ -506,8 +504,7 @@ namespace Assets.Scripts.AI.Armory
                                 _destroyTimerActive = true;
                                 if (_weapon.CharactersCount > 0)
                                 {
-                                    var defenceZone = floorToDamage;
-                                    var enemies = defenceZone.GetAttachedCharacters().Select(s => s.GetComponent<CharacterBehaviour>()).ToList();
+                                    var enemies = floorToDamage.GetAttachedCharacters().Select(s => s.GetComponent<CharacterBehaviour>()).ToList();
 
                                     // Picks distinct random characters without repeats by removing
                                     // each pick from the list.
