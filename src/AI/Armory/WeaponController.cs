@@ -44,7 +44,7 @@ namespace Assets.Scripts.AI.Armory
         /// Fires only when no cooldown timer is pending; ranged weapons raise a ShotEvent at the
         /// target, others damage the tower directly.
         /// </summary>
-        public void Attack(ICharacterView characterInteractor, GameObject target)
+        public void Attack(ICharacterView attackerView, GameObject target)
         {
             if (!IsCooldownElapsed())
             {
@@ -55,8 +55,8 @@ namespace Assets.Scripts.AI.Armory
                 // _effectsManager is only set by the four-argument constructor, so a ranged weapon
                 // with a ShotEffect needs that constructor.
                 if (!string.IsNullOrEmpty(_weaponModel.ShotEffect))
-                    _effectsManager.CreateEffectAtPosition(characterInteractor.Position, _weaponModel.ShotEffect, _weaponModel.Kind);
-                _eventService.SendMessage<ShotEvent>(new ShotEvent(_weaponModel, characterInteractor, target));
+                    _effectsManager.CreateEffectAtPosition(attackerView.Position, _weaponModel.ShotEffect, _weaponModel.Kind);
+                _eventService.SendMessage<ShotEvent>(new ShotEvent(_weaponModel, attackerView, target));
             }
             else
             {
