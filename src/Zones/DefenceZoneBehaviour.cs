@@ -189,7 +189,7 @@ namespace Assets.Scripts.Zones
                 var defender = characterStateFinishedEvent.Character.GetComponent<CharacterBehaviour>();
 
                 //если произошло уничтожение цели, то атакуем дальше, если персонаж переобулся, то сброс состояния.
-                if (characterStateFinishedEvent.StateId == 2)
+                if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK)
                 {
                     attackWithDefender(defender);
                 }

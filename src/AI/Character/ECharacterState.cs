@@ -2,7 +2,7 @@ namespace Assets.Scripts.AI.Character
 {
     /// <summary>
     /// Character state ids. They share AIState's numbering, which other code compares against
-    /// (DefenceZoneBehaviour tests 2 for a finished attack, WeaponZoneBehaviour matches Walk and
+    /// (DefenceZoneBehaviour tests ATTACK for a finished attack, WeaponZoneBehaviour matches Walk and
     /// the box states 5 and 6), so each member takes its value from there.
     /// </summary>
     public enum ECharacterState
