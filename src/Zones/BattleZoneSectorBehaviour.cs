@@ -370,32 +370,32 @@ namespace Assets.Scripts.Zones
                 return true;
             }
 
-            var defenceZone = objectTouchedEvent.Object == null ? null : objectTouchedEvent.Object.GetComponent<DefenceZoneSelectorBehaviour>();
-            if (objectTouchedEvent.Object == null || defenceZone == null)
+            var selector = objectTouchedEvent.Object == null ? null : objectTouchedEvent.Object.GetComponent<DefenceZoneSelectorBehaviour>();
+            if (objectTouchedEvent.Object == null || selector == null)
             {
                 setIndication(ESectorIndication.None);
                 return true;
             }
 
-            if (_tutorial != null && objectTouchedEvent.Object != null && _tutorial.HasSkipFloorClick(defenceZone.name))
+            if (_tutorial != null && objectTouchedEvent.Object != null && _tutorial.HasSkipFloorClick(selector.name))
             {
                 return true;
             }
 
             // Floors without living defenders leave both the indication and the remembered
             // selector unchanged.
-            if (!defenceZone.DefenceZone.GetComponent<DefenceZoneBehaviour>().HasAliveDefenders()) // нечего не делаем, если нет живых защитников
+            if (!selector.DefenceZone.GetComponent<DefenceZoneBehaviour>().HasAliveDefenders()) // нечего не делаем, если нет живых защитников
             {
                 return true;
             }
 
             // IsCanShoot returns 2 for full attack, 1 for the half state, anything else shows
             // nothing.
-            if (defenceZone.DefenceZone.GetComponent<DefenceZoneBehaviour>().IsCanShoot(Index) == 2)
+            if (selector.DefenceZone.GetComponent<DefenceZoneBehaviour>().IsCanShoot(Index) == 2)
             {
                 setIndication(ESectorIndication.AvailableForAttack);
             }
-            else if (defenceZone.DefenceZone.GetComponent<DefenceZoneBehaviour>().IsCanShoot(Index) == 1)
+            else if (selector.DefenceZone.GetComponent<DefenceZoneBehaviour>().IsCanShoot(Index) == 1)
             {
                 setIndication(ESectorIndication.AvailableForAttackHalf);
             }
@@ -406,7 +406,7 @@ namespace Assets.Scripts.Zones
 
             // Remembered even when the floor cannot shoot here; the attack still requires the
             // selector to be Active.
-            _previousTouchedSelector = defenceZone;
+            _previousTouchedSelector = selector;
             return true;
         }
 

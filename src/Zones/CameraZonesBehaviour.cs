@@ -54,8 +54,8 @@ namespace Assets.Scripts.Zones
         public Vector3 GetTownCenter()
         {
             Rect r = getRect(1, 2);
-            Vector2 pivot = r.center;
-            return new Vector3(pivot.x, pivot.y);
+            Vector2 center = r.center;
+            return new Vector3(center.x, center.y);
         }
 
         public Vector3 GetBattleCenter(float proportions)
@@ -102,16 +102,16 @@ namespace Assets.Scripts.Zones
         {
             RectTransform leftR = _rectangles[left];
             Rect leftRect = new Rect(leftR.position.x - leftR.rect.width / 2, leftR.position.y - leftR.rect.height / 2, leftR.rect.width, leftR.rect.height);
-            float left2 = leftRect.xMin;
+            float xMin = leftRect.xMin;
 
             RectTransform rightR = _rectangles[right];
             Rect rightRect = new Rect(rightR.position.x - rightR.rect.width / 2, rightR.position.y - rightR.rect.height / 2, rightR.rect.width, rightR.rect.height);
-            float right2 = rightRect.xMax;
+            float xMax = rightRect.xMax;
 
             float yMax = Mathf.Max(leftRect.yMax, rightRect.yMax);
             float yMin = Mathf.Min(leftRect.yMin, rightRect.yMin);
 
-            return new Rect(left2, yMin, right2 - left2, yMax - yMin);
+            return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
         }
     }
 }

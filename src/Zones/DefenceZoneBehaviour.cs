@@ -406,7 +406,7 @@ namespace Assets.Scripts.Zones
         {            
             for (int i = 0; i < TowerZoneModel.MaxCells; i++)
             {
-                var calculatePointInfo = new PointInfo();
+                var pointInfo = new PointInfo();
 
                 if (TowerZone.ZoneType == EZoneType.Bow)
                 {
@@ -420,15 +420,15 @@ namespace Assets.Scripts.Zones
                     else
                         x = FirstDefenderPointMarker.transform.position.x +
                               i * 52 / 2f;
-                    calculatePointInfo.Coordinates = new Vector3(x, FirstDefenderPointMarker.transform.position.y);
+                    pointInfo.Coordinates = new Vector3(x, FirstDefenderPointMarker.transform.position.y);
                 }
                 else
                 {
                     // Other zones place slots evenly, 26 units apart, starting at the marker.
-                    calculatePointInfo = new PointInfo(){Coordinates = new Vector3(FirstDefenderPointMarker.transform.position.x + i * 52 / 2f , FirstDefenderPointMarker.transform.position.y)};
+                    pointInfo = new PointInfo(){Coordinates = new Vector3(FirstDefenderPointMarker.transform.position.x + i * 52 / 2f , FirstDefenderPointMarker.transform.position.y)};
                 }
 
-                _points.Add(calculatePointInfo);
+                _points.Add(pointInfo);
             }
         }
 

@@ -156,10 +156,10 @@ namespace Assets.Scripts.Zones
             int i = 0;
             foreach (var backPart in reader.BackgroundParts)
             {
-                var b = FactoryDescriptionBuilder.Object(EFactoryType.TowerBack)
+                var backBuilder = FactoryDescriptionBuilder.Object(EFactoryType.TowerBack)
                     .Parent(gameObject)
                     .AtPosition(new Vector3(backPart.X, backPart.Y, 0));
-                var go = _objectFactory.Create(b.Build());
+                var go = _objectFactory.Create(backBuilder.Build());
                 // Each background part gets a higher sorting order, so later parts in the template
                 // draw over earlier ones.
                 go.GetComponent<SpriteRenderer>().sortingOrder = i;
@@ -168,33 +168,33 @@ namespace Assets.Scripts.Zones
                 i++;
             }
 
-            // z holds the indices of tower zones not yet placed. Each template room takes the
+            // unplacedZones holds the indices of tower zones not yet placed. Each template room takes the
             // first unplaced zone of the same type, so two rooms of one type get the zones in
             // model order. A room with no matching zone left is skipped, and a zone whose type no
             // room names is never built.
-            List<int> z = new List<int>();
+            List<int> unplacedZones = new List<int>();
 
             int n = 0;
             for (int j = 0; j < _gameModelService.PlayerModel.TowerZones.Count; j++)
             {
-                z.Add(j);
+                unplacedZones.Add(j);
             }
 
             foreach (Room room in reader.Rooms)
             {
-                n = z.Count;
+                n = unplacedZones.Count;
                 for (int j = 0; j < n; j++)
                 {
-                    if (room.RoomName == _gameModelService.PlayerModel.TowerZones[z[j]].ZoneType)
+                    if (room.RoomName == _gameModelService.PlayerModel.TowerZones[unplacedZones[j]].ZoneType)
                     {
-                        var zone = _gameModelService.PlayerModel.TowerZones[z[j]];
+                        var zone = _gameModelService.PlayerModel.TowerZones[unplacedZones[j]];
                         // Room cells are converted to units and offset by the tower origin. For
                         // RoomPositionX 2 and TowerPositionX 100 the x is 100 + 2 × 52 = 204.
                         Vector3 roomPosition = new Vector3(reader.TowerPositionX + room.RoomPositionX * CELL_PIXEL_SIZE, reader.TowerPositionY + room.RoomPositionY * CELL_PIXEL_SIZE, 0);
                         createRoom(zone, roomPosition);
-                        // The break is needed because z has just been modified. Indices are
+                        // The break is needed because unplacedZones has just been modified. Indices are
                         // unique, so removing by value removes exactly entry j.
-                        z.Remove(z[j]);
+                        unplacedZones.Remove(unplacedZones[j]);
                         break;
                     }
                 }
@@ -202,11 +202,11 @@ namespace Assets.Scripts.Zones
 
             foreach (Decoration decoration in reader.Decorations)
             {
-                var d = FactoryDescriptionBuilder.Object(EFactoryType.TowerFloor)
+                var decorationBuilder = FactoryDescriptionBuilder.Object(EFactoryType.TowerFloor)
                     .Prefab(decoration.PrefabName)
                     .Parent(gameObject)
                     .AtPosition(new Vector3(decoration.PositionX, decoration.PositionY, 0));
-                var go = _objectFactory.Create(d.Build());
+                var go = _objectFactory.Create(decorationBuilder.Build());
                 // Decorations are tracked in _towerBacks so that clearTowerBackList destroys them
                 // on the next rebuild.
                 go.GetComponent<SpriteRenderer>().sortingLayerName = "Rooms";
