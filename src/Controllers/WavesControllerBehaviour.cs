@@ -166,9 +166,9 @@ namespace Assets.Scripts.Controllers {
         /// holds a character.
         /// </summary>
         private bool handleCharacterDeadEvent(CharacterDeadEvent characterDeadEvent) {
-            var freeFloors = Tower.GetFloorsWithCharacters();
+            var floors = Tower.GetFloorsWithCharacters();
 
-            if (!freeFloors.Any()) {
+            if (!floors.Any()) {
                 finishBattle(EBattleState.Lose);
             }
 
