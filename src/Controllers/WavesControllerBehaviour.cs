@@ -72,8 +72,7 @@ namespace Assets.Scripts.Controllers {
             // _waves stays unset in that case.
             if (!floors.Any())
             {
-                var param = new TrainerMessageParams("need-heroes-on-tower");
-                _uiService.AddToBackstack("TrainerMessage", param);
+                _uiService.AddToBackstack("TrainerMessage", new TrainerMessageParams("need-heroes-on-tower"));
                 return;
             }
 

@@ -63,8 +63,7 @@ namespace Assets.Scripts.Zones
             RectTransform battleZone = _rectangles[1];
             // Centre x is the right edge of rectangle 1 minus half a view width, where that width
             // is height times proportions; assumes the pivot is centred.
-            var result = new Vector3(battleZone.position.x + battleZone.rect.width / 2 - battleZone.rect.height * proportions / 2, battleZone.position.y);
-            return result;
+            return new Vector3(battleZone.position.x + battleZone.rect.width / 2 - battleZone.rect.height * proportions / 2, battleZone.position.y);
         }
 
         public float GetHalfHeight(float x)

@@ -120,8 +120,7 @@ namespace Assets.Scripts.Zones
             _rememberPositions = new List<float>();
             foreach (var defender in _defendersList)
             {
-                float x = defender.transform.position.x;
-                _rememberPositions.Add(x);
+                _rememberPositions.Add(defender.transform.position.x);
             }
         }
 
@@ -242,8 +241,7 @@ namespace Assets.Scripts.Zones
         protected override void updateWeapon(WeaponModel model)
         {
             TowerWeapon.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(model.Kind);
-            var weaponController = new WeaponController(_timeServise, model, _effectsManager, _eventService);
-            _currentContext.Controller = weaponController;
+            _currentContext.Controller = new WeaponController(_timeServise, model, _effectsManager, _eventService);
         }
 
         protected override bool handleCharacterStateFinished(CharacterStateFinishedEvent characterStateFinishedEvent)
