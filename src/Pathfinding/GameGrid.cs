@@ -66,8 +66,8 @@ namespace Assets.Scripts.Pathfinding {
                     // Grid bounds: X runs from 0 to 56 and Y from 0 to 22.
                     if (destinationPoint.Y < 0 ||
                         destinationPoint.X < 0 ||
-                        destinationPoint.Y >= 23 ||
-                        destinationPoint.X >= 57) {
+                        destinationPoint.Y >= GridDimensions.Y_MAX ||
+                        destinationPoint.X >= GridDimensions.X_MAX) {
                         continue;
                     }
                     EWalkingStatus walkingStatus = canWalk(currentCell.Waypoint.Coordinates, destinationPoint);

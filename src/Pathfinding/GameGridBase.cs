@@ -83,8 +83,8 @@ namespace Assets.Scripts.Pathfinding
         /// </summary>
         public void BuildPathInformation()
         {
-            processGround(UnityEngine.GameObject.FindGameObjectsWithTag("PathGround"));
-            processPortals(UnityEngine.GameObject.FindGameObjectsWithTag("PathPortal"));
+            processGround(UnityEngine.GameObject.FindGameObjectsWithTag(ObjectTags.PATH_GROUND));
+            processPortals(UnityEngine.GameObject.FindGameObjectsWithTag(ObjectTags.PATH_PORTAL));
         }
 
 

@@ -6,6 +6,7 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
 using Assets.Scripts.Models.Enums;
+using Assets.Scripts.Pathfinding;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Utility;
@@ -193,7 +194,7 @@ namespace Assets.Scripts.Zones
 
             float newX = SpawnMarker.transform.position.x + _cameraService.SpawnMarkerShift;
             // Spawn height is 52 per grid unit of the bottom-left bound.
-            int stepY = 52 * GridBounds.BottomLeft.Y;
+            int stepY = GridDimensions.Y_SIZE * GridBounds.BottomLeft.Y;
             Vector3 startPosition = new Vector3(newX, stepY, 0);
             foreach (EnemyModel enemyModel in squadModel.Enemies)
             {
