@@ -37,9 +37,9 @@ namespace Assets.Scripts.Pathfinding {
         /// <summary>
         /// Returns null when the target cell can't be walked on or can't be reached.
         /// </summary>
-        public WalkingPath BuildPath(Vector3 from_, Vector3 to_) {
-            var from = GridHelper.ToGrid(from_);
-            var to = GridHelper.ToGrid(to_);
+        public WalkingPath BuildPath(Vector3 fromPosition, Vector3 toPosition) {
+            var from = GridHelper.ToGrid(fromPosition);
+            var to = GridHelper.ToGrid(toPosition);
             if (!GetCell(to).CanWalk) {
                 return null;
             }
@@ -96,7 +96,7 @@ namespace Assets.Scripts.Pathfinding {
             } while (destinationCell != null);
             // The path was collected from target to start, so it is reversed.
             resultWaypoints.Reverse();
-            return new WalkingPath(resultWaypoints, to_);
+            return new WalkingPath(resultWaypoints, toPosition);
         }
 
         private int pathScore(GridCoordinates from, GridCoordinates to) {

@@ -15,13 +15,13 @@ namespace Assets.Scripts.Pathfinding
         /// </summary>
         public static GridCoordinates ToGrid(float x, float y)
         {
-            var x2 = (x - GridDimensions.ZERO_POINT.x) / GridDimensions.X_SIZE;
-            var y2 = (y - GridDimensions.ZERO_POINT.y) / GridDimensions.Y_SIZE;
-            if (x2 < 0 || y2 < 0)
+            var cellX = (x - GridDimensions.ZERO_POINT.x) / GridDimensions.X_SIZE;
+            var cellY = (y - GridDimensions.ZERO_POINT.y) / GridDimensions.Y_SIZE;
+            if (cellX < 0 || cellY < 0)
             {
                 return null;
             }
-            return new GridCoordinates((int)x2, (int)y2);
+            return new GridCoordinates((int)cellX, (int)cellY);
         }
 
         /// <summary>

@@ -7,6 +7,6 @@ namespace Assets.Scripts.Pathfinding
     /// </summary>
     public interface IPath
     {
-        WalkingPath BuildPath(Vector3 from_, Vector3 to_);
+        WalkingPath BuildPath(Vector3 from, Vector3 to);
     }
 }

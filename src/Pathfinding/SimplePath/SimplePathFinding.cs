@@ -18,23 +18,23 @@ namespace Assets.Scripts.Pathfinding.SimplePath
         public WalkingPath BuildPath(Vector3 from, Vector3 to)
         {
             List<Waypoint> points = new List<Waypoint>();
-            float distance = Mathf.Abs(to.x - @from.x);
+            float distance = Mathf.Abs(to.x - from.x);
             //count points
             int pointsCount = (int) ((distance - distance % GridDimensions.X_SIZE) / GridDimensions.X_SIZE) + 1;
             
             int direction = 1; //to the right
-            if (to.x < @from.x)
+            if (to.x < from.x)
             {
                 direction = -1;
             }
             for (int i = 0; i < pointsCount; i++)
             {
-                var idx = new GridCoordinates
+                var coordinates = new GridCoordinates
                 {
-                    X = Mathf.FloorToInt(@from.x/(float)GridDimensions.X_SIZE) + i*direction
+                    X = Mathf.FloorToInt(from.x/(float)GridDimensions.X_SIZE) + i*direction
                 };
 
-                Waypoint pth = new Waypoint(idx, false); //ground point
+                Waypoint pth = new Waypoint(coordinates, false); //ground point
                 points.Add(pth);
             }
             
