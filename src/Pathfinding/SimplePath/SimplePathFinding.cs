@@ -31,11 +31,10 @@ namespace Assets.Scripts.Pathfinding.SimplePath
             {
                 var coordinates = new GridCoordinates
                 {
-                    X = Mathf.FloorToInt(from.x/(float)GridDimensions.X_SIZE) + i*direction
+                    X = Mathf.FloorToInt(from.x/GridDimensions.X_SIZE) + i*direction
                 };
 
-                Waypoint pth = new Waypoint(coordinates, false); //ground point
-                points.Add(pth);
+                points.Add(new Waypoint(coordinates, false)); //ground point
             }
             
             //fix 1-point paths
@@ -45,8 +44,7 @@ namespace Assets.Scripts.Pathfinding.SimplePath
             }
             
 
-            WalkingPath path = new WalkingPath(points, to);
-            return path;
+            return new WalkingPath(points, to);
         }
     }
 }
