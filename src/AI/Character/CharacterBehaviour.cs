@@ -98,10 +98,9 @@ namespace Assets.Scripts.AI.Character
                 return;
             }
             setState((int)ECharacterState.WALK, walkingPath);
-            var spriteRenderer = GetComponent<SpriteRenderer>();
             // Walking characters draw above standing ones; the order goes back to STAY_LAYER_ORDER
             // when a non-attack state finishes.
-            spriteRenderer.sortingOrder = MOVE_LAYER_ORDER;
+            GetComponent<SpriteRenderer>().sortingOrder = MOVE_LAYER_ORDER;
         }
 
         public void Attack(object target)
@@ -376,8 +375,7 @@ namespace Assets.Scripts.AI.Character
                         _context.CharacterView.PlayAnimation(AnimationStates.READY);
                     }
                 }
-                var spriteRenderer = GetComponent<SpriteRenderer>();
-                spriteRenderer.sortingOrder = STAY_LAYER_ORDER;
+                GetComponent<SpriteRenderer>().sortingOrder = STAY_LAYER_ORDER;
                 setState((int)ECharacterState.IDLE);
                 var enemy = _model as EnemyModel;
                 if(enemy != null)

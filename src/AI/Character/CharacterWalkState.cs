@@ -30,8 +30,7 @@ namespace Assets.Scripts.AI.Character
         {
             // PerformStep moves along the path and reports arrival, which ends the walk and
             // triggers the layer-order reset.
-            bool pathFinished = _pathWalker.PerformStep();
-            if (pathFinished)
+            if (_pathWalker.PerformStep())
             {
                 ExitState(AnimationStates.IDLE);
             }
