@@ -5,6 +5,7 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
+using Assets.Scripts.Pathfinding;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Utility;
@@ -177,7 +178,7 @@ namespace Assets.Scripts.AI.Character
 
             // Members walk to a point offset from the spawn marker. Each one is destroyed in
             // handleCharacterStateFinished when its walk ends.
-            var battleZone = GameObject.FindGameObjectWithTag("BattleZone").GetComponent<BattleZoneBehaviour>();
+            var battleZone = GameObject.FindGameObjectWithTag(ObjectTags.BATTLE_ZONE).GetComponent<BattleZoneBehaviour>();
             foreach (var slave in _slaves)
             {
                 slave.Key.Move(battleZone.SpawnMarker.transform.position + new Vector3(_cameraService.SpawnMarkerShift, 0, 0));
