@@ -5,6 +5,7 @@ using Assets.Scripts.Factories;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Models;
+using Assets.Scripts.Pathfinding;
 using Assets.Scripts.Services;
 using Assets.Scripts.Services.Events;
 using Assets.Scripts.Utility;
@@ -144,25 +145,25 @@ namespace Assets.Scripts.AI.Character
 
             for (var i = 0; i < _slaves.Count; i++)
             {
-                var cb = slaves[i];
-                var position = _sector.Attach(cb.gameObject);
+                var character = slaves[i];
+                var position = _sector.Attach(character.gameObject);
                 if (position == null)
                 {
-                    LogUtil.Debug("Can't attach game object {0} to sector {1}", cb, _sector);
+                    LogUtil.Debug("Can't attach game object {0} to sector {1}", character, _sector);
                     _moveStateCounter = i;
                     return;
                 }
 
-                var slaveData = _slaves[cb];
+                var slaveData = _slaves[character];
                 // Each member is detached from its old sector only after it has a place in the new
                 // one.
                 if (slaveData.LastSector != null)
                 {
-                    slaveData.LastSector.Detach(cb.gameObject);
+                    slaveData.LastSector.Detach(character.gameObject);
                 }
                 slaveData.LastSector = _sector;
 
-                cb.Move((Vector3)position);
+                character.Move((Vector3)position);
             }
         }
 
@@ -177,7 +178,7 @@ namespace Assets.Scripts.AI.Character
 
             // Members walk to a point offset from the spawn marker. Each one is destroyed in
             // handleCharacterStateFinished when its walk ends.
-            var battleZone = GameObject.FindGameObjectWithTag("BattleZone").GetComponent<BattleZoneBehaviour>();
+            var battleZone = GameObject.FindGameObjectWithTag(ObjectTags.BATTLE_ZONE).GetComponent<BattleZoneBehaviour>();
             foreach (var slave in _slaves)
             {
                 slave.Key.Move(battleZone.SpawnMarker.transform.position + new Vector3(_cameraService.SpawnMarkerShift, 0, 0));
@@ -274,10 +275,10 @@ namespace Assets.Scripts.AI.Character
             var model = GetModel();
             if (model.Impact != null)
             {
-                var tager = _targetSearcherFactory.Create(this, model.Impact);
-                if (tager != null)
+                var targets = _targetSearcherFactory.Create(this, model.Impact);
+                if (targets != null)
                 {
-                    _impactManager.Cast(model.Impact, tager);
+                    _impactManager.Cast(model.Impact, targets);
                 }
             }
 
@@ -304,27 +305,26 @@ namespace Assets.Scripts.AI.Character
             return false;
         }
 
-        private bool performAttack(CharacterBehaviour cb, GameObject target)
+        private bool performAttack(CharacterBehaviour character, GameObject target)
         {
             if (target == null)
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
+                character.Stop();
 
-                var squadFinishedTarget = new SquadFinishedTargetEvent(this);
-                _eventService.SendMessage(squadFinishedTarget);
+                _eventService.SendMessage(new SquadFinishedTargetEvent(this));
 
                 return false;
             }
 
             if (canAttackFromSector())
             {
-                cb.Attack(target);
+                character.Attack(target);
             }
             else
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
+                character.Stop();
             }
 
             return true;
@@ -348,8 +348,7 @@ namespace Assets.Scripts.AI.Character
                     Stop();
                 }
 
-                var squadChangedSectorEvent = new SquadChangedSectorEvent(this, _sector.gameObject);
-                _eventService.SendMessage(squadChangedSectorEvent);
+                _eventService.SendMessage(new SquadChangedSectorEvent(this, _sector.gameObject));
             }
         }
 
@@ -359,9 +358,9 @@ namespace Assets.Scripts.AI.Character
         /// </summary>
         private bool handleCharacterStateFinished(CharacterStateFinishedEvent characterStateFinishedEvent)
         {
-            var cb = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterStateFinishedEvent.Character);
+            var character = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterStateFinishedEvent.Character);
 
-            if (cb == null)
+            if (character == null)
             {
                 return true;
             }
@@ -372,8 +371,7 @@ namespace Assets.Scripts.AI.Character
                 UnityEngine.Object.Destroy(characterStateFinishedEvent.Character);
                 if (!_slaves.Any())
                 {
-                    var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
-                    _eventService.SendMessage(squadDestroyedEvent);
+                    _eventService.SendMessage(new SquadDestroyedEvent(this, _sector));
                 }
             }
             else if (_state == ESquadState.Attack)
@@ -381,15 +379,14 @@ namespace Assets.Scripts.AI.Character
                 var model = GetModel();
                 // Once a member has made enough attacks to change target, the whole squad stops
                 // and asks for a new target.
-                if (cb.CanChangeTargetByAttacks())
+                if (character.CanChangeTargetByAttacks())
                 {
                     _state = ESquadState.Idle;
                     foreach (var slave in _slaves)
                     {
                         slave.Key.Stop();
                     }
-                    var message = new SquadFinishedTargetEvent(this);
-                    _eventService.SendMessage(message);
+                    _eventService.SendMessage(new SquadFinishedTargetEvent(this));
                     return true;
                 }
 
@@ -407,7 +404,7 @@ namespace Assets.Scripts.AI.Character
                     // ends.
                     if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                     {
-                        performAttack(cb, _targetSearcher.FindNextTarget());
+                        performAttack(character, _targetSearcher.FindNextTarget());
                     }
                 }
                 else if (model.Type == EEnemyType.Ranged)
@@ -418,16 +415,15 @@ namespace Assets.Scripts.AI.Character
                         // each attack.
                         case EEnemyTargetType.Any:
                             _state = ESquadState.Idle;
-                            cb.Stop();
+                            character.Stop();
 
-                            var squadFinishedTarget = new SquadFinishedTargetEvent(this);
-                            _eventService.SendMessage(squadFinishedTarget);
+                            _eventService.SendMessage(new SquadFinishedTargetEvent(this));
                             break;
 
                         case EEnemyTargetType.AnyOnFloor:
                             if (characterStateFinishedEvent.StateId == (int)ECharacterState.ATTACK && _targetSearcher != null)
                             {
-                                performAttack(cb, _targetSearcher.FindNextTarget());
+                                performAttack(character, _targetSearcher.FindNextTarget());
                             }
                             break;
                     }
@@ -437,16 +433,15 @@ namespace Assets.Scripts.AI.Character
             {
                 if (_targetSearcher != null)
                 {
-                    performAttack(cb, _targetSearcher.FindNextTarget());
+                    performAttack(character, _targetSearcher.FindNextTarget());
                 }
                 decreaseMoveStateCounter();
             }
             else if (_state == ESquadState.SpecialSkill)
             {
                 _state = ESquadState.Idle;
-                cb.Stop();
-                var message = new SquadFinishedTargetEvent(this);
-                _eventService.SendMessage(message);
+                character.Stop();
+                _eventService.SendMessage(new SquadFinishedTargetEvent(this));
             }
 
             return false;
@@ -458,13 +453,13 @@ namespace Assets.Scripts.AI.Character
         /// </summary>
         private bool handleCharacterDeath(CharacterDeadEvent characterDeadEvent)
         {
-            var cb = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterDeadEvent.Character);
-            if (cb == null)
+            var character = _slaves.Keys.FirstOrDefault(s => s.gameObject == characterDeadEvent.Character);
+            if (character == null)
             {
                 return true;
             }
 
-            _slaves.Remove(cb);
+            _slaves.Remove(character);
             if (!_slaves.Any())
             {
                 if (_sector != null)
@@ -472,8 +467,7 @@ namespace Assets.Scripts.AI.Character
                     _sector.Squad = null;
                 }
 
-                var squadDestroyedEvent = new SquadDestroyedEvent(this, _sector);
-                _eventService.SendMessage(squadDestroyedEvent);
+                _eventService.SendMessage(new SquadDestroyedEvent(this, _sector));
             }
 
             // A member that dies while moving still counts as arrived, so arrival is reported once
