@@ -23,10 +23,10 @@ namespace Assets.Scripts.Managers
         public Transform Rooms;
         public Transform SpecialPlaces;
 
-        private List<ITownObjects> _objectsA = new List<ITownObjects>();
+        private List<ITownObjects> _simpleObjects = new List<ITownObjects>();
         private List<ITownObjects> _objectsB = new List<ITownObjects>();
-        private List<ITownObjects> _objectsC = new List<ITownObjects>();
-        private ObjectFactory _factoryA;
+        private List<ITownObjects> _characters = new List<ITownObjects>();
+        private ObjectFactory _factory;
         private EventService _eventService;
         private SubscriptionHolder _subscriptions;
         private Dictionary<string, Vector3> _specialPlaces;
@@ -34,16 +34,16 @@ namespace Assets.Scripts.Managers
         /// At most this many entries are taken from each list, in file order; shorter lists just
         /// spawn fewer.
         /// </summary>
-        private readonly int COUNT_C = 2;
-        private readonly int COUNT_A = 2;
+        private readonly int CHARACTERS_COUNT = 2;
+        private readonly int SIMPLE_OBJECTS_COUNT = 2;
         private List<string> _availRooms;
-        private List<TownCharacterModel> _availObjectsC;
-        private List<TownSimpleModel> _availObjectsA;
+        private List<TownCharacterModel> _availCharacters;
+        private List<TownSimpleModel> _availSimpleObjects;
 
         [Inject]
-        public void Inject(ObjectFactory factoryA, EventService eventService)
+        public void Inject(ObjectFactory factory, EventService eventService)
         {
-            _factoryA = factoryA;
+            _factory = factory;
             _eventService = eventService;
         }
 
@@ -73,12 +73,12 @@ namespace Assets.Scripts.Managers
         /// </summary>
         private void stopAll()
         {
-            foreach (ITownObjects actor in _objectsC)
+            foreach (ITownObjects actor in _characters)
             {
                 actor.Destroy();
             }
 
-            foreach (ITownObjects actor in _objectsA)
+            foreach (ITownObjects actor in _simpleObjects)
             {
                 actor.Destroy();
             }
@@ -86,68 +86,68 @@ namespace Assets.Scripts.Managers
 
         private void loadJson()
         {
-            TextAsset jsonC = Resources.Load<TextAsset>("TownModels/C");
-            _availObjectsC = JsonConvert.DeserializeObject<List<TownCharacterModel>>(jsonC.text);
+            TextAsset charactersJson = Resources.Load<TextAsset>("TownModels/C");
+            _availCharacters = JsonConvert.DeserializeObject<List<TownCharacterModel>>(charactersJson.text);
 
-            TextAsset jsonA = Resources.Load<TextAsset>("TownModels/A");
-            _availObjectsA = JsonConvert.DeserializeObject<List<TownSimpleModel>>(jsonA.text);
+            TextAsset simpleObjectsJson = Resources.Load<TextAsset>("TownModels/A");
+            _availSimpleObjects = JsonConvert.DeserializeObject<List<TownSimpleModel>>(simpleObjectsJson.text);
 
             // Unloading is safe once the text has been deserialized into models.
-            Resources.UnloadAsset(jsonC);
-            Resources.UnloadAsset(jsonA);
+            Resources.UnloadAsset(charactersJson);
+            Resources.UnloadAsset(simpleObjectsJson);
         }
 
         private void initObjects()
         {
-            _objectsC = new List<ITownObjects>();
-            _objectsA = new List<ITownObjects>();
+            _characters = new List<ITownObjects>();
+            _simpleObjects = new List<ITownObjects>();
 
-            for (int i = 0; i < COUNT_C; ++i)
+            for (int i = 0; i < CHARACTERS_COUNT; ++i)
             {
-                if (_availObjectsC.Count <= i)
+                if (_availCharacters.Count <= i)
                 {
                     break;
                 }
 
                 // StartPosition must be a key collected by initRooms, or the lookup throws
                 // KeyNotFoundException.
-                TownCharacterModel model = _availObjectsC[i];
+                TownCharacterModel model = _availCharacters[i];
 
                 FactoryDescriptionBuilder builder = FactoryDescriptionBuilder.Object(EFactoryType.Town)
                     .Prefab(model.Kind)
                     .Model(model)
                     .PositionStyle(EPositionSettings.OverrideWorldPosition)
                     .AtPosition(getCurrentGridPosition(_specialPlaces[model.StartPosition]));
-                GameObject newActor = _factoryA.Create(builder.Build());
-                _objectsC.Add(newActor.GetComponent<ITownObjects>());
+                GameObject newActor = _factory.Create(builder.Build());
+                _characters.Add(newActor.GetComponent<ITownObjects>());
             }
 
-            for (int i = 0; i < COUNT_A; ++i)
+            for (int i = 0; i < SIMPLE_OBJECTS_COUNT; ++i)
             {
-                if (_availObjectsA.Count <= i)
+                if (_availSimpleObjects.Count <= i)
                 {
                     break;
                 }
 
-                TownSimpleModel model = _availObjectsA[i];
+                TownSimpleModel model = _availSimpleObjects[i];
 
                 FactoryDescriptionBuilder builder = FactoryDescriptionBuilder.Object(EFactoryType.Town)
                     .Model(model)
                     .Prefab(model.Kind)
                     .PositionStyle(EPositionSettings.OverrideWorldPosition)
                     .AtPosition(_specialPlaces[model.StartPosition]);
-                GameObject newActor = _factoryA.Create(builder.Build());
-                _objectsA.Add(newActor.GetComponent<ITownObjects>());
+                GameObject newActor = _factory.Create(builder.Build());
+                _simpleObjects.Add(newActor.GetComponent<ITownObjects>());
             }
         }
 
         private void startActions()
         {
-            foreach (ITownObjects actor in _objectsC)
+            foreach (ITownObjects actor in _characters)
             {
                 actor.StartAction(this);
             }
-            foreach (ITownObjects actor in _objectsA)
+            foreach (ITownObjects actor in _simpleObjects)
             {
                 actor.StartAction(this);
             }
@@ -183,9 +183,9 @@ namespace Assets.Scripts.Managers
 
                 if (_availRooms.Contains(room.name))
                 {
-                    int c = room.childCount;
+                    int markCount = room.childCount;
 
-                    for (int j = 0; j < c; ++j)
+                    for (int j = 0; j < markCount; ++j)
                     {
                         Transform mark = room.GetChild(j);
                         _specialPlaces.Add(mark.name, mark.position);
