@@ -342,7 +342,7 @@ namespace Assets.Scripts.Managers
                 // Defenders are persisted before the wounded are cleaned and saved, while
                 // _characters still holds them; it is cleared at the end.
                 persistDefenders();
-                int enemiesLeft = _defendersManager.CleanWounded();
+                int wounded = _defendersManager.CleanWounded();
                 _defendersManager.SaveDefendersPersistents();
                 _backendClient.SaveAssignments(_gameModelService.PlayerModel, (
                         error => {
@@ -357,7 +357,7 @@ namespace Assets.Scripts.Managers
                     _deadUnitsPowerAmount = 0;
                 }
 
-                _eventService.SendMessage<UiEndBattleEvent>(new UiEndBattleEvent(won, _waveController.GetCurrentMissionId(), _deadUnitsPowerAmount, enemiesLeft, _waveController.GetKilledWavesCount(), _deadUnitsCounter, _waveController.GetCurrentMissionLevel()));
+                _eventService.SendMessage<UiEndBattleEvent>(new UiEndBattleEvent(won, _waveController.GetCurrentMissionId(), _deadUnitsPowerAmount, wounded, _waveController.GetKilledWavesCount(), _deadUnitsCounter, _waveController.GetCurrentMissionLevel()));
                 _deadUnitsPowerAmount = 0;
                 _deadUnitsCounter = 0;
                 // Clearing here means hits arriving after the battle ends are ignored by the

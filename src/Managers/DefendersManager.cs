@@ -62,13 +62,13 @@ namespace Assets.Scripts.Managers
             var healingParameters = _gameModelService.HealingParameters;
             // int.MaxValue means no wounded defender was found.
             int time = int.MaxValue;
-            foreach (var pers in _gameModelService.PlayerModel.Defenders)
+            foreach (var persistent in _gameModelService.PlayerModel.Defenders)
             {
-                int maxHp = _gameModelService.GetDefender(pers.Id).Health.MaxValue;
-                if (pers.Health >= maxHp)
+                int maxHp = _gameModelService.GetDefender(persistent.Id).Health.MaxValue;
+                if (persistent.Health >= maxHp)
                     continue;
 
-                var healingData = HealingUtil.CalcHealingData(LastUpdated, healingParameters.Regeneration, pers.Health, maxHp);
+                var healingData = HealingUtil.CalcHealingData(LastUpdated, healingParameters.Regeneration, persistent.Health, maxHp);
                 if (time > healingData.Time)
                     time = healingData.Time;
             }
@@ -131,7 +131,7 @@ namespace Assets.Scripts.Managers
         public int CleanWounded()
         {
             var healingParameters = _gameModelService.HealingParameters;
-            int block = 0;
+            int removedCount = 0;
             foreach (var floor in _gameModelService.PlayerModel.TowerZones)
             {
                 var defenders = floor.AssignedDefenders.Select((c) => _gameModelService.GetDefender(c))
@@ -139,7 +139,7 @@ namespace Assets.Scripts.Managers
                     .Where((c) => c.Health.Value < c.Health.MaxValue)
                     .ToList();
 
-                block += defenders.Count;
+                removedCount += defenders.Count;
                 foreach (var defender in defenders)
                 {
                     var persistent = _gameModelService.PlayerModel.Defenders.Where(d => d.Id == defender.Id).FirstOrDefault();
@@ -158,7 +158,7 @@ namespace Assets.Scripts.Managers
                         persistent.Health = defender.Health.MaxValue;
                         // The counter was raised for every wounded defender, so each one that is
                         // healed instead of removed is taken off again.
-                        block--;
+                        removedCount--;
                     }
                     else
                     {
@@ -166,7 +166,7 @@ namespace Assets.Scripts.Managers
                     }
                 }
             }
-            return block;
+            return removedCount;
         }
 
         public void CleanAll()
