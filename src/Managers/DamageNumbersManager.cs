@@ -69,9 +69,9 @@ namespace Assets.Scripts.Managers
 
         private bool handleCharacterDead(CharacterDeadEvent e)
         {
-            CharacterBehaviour characterBeh = e.Character.GetComponent<CharacterBehaviour>();
-            if (!_numbersManagers.ContainsKey(characterBeh))
-                _numbersManagers[characterBeh] = new CharacterDamageNumbersManager(_objectFactory, _canvas, _timeService);
+            CharacterBehaviour character = e.Character.GetComponent<CharacterBehaviour>();
+            if (!_numbersManagers.ContainsKey(character))
+                _numbersManagers[character] = new CharacterDamageNumbersManager(_objectFactory, _canvas, _timeService);
             return true;
         }
 

@@ -211,8 +211,8 @@ namespace Assets.Scripts.Managers
 
         private bool handleCharacterDead(CharacterDeadEvent e)
         {
-            CharacterBehaviour cb = e.Character.GetComponent<CharacterBehaviour>();
-            removeImpact(cb);
+            CharacterBehaviour character = e.Character.GetComponent<CharacterBehaviour>();
+            removeImpact(character);
             return true;
         }
 

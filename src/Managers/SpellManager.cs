@@ -255,8 +255,8 @@ namespace Assets.Scripts.Managers
             List<GameObject> characters = zone.GetAttachedCharacters();
             foreach (GameObject character in characters)
             {
-                CharacterBehaviour chb = character.GetComponent<CharacterBehaviour>();
-                _impactManager.SingleCast(spellModel.Impact, chb);
+                CharacterBehaviour characterBehaviour = character.GetComponent<CharacterBehaviour>();
+                _impactManager.SingleCast(spellModel.Impact, characterBehaviour);
             }
         }
 
@@ -264,11 +264,11 @@ namespace Assets.Scripts.Managers
         {
             InteractiveProperty<int> healthProperty = _gameModelService.PlayerModel.Properties.Health;
             int healValue = (int)spellModel.Impact.Value;
-            // Despite its name this is the missing health, capping the reported heal, e.g. max
+            // This is the missing health, capping the reported heal, e.g. max
             // 100, value 90, heal 25 reports 10.
-            int oldHealthPoints = healthProperty.MaxValue - healthProperty.Value;
+            int missingHealthPoints = healthProperty.MaxValue - healthProperty.Value;
             healthProperty.Value = Mathf.Min(healthProperty.Value + healValue, healthProperty.MaxValue);
-            _eventService.SendMessage(new TowerHealthChangedEvent(healthProperty.Value, healthProperty.MaxValue, Math.Min(healValue, oldHealthPoints)));
+            _eventService.SendMessage(new TowerHealthChangedEvent(healthProperty.Value, healthProperty.MaxValue, Math.Min(healValue, missingHealthPoints)));
         }
 
         private void castPoisonedFog(SpellModel spellModel, GameObject target)
@@ -283,9 +283,9 @@ namespace Assets.Scripts.Managers
             IEnumerable<CharacterBehaviour> charsBehaviours = enemies
                 .Select((GameObject enemy) => enemy.GetComponent<CharacterBehaviour>());
 
-            foreach (CharacterBehaviour charB in charsBehaviours)
+            foreach (CharacterBehaviour enemy in charsBehaviours)
             {
-                _impactManager.ElementalCast(spellModel.Impact, charB);
+                _impactManager.ElementalCast(spellModel.Impact, enemy);
             }
 
             createEffectOnSector(target, "PoisonedFog");
@@ -303,13 +303,13 @@ namespace Assets.Scripts.Managers
             IEnumerable<CharacterBehaviour> charsBehaviours = enemies
                 .Select((GameObject enemy) => enemy.GetComponent<CharacterBehaviour>());
 
-            foreach (CharacterBehaviour charB in charsBehaviours)
+            foreach (CharacterBehaviour enemy in charsBehaviours)
             {
                 // Each enemy gets a damage event carrying a temporary weapon built from the spell
                 // value, before the elemental impact.
                 WeaponModel weaponModel = new WeaponModel() { Damage = (int)spellModel.Value };
-                _eventService.SendMessage(new CharacterDamageInflictedEvent(charB, weaponModel));
-                _impactManager.ElementalCast(spellModel.Impact, charB);
+                _eventService.SendMessage(new CharacterDamageInflictedEvent(enemy, weaponModel));
+                _impactManager.ElementalCast(spellModel.Impact, enemy);
             }
 
             createEffectOnSector(target, "RedMoonLight");
@@ -327,13 +327,13 @@ namespace Assets.Scripts.Managers
             IEnumerable<CharacterBehaviour> charsBehaviours = enemies
                 .Select((GameObject enemy) => enemy.GetComponent<CharacterBehaviour>());
 
-            foreach (CharacterBehaviour charB in charsBehaviours)
+            foreach (CharacterBehaviour enemy in charsBehaviours)
             {
-                _impactManager.SingleCast(spellModel.Impact, charB);
+                _impactManager.SingleCast(spellModel.Impact, enemy);
 
                 // Plays one effect per stunned enemy, placed from that enemy's own collider, which
                 // must be a BoxCollider2D.
-                createEffectOnSector(charB.gameObject, "FxSpellStunning");
+                createEffectOnSector(enemy.gameObject, "FxSpellStunning");
             }
         }
 
