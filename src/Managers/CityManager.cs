@@ -156,8 +156,7 @@ namespace Assets.Scripts.Managers
         private Vector3 getCurrentGridPosition(Vector3 position)
         {
             GridCoordinates coordinates = GridHelper.ToGrid(position);
-            Vector3 gridPos = GridHelper.ToWorld(coordinates);
-            return gridPos;
+            return GridHelper.ToWorld(coordinates);
         }
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace Assets.Scripts.Managers
                     }
                     // Example: MaxValue 100 and persistent health 90 give a share of 0.1; with
                     // InstantHeal 0.2 the defender is fully healed.
-                    float woundedDiff = (float)(defender.Health.MaxValue - persistent.Health) / (float)defender.Health.MaxValue;
+                    float woundedDiff = (float)(defender.Health.MaxValue - persistent.Health) / defender.Health.MaxValue;
                     if (woundedDiff < healingParameters.InstantHeal)//heal wounded instantly if the lost health share is below the instant heal threshold
                     {
                         persistent.Health = defender.Health.MaxValue;

@@ -45,8 +45,7 @@ namespace Assets.Scripts.Managers
                 .Prefab("ElementalDamage/" + effect);
             GameObject obj = _factory.Create(description.Build());
             obj.transform.parent = target.transform;
-            EffectRepeatScript effectScript = obj.GetComponent<EffectRepeatScript>();
-            return effectScript;
+            return obj.GetComponent<EffectRepeatScript>();
         }
 
         public GameObject CreatePersonalEffect(CharacterBehaviour target, string effectKind)

@@ -70,7 +70,7 @@ namespace Assets.Scripts.Managers
                 // Town background track finished: pick a 3 to 11 second pause before replaying it.
                 if (_audioSourceMusicRandomFon.clip != null && _audioSourceMusicRandomFon.time >= _audioSourceMusicRandomFon.clip.length)
                 {
-                    _fonMusicTimer = (float)UnityEngine.Random.Range(3f, 11f);
+                    _fonMusicTimer = UnityEngine.Random.Range(3f, 11f);
                     _audioSourceMusicRandomFon.time = 0;
                 }
                 else
@@ -162,9 +162,7 @@ namespace Assets.Scripts.Managers
 
         private bool handleBattleStateChange(BattleStateChangeEvent e)
         {
-            EBattleState battleState = e.State;
-
-            switch (battleState)
+            switch (e.State)
             {
                 case EBattleState.Started:
                     {
@@ -349,17 +347,16 @@ namespace Assets.Scripts.Managers
         /// </summary>
         void playSound(AudioSource source, string type)
         {
-            string index = type;
-            if (_soundCache.ContainsKey(index))
+            if (_soundCache.ContainsKey(type))
             {
-                source.clip = _soundCache[index];
+                source.clip = _soundCache[type];
             }
             else
             {
-                AudioClip clip = Resources.Load<AudioClip>("Sound/" + index);
+                AudioClip clip = Resources.Load<AudioClip>("Sound/" + type);
                 if (clip != null)
                 {
-                    _soundCache.Add(index, clip);
+                    _soundCache.Add(type, clip);
                     source.clip = clip;
                 }
             }
