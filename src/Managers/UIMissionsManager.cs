@@ -146,16 +146,16 @@ namespace Assets.Scripts.Managers
 
         public void StartBattleButtonClicked()
         {
-            bool cond = true;
+            bool canStart = true;
             foreach (Restrict restrict in _currentRestricts)
             {
                 if (restrict.Type == _openedMission.Type && restrict.Count <= 0)
                 {
-                    cond = false;
+                    canStart = false;
                 }
             }
 
-            if (cond)
+            if (canStart)
             {
                 _soundManager.SoundPlayByType("Button_4");
                 closeMissionInfo();
@@ -182,20 +182,20 @@ namespace Assets.Scripts.Managers
             // Only one expired timer is handled per frame; the key is removed after the loop
             // because a Dictionary cannot change while its Keys are being enumerated.
             string remove = string.Empty;
-            foreach (string s in _timers.Keys)
+            foreach (string type in _timers.Keys)
             {
-                if (_timers[s].Update())
+                if (_timers[type].Update())
                 {
                     foreach (Restrict restrict in _currentRestricts)
                     {
-                        if (restrict.Type == s)
+                        if (restrict.Type == type)
                         {
-                            remove = s;
+                            remove = type;
                             restrictsUpdated(restrict.Type);
                             // The count is refilled to MaxCount only locally, when the cooldown
                             // timer reports it is done; the new value is not sent anywhere here.
                             restrict.Count = restrict.MaxCount;
-                            if (_openedMission != null && _openedMission.Type == s)
+                            if (_openedMission != null && _openedMission.Type == type)
                             {
                                 RestrictTop.text = _localizationService.Localize("missioninfo-battles");
                                 RestrictBot.text = restrict.Count + " / " + restrict.MaxCount;
@@ -206,10 +206,10 @@ namespace Assets.Scripts.Managers
                 }
                 else
                 {
-                    if (_openedMission != null && _openedMission.Type == s)
+                    if (_openedMission != null && _openedMission.Type == type)
                     {
                         RestrictTop.text = _localizationService.Localize("missioninfo-remains");
-                        RestrictBot.text = TimeUtil.CooldownToString(_timers[s].GetCurrentTime());
+                        RestrictBot.text = TimeUtil.CooldownToString(_timers[type].GetCurrentTime());
                     }
                 }
 
@@ -242,7 +242,7 @@ namespace Assets.Scripts.Managers
                             // cooldown has ended shows its normal type icon again.
                             string newIcon = "icon_" + mission.Type;
                             back.GetComponent<Image>().sprite = _spriteCache.GetSprite("MissionIcons/" + newIcon);
-                            superFunctionForLazyArtists(back.GetComponent<Image>(), 4);
+                            scaleToNativeSize(back.GetComponent<Image>(), 4);
 
                             Sprite starsSprite = _spriteCache.GetSprite("MissionIcons/icon_star");
                             var starsParent = back.transform.Find("stars");
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Managers
                             {
                                 StartButton.enabled = true;
                                 IconFace.sprite = _spriteCache.GetSprite("MissionIcons/icon_" + mission.Type);
-                                superFunctionForLazyArtists(IconFace, 4);
+                                scaleToNativeSize(IconFace, 4);
                                 var parent = back.transform.Find("stars");
                                 Sprite star = parent.GetChild(0).GetComponent<Image>().sprite;
                                 // Uses the star count of the map object, so IconStars needs at
@@ -330,7 +330,7 @@ namespace Assets.Scripts.Managers
                     Fractions[i].sprite = _spriteCache.GetSprite("MissionIcons/icon_faction_empty");
                 }
 
-                superFunctionForLazyArtists(Fractions[i], 2);
+                scaleToNativeSize(Fractions[i], 2);
             }
 
             // Assumes Rewards.Count is no larger than RewardsImage and RewardsText;
@@ -339,7 +339,7 @@ namespace Assets.Scripts.Managers
             {
                 RewardsImage[i].enabled = true;
                 RewardsImage[i].sprite = _spriteCache.GetSprite("MissionIcons/icon_miniature_" + _openedMission.Rewards[i].Type);
-                superFunctionForLazyArtists(RewardsImage[i], 2);
+                scaleToNativeSize(RewardsImage[i], 2);
                 if (_openedMission.Rewards[i].Count > 0)
                 {
                     RewardsText[i].enabled = true;
@@ -385,17 +385,17 @@ namespace Assets.Scripts.Managers
             // The map object must exist for the opened mission id; mission is dereferenced below
             // without a null check.
             UIMissionOnMap mission = null;
-            foreach (UIMissionOnMap on in _missionsObjects)
+            foreach (UIMissionOnMap missionOnMap in _missionsObjects)
             {
-                if (on.Id == _openedMission.Id)
+                if (missionOnMap.Id == _openedMission.Id)
                 {
-                    mission = on;
+                    mission = missionOnMap;
                     break;
                 }
             }
 
             IconFace.sprite = mission.MissionObject.GetComponent<Image>().sprite;
-            superFunctionForLazyArtists(IconFace, 4);
+            scaleToNativeSize(IconFace, 4);
             var iconObjectStars = IconStars.childCount;
             var starsParent = mission.MissionObject.transform.Find("stars");
             for (int i = 0; i < iconObjectStars; i++)
@@ -422,31 +422,31 @@ namespace Assets.Scripts.Managers
         /// Sets the image to its sprite's native size, then scales it by an integer; a 32x32 sprite
         /// with multiply 4 becomes 128x128.
         /// </summary>
-        private void superFunctionForLazyArtists(Image img, int multiply)
+        private void scaleToNativeSize(Image img, int multiply)
         {
             img.SetNativeSize();
-            var default_size = img.rectTransform.sizeDelta;
-            img.rectTransform.sizeDelta = new Vector2(default_size.x * multiply, default_size.y * multiply);
+            var defaultSize = img.rectTransform.sizeDelta;
+            img.rectTransform.sizeDelta = new Vector2(defaultSize.x * multiply, defaultSize.y * multiply);
         }
 
         private void close()
         {
             _cameraService.EnablePtz = true;
             _opened = false;
-            foreach (var gameObject in SceneObjects)
+            foreach (var sceneObject in SceneObjects)
             {
-                gameObject.SetActive(false);
+                sceneObject.SetActive(false);
             }
             // Timers are rebuilt from the backend restricts on every opening, so any countdown
             // state is dropped on close.
             _timers.Clear();
-            badFunction();
+            clearMissions();
 
             _eventService.SendMessage(new UiMenuClosedEvent());
             _eventService.SendMessage(new TutorialTriggerEvent(ETutorialTrigger.Town));
         }
 
-        private void badFunction()
+        private void clearMissions()
         {
             _currentMissions.Clear();
             foreach (var missionOnMap in _missionsObjects)
@@ -481,9 +481,9 @@ namespace Assets.Scripts.Managers
             }
 
             _cameraService.EnablePtz = false;
-            foreach (var gameObject in SceneObjects)
+            foreach (var sceneObject in SceneObjects)
             {
-                gameObject.SetActive(true);
+                sceneObject.SetActive(true);
             }
         }
 
@@ -551,9 +551,9 @@ namespace Assets.Scripts.Managers
 
             // open map
             _cameraService.EnablePtz = false;
-            foreach (var gameObject in SceneObjects)
+            foreach (var sceneObject in SceneObjects)
             {
-                gameObject.SetActive(true);
+                sceneObject.SetActive(true);
             }
 
             _eventService.SendMessage(new TutorialTriggerEvent(ETutorialTrigger.MissionsMap));
@@ -692,7 +692,7 @@ namespace Assets.Scripts.Managers
                     }
                     missionObject.GetComponent<Image>().sprite = _spriteCache.GetSprite("MissionIcons/" + newIcon);
                 }
-                superFunctionForLazyArtists(missionObject.GetComponent<Image>(), 4);
+                scaleToNativeSize(missionObject.GetComponent<Image>(), 4);
             }
             else // add to random place
             {
@@ -732,7 +732,7 @@ namespace Assets.Scripts.Managers
                     }
                 }
                 missionObject.GetComponent<Image>().sprite = _spriteCache.GetSprite("MissionIcons/" + icon);
-                superFunctionForLazyArtists(missionObject.GetComponent<Image>(), 4);
+                scaleToNativeSize(missionObject.GetComponent<Image>(), 4);
 
                 var newData = new MissionPrefs();
                 newData.X = missionObject.transform.localPosition.x;
@@ -777,10 +777,10 @@ namespace Assets.Scripts.Managers
             missionObject.GetComponent<Button>().onClick.AddListener(() => ButtonClicked(mission.Id));
 
             _currentMissions.Add(mission);
-            var mO = new UIMissionOnMap();
-            mO.Id = mission.Id;
-            mO.MissionObject = missionObject;
-            _missionsObjects.Add(mO);
+            var missionOnMap = new UIMissionOnMap();
+            missionOnMap.Id = mission.Id;
+            missionOnMap.MissionObject = missionObject;
+            _missionsObjects.Add(missionOnMap);
         }
 
         private int getEmptyCell()
