@@ -38,8 +38,8 @@ namespace Assets.Scripts.Town
         private bool _waitingClick;
 
         // from parameters
-        private string _blink_animation;
-        private float _blink_time;
+        private string _blinkAnimation;
+        private float _blinkTime;
 
         // settings
         private bool _changableRenderEnable = true;
@@ -67,8 +67,8 @@ namespace Assets.Scripts.Town
             _subscriptions.Subscribe<UiMenuClosedEvent>(handleMenuClosed);
             _subscriptions.Subscribe<TutorialStatusEvent>(handleTutorialStatus);
 
-            _blink_time = BLINK_DEFAULT_TIME;
-            _blink_animation = "ButtonAnimation";
+            _blinkTime = BLINK_DEFAULT_TIME;
+            _blinkAnimation = "ButtonAnimation";
         }
 
         public void Awake()
@@ -93,7 +93,7 @@ namespace Assets.Scripts.Town
                 enableImage();
                 // The next blink comes blink time plus 3 s later: with the default 30 s, every 33
                 // s.
-                _timer = new GameTimer(_timeService, _blink_time + 3);
+                _timer = new GameTimer(_timeService, _blinkTime + 3);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Assets.Scripts.Town
                     _changableRenderEnable = true;
                     _waitingClick = false;
                     loadSprite();
-                    _animator.Play(_blink_animation);
+                    _animator.Play(_blinkAnimation);
                     resetBlinkSettings();
                     break;
                     case ETutorialStatus.Finish:
@@ -217,8 +217,8 @@ namespace Assets.Scripts.Town
         {
             // Example paths: the tower with sprite index 2 while waiting gives
             // "TownButtons/Tutorial/Tower/2"; Camp not waiting gives "TownButtons/Default/Camp".
-            var text = "TownButtons/" + (waitingClick ? "Tutorial/" : "Default/") + Type + (Type == ETownButtonType.Tower ? "/" + _towerSpriteIndex : "");
-            GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(text);
+            var path = "TownButtons/" + (waitingClick ? "Tutorial/" : "Default/") + Type + (Type == ETownButtonType.Tower ? "/" + _towerSpriteIndex : "");
+            GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(path);
             return true;
         }
 
@@ -228,7 +228,7 @@ namespace Assets.Scripts.Town
             {
                 return;
             }
-            _animator.Play(_blink_animation);
+            _animator.Play(_blinkAnimation);
             _renderer.enabled = true;
         }
 
