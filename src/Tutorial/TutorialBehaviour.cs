@@ -455,15 +455,15 @@ namespace Assets.Scripts.Tutorial
 
 			// GameObject.Find matches by name and returns only an active object; when nothing
 			// matches, no backlight is shown and _backlightingActive stays false.
-			var gameObject = GameObject.Find(backlightId);
-			if (gameObject != null)
+			var subject = GameObject.Find(backlightId);
+			if (subject != null)
 			{
-				_clickableBacklightOnScene = gameObject.GetComponent<TutorialBacklightOnScene>();
+				_clickableBacklightOnScene = subject.GetComponent<TutorialBacklightOnScene>();
 
-				_sector = gameObject.GetComponent<BattleZoneSectorBehaviour>();
-				_townButton = gameObject.GetComponent<Town.TownButton>();
-				var defenceZoneSelector = gameObject.GetComponent<DefenceZoneSelectorBehaviour>();
-				var towerController = gameObject.GetComponent<TowerControllerBehaviour>();
+				_sector = subject.GetComponent<BattleZoneSectorBehaviour>();
+				_townButton = subject.GetComponent<Town.TownButton>();
+				var defenceZoneSelector = subject.GetComponent<DefenceZoneSelectorBehaviour>();
+				var towerController = subject.GetComponent<TowerControllerBehaviour>();
 
 				if (backlightId == "Battle Zone")
 				{
@@ -497,9 +497,9 @@ namespace Assets.Scripts.Tutorial
 				}
 				else
 				{
-					_clickableButton = gameObject;
+					_clickableButton = subject;
 
-					var rect = gameObject.GetComponent<RectTransform>();
+					var rect = subject.GetComponent<RectTransform>();
 					if (rect != null)
 					{
 						// The highlight frame is the target's size plus 30 units on each axis,
@@ -508,7 +508,7 @@ namespace Assets.Scripts.Tutorial
 							+ BACKLIGHT_RECT_SIZE_OFFSET * Vector2.one;
 						
 					}
-					BacklightRectButton.transform.position = gameObject.transform.position;
+					BacklightRectButton.transform.position = subject.transform.position;
 					BacklightRectButton.gameObject.SetActive(true);
 
 					// save old subject's parent
@@ -517,8 +517,8 @@ namespace Assets.Scripts.Tutorial
 					// background; hideBacklight moves it back to _savedParent.
 					if (!_stage.BacklightSubjectOverlayException)
 					{
-						_savedParent = gameObject.transform.parent;
-						gameObject.transform.SetParent(SubjectPanel.transform);
+						_savedParent = subject.transform.parent;
+						subject.transform.SetParent(SubjectPanel.transform);
 					}
 				}
 
@@ -600,10 +600,10 @@ namespace Assets.Scripts.Tutorial
 
 					// SecondMission is read before nextStage replaces _stage; the tutorial battle
 					// then starts instead of the button's own onClick.
-					var tutorialMission = _stage.SecondMission;
+					var secondMission = _stage.SecondMission;
 					nextStage();
 
-					if (tutorialMission)
+					if (secondMission)
 					{
 						playBattle(1);
 					}
@@ -806,9 +806,9 @@ namespace Assets.Scripts.Tutorial
 				_backlightTimer += Time.deltaTime; // time in seconds
 				// sin² runs between 0 and 1 with period π seconds, so alpha pulses between 0.5 and
 				// 1 about every 3.14 s.
-				var i = Mathf.Sin(_backlightTimer);
+				var sine = Mathf.Sin(_backlightTimer);
 				var color = _backlightingImage.color;
-				color.a = Mathf.Lerp(0.5f, 1, i * i);
+				color.a = Mathf.Lerp(0.5f, 1, sine * sine);
 				_backlightingImage.color = color;
 			}
 		}
