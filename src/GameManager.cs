@@ -34,7 +34,7 @@ namespace Assets.Scripts
             // Keeps the manager across scene loads.
             DontDestroyOnLoad(this);
             // Layer 8 objects never collide with each other.
-            Physics2D.IgnoreLayerCollision(8, 8, true);
+            Physics2D.IgnoreLayerCollision(SceneLayers.Characters, SceneLayers.Characters, true);
 
             // Path information is built before sign-in starts.
             _gameGrid.BuildPathInformation();

@@ -252,7 +252,7 @@ namespace Assets.Scripts.Town
         {
             // The first blink comes 1 s later. The timer restarts even when the renderer is
             // locked, and enableImage then does nothing.
-            _timer = new GameTimer(_timeService, 1);
+            _timer = new GameTimer(_timeService, BLINK_ON_ENTER_TOWN_DELAY);
             if (!_changableRenderEnable)
             {
                 return;
