@@ -176,18 +176,18 @@ namespace Assets.Scripts.Factories
 
         protected Prototype loadPrototype(string prefab)
         {
-            var prot = new Prototype();
+            var prototype = new Prototype();
 
-            prot.Prefab = Resources.Load<GameObject>(prefab);
-            if (prot.Prefab == null)
+            prototype.Prefab = Resources.Load<GameObject>(prefab);
+            if (prototype.Prefab == null)
                 return null;
 
             // Size stays at Vector3.zero for prefabs without a BoxCollider2D.
-            var bc = prot.Prefab.GetComponent<BoxCollider2D>();
-            if (bc != null)
-                prot.Size = prot.Prefab.GetComponent<BoxCollider2D>().bounds.size;
+            var boxCollider = prototype.Prefab.GetComponent<BoxCollider2D>();
+            if (boxCollider != null)
+                prototype.Size = prototype.Prefab.GetComponent<BoxCollider2D>().bounds.size;
 
-            return prot;
+            return prototype;
         }
 
         /// <summary>
@@ -199,10 +199,10 @@ namespace Assets.Scripts.Factories
             var behaviours = obj.GetComponents<MonoBehaviour>();
             for (int i = 0; i < behaviours.Length; i++)
             {
-                var imodel = behaviours[i] as IModelHolder;
-                if (imodel != null)
+                var modelHolder = behaviours[i] as IModelHolder;
+                if (modelHolder != null)
                 {
-                    imodel.SetModel(description.Model);
+                    modelHolder.SetModel(description.Model);
                 }
             }
 

@@ -108,10 +108,10 @@ namespace Assets.Scripts.Factories
 
             // The PoolObject tells the object which factory and kind to return to when it is
             // hidden.
-            var po = obj.GetComponent<PoolObject>();
-            if (po == null)
-                po = obj.AddComponent<PoolObject>();
-            po.Initialize(this, description.Kind);
+            var poolObject = obj.GetComponent<PoolObject>();
+            if (poolObject == null)
+                poolObject = obj.AddComponent<PoolObject>();
+            poolObject.Initialize(this, description.Kind);
 
             return obj;
         }
