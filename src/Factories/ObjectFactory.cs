@@ -207,7 +207,7 @@ namespace Assets.Scripts.Factories
             }
 
             var sprites = obj.GetComponentsInChildren<Transform>()
-                        .Select(c => c.gameObject.gameObject.GetComponent<SpriteRenderer>())
+                        .Select(c => c.gameObject.GetComponent<SpriteRenderer>())
                         .Where(s => s != null && s.sprite != null)
                         .ToList();
 
