@@ -74,18 +74,18 @@ namespace Assets.Scripts.Utility
             // inserted after i to keep that order.
             for (var i = 0; i < _spaces.Count; i++)
             {
-                var n = 0f;
+                var gapEnd = 0f;
 
                 if (i == _spaces.Count - 1)
                 {
-                    n = _sectorBounds.min.x;
+                    gapEnd = _sectorBounds.min.x;
                 }
                 else
                 {
-                    n = _spaces[i + 1].Begin;
+                    gapEnd = _spaces[i + 1].Begin;
                 }
 
-                if (Math.Abs(n - _spaces[i].End) >= w)
+                if (Math.Abs(gapEnd - _spaces[i].End) >= w)
                 {
                     space = new OccupiedSpace(characterView, _spaces[i].End, _spaces[i].End - w);
 
