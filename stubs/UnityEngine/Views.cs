@@ -171,20 +171,20 @@ namespace UnityEngine
             }
             if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector2Int))
             {
-                var v = token.Select(t => (float)t).ToArray();
+                var coordinates = token.Select(t => (float)t).ToArray();
                 if (type == typeof(Vector2Int))
                 {
-                    return new Vector2Int((int)v[0], (int)v[1]);
+                    return new Vector2Int((int)coordinates[0], (int)coordinates[1]);
                 }
-                var v3 = new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0);
-                return type == typeof(Vector2) ? (object)(Vector2)v3 : v3;
+                var vector = new Vector3(coordinates[0], coordinates[1], coordinates.Length > 2 ? coordinates[2] : 0);
+                return type == typeof(Vector2) ? (object)(Vector2)vector : vector;
             }
             if (type == typeof(Color) || type == typeof(Color32))
             {
                 var hex = ((string)token).TrimStart('#');
-                Func<int, byte> b = i => i * 2 < hex.Length ? System.Convert.ToByte(hex.Substring(i * 2, 2), 16) : (byte)255;
-                var c32 = new Color32(b(0), b(1), b(2), b(3));
-                return type == typeof(Color32) ? (object)c32 : (Color)c32;
+                Func<int, byte> channel = i => i * 2 < hex.Length ? System.Convert.ToByte(hex.Substring(i * 2, 2), 16) : (byte)255;
+                var color = new Color32(channel(0), channel(1), channel(2), channel(3));
+                return type == typeof(Color32) ? (object)color : (Color)color;
             }
             if (typeof(Events.UnityEvent).IsAssignableFrom(type))
             {
