@@ -160,13 +160,13 @@ namespace Example
             {
                 return false;
             }
-            Vector3 from3 = from.transform.position, to3 = to.transform.position;
-            Input.mousePosition = from3;
+            Vector3 fromPosition = from.transform.position, toPosition = to.transform.position;
+            Input.mousePosition = fromPosition;
             EventTrigger.Raise(trigger.gameObject, EventTriggerType.PointerDown);
             PlayerLoop.RunFrame();
             for (var i = 1; i <= 2 * steps; i++)
             {
-                Input.mousePosition = Vector3.Lerp(from3, to3, Math.Min(1f, (float)i / steps));
+                Input.mousePosition = Vector3.Lerp(fromPosition, toPosition, Math.Min(1f, (float)i / steps));
                 PlayerLoop.RunFrame();
             }
             EventTrigger.Raise(trigger.gameObject, EventTriggerType.PointerUp);
