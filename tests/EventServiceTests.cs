@@ -16,10 +16,10 @@ namespace Game.Tests
         {
             var bus = new EventService();
             var log = new List<string>();
-            var h = new SubscriptionHolder(bus);
-            h.Subscribe<BaseMsg>(m => { log.Add("base"); return true; });
-            h.Subscribe<DerivedMsg>(m => { log.Add("derived"); return true; });
-            h.Subscribe<object>(m => { log.Add("object"); return true; });
+            var holder = new SubscriptionHolder(bus);
+            holder.Subscribe<BaseMsg>(m => { log.Add("base"); return true; });
+            holder.Subscribe<DerivedMsg>(m => { log.Add("derived"); return true; });
+            holder.Subscribe<object>(m => { log.Add("object"); return true; });
 
             bus.SendMessage(new DerivedMsg());
             bus.SendMessage<BaseMsg>(new DerivedMsg());
@@ -31,9 +31,9 @@ namespace Game.Tests
         {
             var bus = new EventService();
             var log = new List<string>();
-            var h = new SubscriptionHolder(bus);
-            h.Subscribe<BaseMsg>(m => { log.Add("default"); return true; });
-            h.Subscribe<BaseMsg>(m => { log.Add("shop"); return true; }, "Shop");
+            var holder = new SubscriptionHolder(bus);
+            holder.Subscribe<BaseMsg>(m => { log.Add("default"); return true; });
+            holder.Subscribe<BaseMsg>(m => { log.Add("shop"); return true; }, "Shop");
 
             bus.SendMessage(new BaseMsg());
             bus.SendMessage(new BaseMsg(), "shop");
@@ -47,10 +47,10 @@ namespace Game.Tests
         {
             var bus = new EventService();
             var log = new List<string>();
-            var h = new SubscriptionHolder(bus);
-            h.Subscribe<BaseMsg>(m => { log.Add("a"); return true; });
-            h.Subscribe<BaseMsg>(m => { log.Add("b"); return false; });
-            h.Subscribe<BaseMsg>(m => { log.Add("c"); return true; });
+            var holder = new SubscriptionHolder(bus);
+            holder.Subscribe<BaseMsg>(m => { log.Add("a"); return true; });
+            holder.Subscribe<BaseMsg>(m => { log.Add("b"); return false; });
+            holder.Subscribe<BaseMsg>(m => { log.Add("c"); return true; });
 
             bus.SendMessage(new BaseMsg());
             bus.SendMessage(new BaseMsg());
@@ -64,24 +64,24 @@ namespace Game.Tests
         public void HolderUnsubscribesByKeyByHandlerAndAll()
         {
             var bus = new EventService();
-            var h = new SubscriptionHolder(bus);
-            h.Subscribe<BaseMsg>(count);
-            h.Subscribe<BaseMsg>(count, "Menu");
+            var holder = new SubscriptionHolder(bus);
+            holder.Subscribe<BaseMsg>(count);
+            holder.Subscribe<BaseMsg>(count, "Menu");
             bus.SendMessage(new BaseMsg());
             bus.SendMessage(new BaseMsg(), "menu");
             Assert.Equal(2, _calls);
 
-            h.Unsubscribe("MENU");
+            holder.Unsubscribe("MENU");
             bus.SendMessage(new BaseMsg(), "menu");
             Assert.Equal(2, _calls);
 
-            h.Unsubscribe<BaseMsg>(count);
+            holder.Unsubscribe<BaseMsg>(count);
             bus.SendMessage(new BaseMsg());
             Assert.Equal(2, _calls);
 
-            h.Subscribe<BaseMsg>(count);
-            h.Dispose();
-            h.Dispose();
+            holder.Subscribe<BaseMsg>(count);
+            holder.Dispose();
+            holder.Dispose();
             bus.SendMessage(new BaseMsg());
             Assert.Equal(2, _calls);
         }
