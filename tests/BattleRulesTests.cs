@@ -54,7 +54,7 @@ namespace Game.Tests
             var grid = twoGroundRows();
             grid.LinkCells(8, 1, 2, 3);
 
-            var path = grid.BuildPath(new Vector3(52 + 10, 52 + 5), new Vector3(52 * 5 + 10, 52 * 3 + 5));
+            var path = grid.BuildPath(new Vector3(GridDimensions.X_SIZE + 10, GridDimensions.Y_SIZE + 5), new Vector3(GridDimensions.X_SIZE * 5 + 10, GridDimensions.Y_SIZE * 3 + 5));
 
             Assert.Equal(new[] { "1,1", "2,1", "3,1", "4,1", "5,1", "6,1", "7,1", "8,1", "2,3 portal", "3,3", "4,3", "5,3" }, cells(path));
         }
@@ -66,7 +66,7 @@ namespace Game.Tests
             grid.LinkCells(0, 1, 0, 3);
             grid.LinkCells(7, 1, 7, 3);
 
-            var path = grid.BuildPath(new Vector3(52 * 3 + 10, 52 + 5), new Vector3(52 * 2 + 10, 52 * 3 + 5));
+            var path = grid.BuildPath(new Vector3(GridDimensions.X_SIZE * 3 + 10, GridDimensions.Y_SIZE + 5), new Vector3(GridDimensions.X_SIZE * 2 + 10, GridDimensions.Y_SIZE * 3 + 5));
 
             Assert.Equal(new[] { "3,1", "2,1", "1,1", "0,1", "0,3 portal", "1,3", "2,3" }, cells(path));
         }
@@ -74,7 +74,7 @@ namespace Game.Tests
         [Fact]
         public void AFloorPathRunsCellByCellFromTheStartsCellToTheTargets()
         {
-            var path = new SimplePathFinding().BuildPath(new Vector3(10, 0), new Vector3(52 * 2 + 10, 0));
+            var path = new SimplePathFinding().BuildPath(new Vector3(10, 0), new Vector3(GridDimensions.X_SIZE * 2 + 10, 0));
 
             Assert.Equal(new[] { 0, 1, 2 }, path.Points.Select(p => p.Coordinates.X));
         }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Scripts.Models;
+using Assets.Scripts.Pathfinding;
 using Example;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -199,7 +200,7 @@ namespace Game.Tests
                 var steps = path.Zip(path.Skip(1), (a, b) => b.x - a.x).Select((dx, i) => (dx, x: path[i + 1].x)).Where(s => s.dx != 0).ToList();
                 var turns = steps.Zip(steps.Skip(1), (a, b) => (a, b)).Where(p => Math.Sign(p.a.dx) != Math.Sign(p.b.dx)).Select(p => p.a.x).ToList();
                 Assert.True(turns.Count > 0, model.Kind + " never turned round");
-                Assert.All(turns, x => Assert.Contains(targets, t => Math.Abs(t - x) < 52));
+                Assert.All(turns, x => Assert.Contains(targets, t => Math.Abs(t - x) < GridDimensions.X_SIZE));
             }
         }
 
