@@ -123,8 +123,8 @@ namespace Assets.Scripts.UI
             var possible = persistent.UpgradeLevel < balanceService.GetDefenderMaxUpgradeLevel(model.Kind);
             // At max level the current model stands in for the next one, so the level requirement
             // and stat differences compare the model with itself.
-            var locked = possible ? balanceService.GetDefenderModel(model.Kind, persistent.UpgradeLevel + 1) : model;
-            var towerLevelReached = gameModelService.PlayerModel.Properties.Level >= locked.PlayerLevelRequired;
+            var next = possible ? balanceService.GetDefenderModel(model.Kind, persistent.UpgradeLevel + 1) : model;
+            var towerLevelReached = gameModelService.PlayerModel.Properties.Level >= next.PlayerLevelRequired;
 
             var price = possible ? balanceService.GetDefenderUpgradePrice(model.Kind, persistent.UpgradeLevel + 1) : new Dictionary<string, int>();
 			var gold = 0;
@@ -177,10 +177,10 @@ namespace Assets.Scripts.UI
                 ? _localizationService.Localize("upgrade-defender-title", _localizationService.LocalizeName(_model.Kind), _persistent.UpgradeLevel + 1)
                 : _localizationService.Localize("upgrade-defender-maximum");
 
-            var locked = possible ? _balanceService.GetDefenderModel(_model.Kind, _persistent.UpgradeLevel + 1) : _model;
+            var next = possible ? _balanceService.GetDefenderModel(_model.Kind, _persistent.UpgradeLevel + 1) : _model;
 
-            TowerLevelText.text = _localizationService.Localize("upgrade-defender-tower-level", locked.PlayerLevelRequired);
-            var towerLevelReached = _gameModelService.PlayerModel.Properties.Level >= locked.PlayerLevelRequired;
+            TowerLevelText.text = _localizationService.Localize("upgrade-defender-tower-level", next.PlayerLevelRequired);
+            var towerLevelReached = _gameModelService.PlayerModel.Properties.Level >= next.PlayerLevelRequired;
             TowerLevelCheck.enabled = towerLevelReached;
 
             var price = possible ? _balanceService.GetDefenderUpgradePrice(_model.Kind, _persistent.UpgradeLevel + 1) : new Dictionary<string, int>();
@@ -211,12 +211,12 @@ namespace Assets.Scripts.UI
             HealthValue.text = string.Format("{0}", _model.Health.MaxValue);
             // Only the health gain is shown, e.g. 120 now and 150 next gives "120 (+30)"; at max
             // level the values match and no suffix appears.
-            if (_model.Health.MaxValue != locked.Health.MaxValue)
+            if (_model.Health.MaxValue != next.Health.MaxValue)
             {
-                HealthValue.text += formatDifference(string.Format("{0}", locked.Health.MaxValue - _model.Health.MaxValue));
+                HealthValue.text += formatDifference(string.Format("{0}", next.Health.MaxValue - _model.Health.MaxValue));
             }
 
-			refreshSkills(_model.Skills, locked.Skills);
+			refreshSkills(_model.Skills, next.Skills);
 		}
 
 		private void refreshAvatar(string kind)
@@ -224,8 +224,8 @@ namespace Assets.Scripts.UI
 			// Instantiates the defender's UI prefab only to read its sprite; the object is
 			// destroyed at the end of this method.
 			var description = FactoryDescriptionBuilder.Object(EFactoryType.UI).Prefab("TowerMenu\\Defenders\\" + kind).Build();
-			var gameObject = _uiService.Factory.Create(description);
-			var source = gameObject.GetComponent<Image>().sprite;
+			var avatarObject = _uiService.Factory.Create(description);
+			var source = avatarObject.GetComponent<Image>().sprite;
             // The sprite rect is in texture pixels already, so it is used as the pixel region.
             var x = Mathf.RoundToInt(source.rect.position.x);
 			var y = Mathf.RoundToInt(source.rect.position.y);
@@ -243,7 +243,7 @@ namespace Assets.Scripts.UI
 			texture.SetPixels(pixels);
 			texture.Apply();
 
-			Destroy(gameObject);
+			Destroy(avatarObject);
 		}
 
 		private void refreshSkills(List<SkillModel> was, List<SkillModel> became)

@@ -135,18 +135,17 @@ namespace Assets.Scripts.UI
 		/// </summary>
 		public static bool UpgradePossible(BalanceService balanceService, GameModelService gameModelService, SpellModel model, SpellPersistentModel persistent)
 		{
-			// Despite its name, this is true when another level still exists, i.e. the spell is
-			// below its maximum.
-			bool hasMaxUpgradeLevel = persistent.UpgradeLevel < balanceService.GetSpellMaxUpgradeLevel(model.Kind);
+			// True when another level still exists, i.e. the spell is below its maximum.
+			bool hasNextLevel = persistent.UpgradeLevel < balanceService.GetSpellMaxUpgradeLevel(model.Kind);
 			// At maximum the current model stands in for the next one, so the level requirement is
 			// checked against the current spell.
-			SpellModel newModel = hasMaxUpgradeLevel ?
+			SpellModel newModel = hasNextLevel ?
 				balanceService.GetSpellModel(model.Kind, persistent.UpgradeLevel + 1) : model;
 
 			bool hasLevel = gameModelService.PlayerModel.Properties.Level >= newModel.PlayerLevelRequired;
 			// At maximum the price is empty, so gold and scrolls stay zero and never block;
-			// hasMaxUpgradeLevel alone returns false.
-			Dictionary<string, int> prices = hasMaxUpgradeLevel ?
+			// hasNextLevel alone returns false.
+			Dictionary<string, int> prices = hasNextLevel ?
 				balanceService.GetSpellUpgradePrice(model.Kind, persistent.UpgradeLevel + 1)
 				: new Dictionary<string, int>();
 
@@ -159,7 +158,7 @@ namespace Assets.Scripts.UI
 			bool hasGold = gameModelService.PlayerModel.Properties.Gold >= gold;
 			bool hasScroll = gameModelService.PlayerModel.Properties.Scrolls >= scrolls;
 
-			return hasLevel && hasMaxUpgradeLevel && hasGold && hasScroll;
+			return hasLevel && hasNextLevel && hasGold && hasScroll;
 		}
 
 		#region Handlers
@@ -200,22 +199,22 @@ namespace Assets.Scripts.UI
 		{
 			Level.text = _localizationService.Localize("upgrade-spell-level", _persistent.UpgradeLevel);
 
-			bool hasMaxUpgradeLevel = _persistent.UpgradeLevel < _balanceService.GetSpellMaxUpgradeLevel(_model.Kind);
-			UpgradeText.text = _localizationService.Localize(hasMaxUpgradeLevel ? "upgrade-spell-action" : "upgrade-spell-maximum");
+			bool hasNextLevel = _persistent.UpgradeLevel < _balanceService.GetSpellMaxUpgradeLevel(_model.Kind);
+			UpgradeText.text = _localizationService.Localize(hasNextLevel ? "upgrade-spell-action" : "upgrade-spell-maximum");
 			// The title names the next level (current + 1), while Level above shows the current
 			// one.
-			Title.text = hasMaxUpgradeLevel ?
+			Title.text = hasNextLevel ?
 				_localizationService.Localize("upgrade-spell-title", _localizationService.LocalizeName(_model.Kind), _persistent.UpgradeLevel+1)
 				: _localizationService.Localize("upgrade-spell-maximum");
 
-			SpellModel newModel = hasMaxUpgradeLevel ?
+			SpellModel newModel = hasNextLevel ?
 				_balanceService.GetSpellModel(_model.Kind, _persistent.UpgradeLevel + 1) : _model;
 
 			TowerLevelText.text = _localizationService.Localize("upgrade-spell-tower-level", newModel.PlayerLevelRequired);
 			bool hasLevel = _gameModelService.PlayerModel.Properties.Level >= newModel.PlayerLevelRequired;
 			TowerLevelCheck.enabled = hasLevel;
 
-			Dictionary<string, int> prices = hasMaxUpgradeLevel ?
+			Dictionary<string, int> prices = hasNextLevel ?
 				_balanceService.GetSpellUpgradePrice(_model.Kind, _persistent.UpgradeLevel + 1)
 				: new Dictionary<string, int>();
 
@@ -237,10 +236,10 @@ namespace Assets.Scripts.UI
 
 			// The button, its glow and the red background follow the same four checks as
 			// UpgradePossible.
-			bool noTakeThat = hasLevel && hasMaxUpgradeLevel && hasGold && hasScroll;
-			UpgradeButtonLight.enabled = noTakeThat;
-			UprgadeButton.enabled = noTakeThat;
-			RedFon.enabled = !noTakeThat;
+			bool canUpgrade = hasLevel && hasNextLevel && hasGold && hasScroll;
+			UpgradeButtonLight.enabled = canUpgrade;
+			UprgadeButton.enabled = canUpgrade;
+			RedFon.enabled = !canUpgrade;
 
 			Image.sprite = _spriteCache.GetSprite("Spells/" + _model.Kind);
 			// The sprite is shown at twice its source pixel size.

@@ -135,17 +135,17 @@ namespace Assets.Scripts.UI
         public static bool UpgradePossible(BalanceService balanceService, GameModelService gameModelService,
             WeaponModel model, WeaponPersistentModel persistent)
         {
-            // maximum is true only while UpgradeLevel is below the weapon's max upgrade level.
-            var maximum = persistent.UpgradeLevel < balanceService.GetWeaponMaxUpgradeLevel(model.Kind);
+            // hasNextLevel is true only while UpgradeLevel is below the weapon's max upgrade level.
+            var hasNextLevel = persistent.UpgradeLevel < balanceService.GetWeaponMaxUpgradeLevel(model.Kind);
 
             // At max level the current model stands in for next, so the level check uses the
             // current requirement.
-            var next = maximum ?
+            var next = hasNextLevel ?
                 balanceService.GetWeaponModel(model.Kind, persistent.UpgradeLevel + 1) : model;
-            var level = gameModelService.PlayerModel.Properties.Level >= next.PlayerLevelRequired;
+            var levelEnough = gameModelService.PlayerModel.Properties.Level >= next.PlayerLevelRequired;
             // At max level the price is empty, so gold and scrolls stay 0 and both amount checks
-            // pass. maximum alone then blocks the upgrade.
-            var price = maximum ?
+            // pass. hasNextLevel alone then blocks the upgrade.
+            var price = hasNextLevel ?
                 balanceService.GetWeaponUpgradePrice(model.Kind, persistent.UpgradeLevel + 1) : new System.Collections.Generic.Dictionary<string, int>();
 
             int gold = 0;
@@ -159,7 +159,7 @@ namespace Assets.Scripts.UI
             var enoughGold = gameModelService.PlayerModel.Properties.Gold >= gold;
             var enoughScrolls = gameModelService.PlayerModel.Properties.Scrolls >= scrolls;
 
-            return level && maximum && enoughGold && enoughScrolls;
+            return levelEnough && hasNextLevel && enoughGold && enoughScrolls;
         }
 
         protected override void handleInitialize()
@@ -191,16 +191,16 @@ namespace Assets.Scripts.UI
             Level.text = _localizationService.Localize("upgrade-weapon-level", _persistent.UpgradeLevel);
 
             // Same meaning as in UpgradePossible: true while the weapon is below its max level.
-            var maximum = _persistent.UpgradeLevel < _balanceService.GetWeaponMaxUpgradeLevel(_model.Kind);
+            var hasNextLevel = _persistent.UpgradeLevel < _balanceService.GetWeaponMaxUpgradeLevel(_model.Kind);
 
-            UpgradeText.text = _localizationService.Localize(maximum ? "upgrade-weapon-action" : "upgrade-weapon-maximum");
+            UpgradeText.text = _localizationService.Localize(hasNextLevel ? "upgrade-weapon-action" : "upgrade-weapon-maximum");
 
             // At max level the title shows the maximum text instead of the next level number.
-            Title.text = maximum ?
+            Title.text = hasNextLevel ?
                 _localizationService.Localize("upgrade-weapon-title", _localizationService.LocalizeName(_model.Kind),
                     _persistent.UpgradeLevel + 1) : _localizationService.Localize("upgrade-weapon-maximum");
 
-            var next = maximum ?
+            var next = hasNextLevel ?
                 _balanceService.GetWeaponModel(_model.Kind, _persistent.UpgradeLevel + 1) : _model;
 
             TowerLevelText.text = _localizationService.Localize("upgrade-weapon-tower-level", next.PlayerLevelRequired);
@@ -209,7 +209,7 @@ namespace Assets.Scripts.UI
 
             TowerLevelCheck.enabled = levelEnough;
 
-            var price = maximum ?
+            var price = hasNextLevel ?
                 _balanceService.GetWeaponUpgradePrice(_model.Kind, _persistent.UpgradeLevel + 1) : new System.Collections.Generic.Dictionary<string, int>();
 
             int gold = 0;
@@ -232,7 +232,7 @@ namespace Assets.Scripts.UI
             ScrollsText.color = enoughScrolls ? StandartColor : NotEnoughColor;
 
             // The button, its highlight and the red background all follow this one flag.
-            var possible = levelEnough && maximum && enoughGold && enoughScrolls;
+            var possible = levelEnough && hasNextLevel && enoughGold && enoughScrolls;
 
             UpgradeButtonLight.enabled = possible;
             UprgadeButton.enabled = possible;
