@@ -34,60 +34,60 @@ namespace Assets.Scripts.UI
             // adding three sprite fields and a branch here.
             if (Level == 1)
             {
-                if (State == 0)
+                if (State == BattleWaveState.Idle)
                 {
                     GetComponent<Image>().sprite = BannerSpriteNormal1;
                 }
-                else if (State == 1)
+                else if (State == BattleWaveState.Active)
                 {
                     GetComponent<Image>().sprite = BannerSpriteLight1;
                 }
-                else if (State == 2)
+                else if (State == BattleWaveState.Defeated)
                 {
                     GetComponent<Image>().sprite = BannerSpriteDark1;
                 }
             }
             else if (Level == 2)
             {
-                if (State == 0)
+                if (State == BattleWaveState.Idle)
                 {
                     GetComponent<Image>().sprite = BannerSpriteNormal2;
                 }
-                else if (State == 1)
+                else if (State == BattleWaveState.Active)
                 {
                     GetComponent<Image>().sprite = BannerSpriteLight2;
                 }
-                else if (State == 2)
+                else if (State == BattleWaveState.Defeated)
                 {
                     GetComponent<Image>().sprite = BannerSpriteDark2;
                 }
             }
             else if (Level == 3)
             {
-                if (State == 0)
+                if (State == BattleWaveState.Idle)
                 {
                     GetComponent<Image>().sprite = BannerSpriteNormal3;
                 }
-                else if (State == 1)
+                else if (State == BattleWaveState.Active)
                 {
                     GetComponent<Image>().sprite = BannerSpriteLight3;
                 }
-                else if (State == 2)
+                else if (State == BattleWaveState.Defeated)
                 {
                     GetComponent<Image>().sprite = BannerSpriteDark3;
                 }
             }
             else if (Level == 4)
             {
-                if (State == 0)
+                if (State == BattleWaveState.Idle)
                 {
                     GetComponent<Image>().sprite = BannerSpriteNormal4;
                 }
-                else if (State == 1)
+                else if (State == BattleWaveState.Active)
                 {
                     GetComponent<Image>().sprite = BannerSpriteLight4;
                 }
-                else if (State == 2)
+                else if (State == BattleWaveState.Defeated)
                 {
                     GetComponent<Image>().sprite = BannerSpriteDark4;
                 }
