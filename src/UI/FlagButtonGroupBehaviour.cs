@@ -17,7 +17,7 @@ namespace Assets.Scripts.UI
         private bool _clickability = true;
         private EventService _eventService;
 
-        private readonly List<GameObject> _flagButtonAnimators = new List<GameObject>();
+        private readonly List<GameObject> _flagButtons = new List<GameObject>();
         
         [Inject]
         public void Inject(EventService eventService)
@@ -33,7 +33,7 @@ namespace Assets.Scripts.UI
             {
                 var childGo = transform.GetChild(i).gameObject;
                 if (childGo.GetComponent<FlagButtonBehaviour>())
-                    _flagButtonAnimators.Add(childGo);
+                    _flagButtons.Add(childGo);
             }
         }
 
@@ -49,9 +49,9 @@ namespace Assets.Scripts.UI
 
         public void Start()
         {
-            if (_flagButtonAnimators.Count > 0)
+            if (_flagButtons.Count > 0)
             {
-                var firstFlagButton = _flagButtonAnimators.First();
+                var firstFlagButton = _flagButtons.First();
                 SetActiveFlagButton(firstFlagButton);
             }
         }
@@ -66,7 +66,7 @@ namespace Assets.Scripts.UI
             // Calls are ignored while clickability is off, and that includes Start's default
             // selection.
             if (!_clickability) return;
-            var flagButton = _flagButtonAnimators[index];
+            var flagButton = _flagButtons[index];
             SetActiveFlagButton(flagButton);
         }
 
@@ -104,7 +104,7 @@ namespace Assets.Scripts.UI
 
         private int getIndex(GameObject obj)
         {
-            return _flagButtonAnimators.IndexOf(obj);
+            return _flagButtons.IndexOf(obj);
         }
     }
 }

@@ -46,11 +46,11 @@ namespace Assets.Scripts.UI
 
         private void initialize()
         {
-            float[] s = _soundManager.GetSettingsValues();
+            float[] values = _soundManager.GetSettingsValues();
             // Index 0 holds the sound value and index 1 the music value, the same order as the two
             // setters below.
-            SoundSlider.value = s[0];
-            MusicSlider.value = s[1];
+            SoundSlider.value = values[0];
+            MusicSlider.value = values[1];
             string id = _backendClient.GetAccountID();
             // The ID label is left as it is when no account ID is available.
             if (!string.IsNullOrEmpty(id))
