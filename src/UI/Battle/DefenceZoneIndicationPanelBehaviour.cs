@@ -56,7 +56,7 @@ namespace Assets.Scripts.UI.Battle
             set
             {
                 _defenceZone = value;
-                instantiateIndicators();
+                pickIndicatorSprites();
             }
 	    }
 
@@ -116,7 +116,7 @@ namespace Assets.Scripts.UI.Battle
 	        return true;
 	    }
 
-        private void instantiateIndicators()
+        private void pickIndicatorSprites()
 	    {
 	        switch (_defenceZone.GetComponent<DefenceZoneBehaviour>().TowerZone.ZoneType)
 	        {

@@ -124,18 +124,17 @@ namespace Assets.Scripts.UI.Battle {
         /// marker icon here.
         /// </summary>
         private bool handleTacticalPauseSpellEvent(TacticalPauseSpellTargetEvent e) {
-            if ((e.Sector != gameObject)) {
+            if (e.Sector != gameObject) {
                 return true;
             }
 
             if (e.Active) {
-                FactoryDescription f;
-                f = FactoryDescriptionBuilder.Prototype(TacticalPauseSpell)
+                var description = FactoryDescriptionBuilder.Prototype(TacticalPauseSpell)
                     .Parent(gameObject)
                     .UseDefaultPrefabPosition()
                     .Build();
 
-                var spell = _factory.Create(f);
+                var spell = _factory.Create(description);
                 // The sprite is looked up by the position of the kind in TacticalSpellsKinds, so
                 // both lists must keep the same order and length.
                 spell.GetComponent<SpriteRenderer>().sprite = TacticalSpells[TacticalSpellsKinds.IndexOf(e.Kind)];
