@@ -226,8 +226,8 @@ namespace Assets.Scripts.UI.Shop
                     case MAGIC_TAB_INDEX:
                         foreach (var spell in _shopContent.Spells)
                         {
-                            var status = player.Spells.FirstOrDefault(s => s.Kind == spell.Kind);
-                            if (status == null)
+                            var persistentSpell = player.Spells.FirstOrDefault(s => s.Kind == spell.Kind);
+                            if (persistentSpell == null)
                             {
                                 sellingItems.Add(spell);
                             }

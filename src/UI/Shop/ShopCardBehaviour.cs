@@ -245,25 +245,25 @@ namespace Assets.Scripts.UI.Shop
 
             var playerProperties = _gameModelService.PlayerModel.Properties;
 
-            foreach (var item in _item.Cost)
+            foreach (var cost in _item.Cost)
             {
                 // Each known currency gets one entry in dictionary order; for example Cost
                 // {AU:100} with 80 gold shows 100 in the not-enough colour.
-                switch (item.Key)
+                switch (cost.Key)
                 {
                     case "AU":
-                        var goldResource = createResource(EShopResource.Gold, item.Value);
-                        if (playerProperties.Gold < item.Value)
+                        var goldResource = createResource(EShopResource.Gold, cost.Value);
+                        if (playerProperties.Gold < cost.Value)
                             goldResource.SetNotEnoughResource(true);
                         break;
                     case "FD":
-                        var foodResource = createResource(EShopResource.Food, item.Value);
-                        if (playerProperties.Food < item.Value)
+                        var foodResource = createResource(EShopResource.Food, cost.Value);
+                        if (playerProperties.Food < cost.Value)
                             foodResource.SetNotEnoughResource(true);
                         break;
                     case "SC":
-                        var scrollResource = createResource(EShopResource.Scrolls, item.Value);
-                        if (playerProperties.Scrolls < item.Value)
+                        var scrollResource = createResource(EShopResource.Scrolls, cost.Value);
+                        if (playerProperties.Scrolls < cost.Value)
                             scrollResource.SetNotEnoughResource(true);
                         break;
                 }

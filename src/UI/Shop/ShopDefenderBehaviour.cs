@@ -102,7 +102,7 @@ namespace Assets.Scripts.UI.Shop
                 avatarRect.anchorMin = new Vector2(0.5f, 0);
                 avatarRect.anchorMax = new Vector2(0.5f, 0);
                 avatarRect.anchoredPosition = Vector2.zero;
-                AvatarMaker avatarMaker = avatarGO.GetComponent<AvatarMaker>() as AvatarMaker;
+                AvatarMaker avatarMaker = avatarGO.GetComponent<AvatarMaker>();
                 // The avatar is reused only as a picture here, so its AvatarMaker is removed.
                 Destroy(avatarMaker);
             }

@@ -38,7 +38,7 @@ namespace Assets.Scripts.UI.Shop
             Spell.sprite = _spriteCache.GetSprite("Spells/" + item.Kind);
         }
 
-        public Models.Enums.EQuality GetQuality()
+        public EQuality GetQuality()
         {
             // Spells have no quality in this view and always keep the common frame.
             return EQuality.Common;
