@@ -90,8 +90,8 @@ namespace Assets.Scripts.UI.TowerMenu
                 {
                     if (_target != null)
                     {
-                        var drag = _target.GetComponent<DragSlotBehaviour>();
-                        drag.Light = false;
+                        var slot = _target.GetComponent<DragSlotBehaviour>();
+                        slot.Light = false;
                     }
 
                     // A card may carry any of these card behaviours, so each is checked and told
@@ -123,8 +123,8 @@ namespace Assets.Scripts.UI.TowerMenu
                     // lit.
                     if (!Exchange && _home != null)
                     {
-                        var drag = _target.GetComponent<DragSlotBehaviour>();
-                        drag.Light = false;
+                        var slot = _target.GetComponent<DragSlotBehaviour>();
+                        slot.Light = false;
                         _target = _home;
                     }
                     _soundManager.SoundPlayByType("Button_4");
@@ -228,17 +228,17 @@ namespace Assets.Scripts.UI.TowerMenu
         private void updatePick()
         {
             Vector2 pickDelta = (Vector2)_downPosition - (Vector2)Input.mousePosition;
-            float pickDir = pickDelta.x*pickDelta.x + pickDelta.y*pickDelta.y;
-            if (pickDir > PICK_DISTANCE_SQ)
+            float pickDistanceSq = pickDelta.x*pickDelta.x + pickDelta.y*pickDelta.y;
+            if (pickDistanceSq > PICK_DISTANCE_SQ)
             {
                 startDrag();
                 return;
             }
             var hits = Physics2D.RaycastAll(Input.mousePosition, new Vector3(0, 0, -1));
-            bool flag = false;
+            bool overTarget = false;
             foreach (var rcHit in hits)
             {
-                flag = flag || rcHit.collider.gameObject == _target;
+                overTarget = overTarget || rcHit.collider.gameObject == _target;
             }
         }
 
@@ -262,10 +262,10 @@ namespace Assets.Scripts.UI.TowerMenu
             }
             if (_target != null)
             {
-                var drag = _target.GetComponent<DragSlotBehaviour>();
-                drag.Light = true;
-                drag.Plus = true;
-                drag.Background = true;
+                var slot = _target.GetComponent<DragSlotBehaviour>();
+                slot.Light = true;
+                slot.Plus = true;
+                slot.Background = true;
             }
             // The DragArea under the card at drag start limits which slots it can drop into later.
             var hits = Physics2D.RaycastAll(gameObject.transform.position, new Vector3(0, 0, -1));
@@ -280,13 +280,13 @@ namespace Assets.Scripts.UI.TowerMenu
         {
             _desiredPosition = Input.mousePosition;
             var hits = Physics2D.RaycastAll(gameObject.transform.position, new Vector3(0, 0, -1));
-            var area = hits.Where(h => h.collider.gameObject == _area).Any();
+            var aboveArea = hits.Where(h => h.collider.gameObject == _area).Any();
             _aboveDeleteBin = _deleteBin != null && hits.Where(h => h.collider.gameObject == _deleteBin.gameObject).Any();
             if (_deleteBin != null)
             {
                 _deleteBin.Light = _aboveDeleteBin;
             }
-            if (area)
+            if (aboveArea)
             {
                 // The current target is excluded so that hovering over it does not re-pick it.
                 var target = hits.
@@ -299,8 +299,8 @@ namespace Assets.Scripts.UI.TowerMenu
                     if (_target != null)
                     {
                         //удаляем подсвеку старого
-                        var dragManager = _target.GetComponent<DragSlotBehaviour>();
-                        dragManager.Light = false;
+                        var oldSlot = _target.GetComponent<DragSlotBehaviour>();
+                        oldSlot.Light = false;
                     }
                     var newBehaviour = target.GetComponent<DragSlotBehaviour>();
                     if (newBehaviour.Active())
