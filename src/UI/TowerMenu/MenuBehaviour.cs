@@ -47,7 +47,7 @@ namespace Assets.Scripts.UI.TowerMenu
         /// Slot index of the last tapped defender or spell cell, read back when the roster returns
         /// a result. Defender and spell taps share it, so the most recent tap wins.
         /// </summary>
-        private int _selectedSellIndex;
+        private int _selectedCellIndex;
         /// <summary>
         /// Floor of the last tapped defender cell; null when the tap event carried no EZoneType in
         /// Data.
@@ -63,7 +63,7 @@ namespace Assets.Scripts.UI.TowerMenu
         private TutorialService _tutorialService;
         private SoundManager _soundManager;
 
-        private bool hasRefreshed;
+        private bool _hasRefreshed;
 
         private SubscriptionHolder _subscriptions;
 
@@ -147,7 +147,7 @@ namespace Assets.Scripts.UI.TowerMenu
             initWeapons();
             initDefenders();
             initSpells();
-            hasRefreshed = true;
+            _hasRefreshed = true;
             // Deferred by a frame so the tutorial sees the layout that was just rebuilt.
             StartCoroutine(sendTutorialTriggerAfterFrame());
         }
@@ -156,7 +156,7 @@ namespace Assets.Scripts.UI.TowerMenu
         {
             // On first activation Start has not run yet and will send the trigger itself; this
             // path covers later re-enables only.
-            if (hasRefreshed)
+            if (_hasRefreshed)
             {
                 StartCoroutine(sendTutorialTriggerAfterFrame());
             }
@@ -283,7 +283,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 _defendersSlots[zoneType] = new Dictionary<int, GameObject>();
                 TowerZoneModel towerZoneModel =
                     _gameModelService.PlayerModel.TowerZones.FirstOrDefault((zone) => zone.ZoneType == zoneType);
-                int a = 0;
+                int enabledCells = 0;
                 // Counts enabled cells but is never read.
                 for (int j = 0, m = TowerZoneModel.MaxCells; j < m; ++j)
                 {
@@ -297,7 +297,7 @@ namespace Assets.Scripts.UI.TowerMenu
                         dragSlotBehaviour.Data = zoneType;
                         if (freeCount > 0)
                         {
-                            a++;
+                            enabledCells++;
                         }
                         else
                         {
@@ -467,7 +467,7 @@ namespace Assets.Scripts.UI.TowerMenu
             {
                 // Turns the wrapped cell index back into an int; a tag that is not numeric would
                 // throw here.
-                _selectedSellIndex = Convert.ToInt32(defenderId);
+                _selectedCellIndex = Convert.ToInt32(defenderId);
                 _selectedCellFloor = (arg.Data as EZoneType?);
                 // The second argument picks the roster list: 0 for defenders, 1 for weapons, 2 for
                 // spells. Weapons also pass their floor.
@@ -486,7 +486,7 @@ namespace Assets.Scripts.UI.TowerMenu
             string spellId = EventIdHelper.DewrapId(SPELL_KEY, arg.Tag);
             if (spellId != null)
             {
-                _selectedSellIndex = Convert.ToInt32(spellId);
+                _selectedCellIndex = Convert.ToInt32(spellId);
                 RosterParams s = new RosterParams(true, 2, null);
                 _uiService.AddToBackstack("TowerMenu\\Roster", s);
             }
@@ -501,21 +501,21 @@ namespace Assets.Scripts.UI.TowerMenu
         }
 
         /// <summary>
-        /// Despite the local name, this counts defenders that are already assigned to some floor
-        /// and returns MaxDefenders minus that. Example: MaxDefenders 6 with 4 assigned gives 2.
+        /// Counts defenders that are already assigned to some floor and returns MaxDefenders
+        /// minus that. Example: MaxDefenders 6 with 4 assigned gives 2.
         /// </summary>
         private int calcFreeCount()
         {
-            int freeCount = 0;
+            int assignedCount = 0;
             foreach (DefenderPersistentModel defender in _gameModelService.PlayerModel.Defenders)
             {
                 // Linear scan over every zone for each defender, so the cost grows with defenders
                 // times zones.
                 bool isAssigned = _gameModelService.PlayerModel.TowerZones.Where((tz) => tz.AssignedDefenders.Contains(defender.Id)).Any();
                 if (isAssigned)
-                    freeCount++;
+                    assignedCount++;
             }
-            int result = _gameModelService.PlayerModel.Properties.MaxDefenders - freeCount;
+            int result = _gameModelService.PlayerModel.Properties.MaxDefenders - assignedCount;
             return result;
         }
 
@@ -524,7 +524,7 @@ namespace Assets.Scripts.UI.TowerMenu
             int freeCount = calcFreeCount();
             foreach (TowerZoneModel towerZoneModel in _gameModelService.PlayerModel.TowerZones)
             {
-                int a = 0;
+                int enabledCells = 0;
                 for (int i = 0; i < TowerZoneModel.MaxCells; ++i)
                 {
                     // Occupied cells always stay enabled so their card can still be tapped or
@@ -540,7 +540,7 @@ namespace Assets.Scripts.UI.TowerMenu
                     {
                         _defendersSlots[towerZoneModel.ZoneType][i].GetComponent<DefenderSlotBehaviour>().Enable();
                         _defendersSlots[towerZoneModel.ZoneType][i].GetComponent<DragSlotBehaviour>().Enabled = true;
-                        a++;
+                        enabledCells++;
                     }
                     else
                     {
@@ -644,13 +644,13 @@ namespace Assets.Scripts.UI.TowerMenu
                         // The defender already in the chosen cell is removed first, so the new one
                         // takes its place rather than being added alongside it.
                         DefenderModel defenderModel =
-                            _gameModelService.GetDefender(tower.AssignedDefenders[_selectedSellIndex]);
+                            _gameModelService.GetDefender(tower.AssignedDefenders[_selectedCellIndex]);
                         if (defenderModel != null)
                         {
                             _defendersManager.RemoveDefender(defenderModel);
                         }
 
-                        _defendersManager.AssignDefender(defenderResult.Defender, tower, _selectedSellIndex);
+                        _defendersManager.AssignDefender(defenderResult.Defender, tower, _selectedCellIndex);
                         // Slots are rebuilt after the assignment so the free-capacity check counts
                         // the new defender.
                         initDefendersSlots();
@@ -661,7 +661,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 SpellSelectorResult spellResult = arg.Result as SpellSelectorResult;
                 if (spellResult != null && spellResult.Spell != null)
                 {
-                    _magicManager.AssignSpell(spellResult.Spell.Kind, _selectedSellIndex);
+                    _magicManager.AssignSpell(spellResult.Spell.Kind, _selectedCellIndex);
                     initSpellsSlots();
                     initSpells();
                 }
