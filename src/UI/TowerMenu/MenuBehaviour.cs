@@ -469,26 +469,23 @@ namespace Assets.Scripts.UI.TowerMenu
                 // throw here.
                 _selectedCellIndex = Convert.ToInt32(defenderId);
                 _selectedCellFloor = (arg.Data as EZoneType?);
-                // The second argument picks the roster list: 0 for defenders, 1 for weapons, 2 for
-                // spells. Weapons also pass their floor.
-                RosterParams p = new RosterParams(true, 0, null);
-                _uiService.AddToBackstack("TowerMenu\\Roster", p);
+                // RosterParams' second argument picks the roster list: 0 for defenders, 1 for
+                // weapons, 2 for spells. Weapons also pass their floor.
+                _uiService.AddToBackstack("TowerMenu\\Roster", new RosterParams(true, 0, null));
             }
 
             string weaponId = EventIdHelper.DewrapId(WEAPON_KEY, arg.Tag);
             if (weaponId != null)
             {
                 WeaponModel weapon = _gameModelService.GetWeapon(weaponId);
-                RosterParams w = new RosterParams(true, 1, weapon.ZoneType);
-                _uiService.AddToBackstack("TowerMenu\\Roster", w);
+                _uiService.AddToBackstack("TowerMenu\\Roster", new RosterParams(true, 1, weapon.ZoneType));
             }
 
             string spellId = EventIdHelper.DewrapId(SPELL_KEY, arg.Tag);
             if (spellId != null)
             {
                 _selectedCellIndex = Convert.ToInt32(spellId);
-                RosterParams s = new RosterParams(true, 2, null);
-                _uiService.AddToBackstack("TowerMenu\\Roster", s);
+                _uiService.AddToBackstack("TowerMenu\\Roster", new RosterParams(true, 2, null));
             }
             return true;
         }
@@ -515,8 +512,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 if (isAssigned)
                     assignedCount++;
             }
-            int result = _gameModelService.PlayerModel.Properties.MaxDefenders - assignedCount;
-            return result;
+            return _gameModelService.PlayerModel.Properties.MaxDefenders - assignedCount;
         }
 
         private bool handleTowerZoneModelChanged(TowerZoneModelChangedEvent towerZoneModelChangedEvent)
