@@ -97,7 +97,7 @@ namespace Assets.Scripts.UI.TowerMenu
 
 
             // At least 4 center pieces are built even for short rosters, matching MIN_ROWS.
-            for (var i = 0; i < Math.Max(_rows,4); i++)
+            for (var i = 0; i < Math.Max(_rows,MIN_ROWS); i++)
             {
                 var bottomFactoryDescription =
                     FactoryDescriptionBuilder

@@ -364,7 +364,7 @@ namespace Assets.Scripts.UI.TowerMenu
                         dragObject.Data = tower.ZoneType;
                         dragObject.Enabled = true;
                         emptySlotIndex = i + 1;
-                        if (emptySlotIndex >= 4)
+                        if (emptySlotIndex >= TowerZoneModel.MaxCells)
                         {
                             emptySlotIndex = -1;
                         }
