@@ -99,13 +99,13 @@ namespace Assets.Scripts.UI.TowerMenu
             // At least 4 center pieces are built even for short rosters, matching MIN_ROWS.
             for (var i = 0; i < Math.Max(_rows,MIN_ROWS); i++)
             {
-                var bottomFactoryDescription =
+                var centerFactoryDescription =
                     FactoryDescriptionBuilder
                     .Prototype(DefendersRosterBgCenterPrefab)
                     .UseDefaultPrefabPosition()
                         .Parent(Background)
                     .Build();
-                var centerBg = _externalPrefabFactory.Create(bottomFactoryDescription);
+                var centerBg = _externalPrefabFactory.Create(centerFactoryDescription);
                 var centerBehaviour = centerBg.GetComponent<DefendersRosterBgCenterBehaviour>();
                 centerBehaviour.SetIndex(i);   
             }

@@ -139,9 +139,9 @@ namespace Assets.Scripts.UI.TowerMenu
             }
 
             // The second top piece is rotated to close off the bottom edge.
-            var item2 = _externalPrefabFactory.Create(topBuilder);
-            var behaviour2 = item2.GetComponent<DefendersRosterBgTopBehaviour>();
-            behaviour2.Rotate();
+            var bottomItem = _externalPrefabFactory.Create(topBuilder);
+            var bottomBehaviour = bottomItem.GetComponent<DefendersRosterBgTopBehaviour>();
+            bottomBehaviour.Rotate();
 
             builder = FactoryDescriptionBuilder.
                 Prototype(AnyRosterBgSpaceBottomPrefab).
@@ -159,13 +159,13 @@ namespace Assets.Scripts.UI.TowerMenu
                 Parent(Content).
                 Build();
 
-            foreach (var weapon in _spells)
+            foreach (var spell in _spells)
             {
                 GameObject item = _externalPrefabFactory.Create(builder);
                 var behaviour = item.GetComponent<SpellRosterCardBehaviour>();
-                behaviour.SetModel(_gameModelService.GetSpell(weapon.Kind));
+                behaviour.SetModel(_gameModelService.GetSpell(spell.Kind));
                 behaviour.SetMode(_quickAssign? RosterMode.PurpleRoster: RosterMode.BlueRoster);
-                behaviour.Tag = EventIdHelper.WrapId(SPELL_ROSTER_KEY, weapon.Kind);
+                behaviour.Tag = EventIdHelper.WrapId(SPELL_ROSTER_KEY, spell.Kind);
                 behaviour.Enabled = true;
             }
 
@@ -220,8 +220,8 @@ namespace Assets.Scripts.UI.TowerMenu
                 }
                 else
                 {
-                    var spellModel = _gameModelService.PlayerModel.Spells.Where(s => s.Kind == spell.Kind).FirstOrDefault();
-                    var param = new TowerMenuSpellInfoParams(spell, spellModel, true);
+                    var persistent = _gameModelService.PlayerModel.Spells.Where(s => s.Kind == spell.Kind).FirstOrDefault();
+                    var param = new TowerMenuSpellInfoParams(spell, persistent, true);
                     _uiService.AddToBackstack("TowerMenu\\SpellInfo", param);
                 }
             }

@@ -95,34 +95,34 @@ namespace Assets.Scripts.UI.TowerMenu
 
 		private void initBackground()
 		{
-			var bgtopspacedescription = FactoryDescriptionBuilder.Prototype(this.AnyRosterBgSpaceTopPrefab)
+			var bgTopSpaceDescription = FactoryDescriptionBuilder.Prototype(this.AnyRosterBgSpaceTopPrefab)
 				.UseDefaultPrefabPosition().Parent(this.Background).Build();
-			this._externalPrefabFactory.Create(bgtopspacedescription);
-			var bgtopdescription = FactoryDescriptionBuilder.Prototype(this.WeaponsRosterBgTopPrefab)
+			this._externalPrefabFactory.Create(bgTopSpaceDescription);
+			var bgTopDescription = FactoryDescriptionBuilder.Prototype(this.WeaponsRosterBgTopPrefab)
 				.UseDefaultPrefabPosition().Parent(this.Background).Build();
-			this._externalPrefabFactory.Create(bgtopdescription);
+			this._externalPrefabFactory.Create(bgTopDescription);
 			             
 			// The background always has at least MIN_ROWS centre rows, even with few or no
 			// weapons, so the grid never looks shorter than five rows.
 			for(var i = 0; i < Math.Max(this._rows, WeaponsRosterTabBehaviour.MIN_ROWS); ++i)
 			{
-				var bgcenterdescription = FactoryDescriptionBuilder.Prototype(this.WeaponsRosterBgCenterPrefab)
+				var bgCenterDescription = FactoryDescriptionBuilder.Prototype(this.WeaponsRosterBgCenterPrefab)
 					.UseDefaultPrefabPosition().Parent(this.Background).Build();
-				var bgcenter = this._externalPrefabFactory.Create(bgcenterdescription);
-				var dbg = bgcenter.GetComponent<DefendersRosterBgCenterBehaviour>();
+				var bgCenter = this._externalPrefabFactory.Create(bgCenterDescription);
+				var centerBehaviour = bgCenter.GetComponent<DefendersRosterBgCenterBehaviour>();
 				// Each centre row gets its index.
-				dbg.SetIndex(i);
+				centerBehaviour.SetIndex(i);
 			}
 
 			// The same top piece is created again after the centre rows and rotated, so it closes
 			// the grid below them.
-			var topbg = this._externalPrefabFactory.Create(bgtopdescription);
-			var dtopbg = topbg.GetComponent<DefendersRosterBgTopBehaviour>();
-			dtopbg.Rotate();
+			var bottomBg = this._externalPrefabFactory.Create(bgTopDescription);
+			var bottomBehaviour = bottomBg.GetComponent<DefendersRosterBgTopBehaviour>();
+			bottomBehaviour.Rotate();
 
-			var bgbottomspacedescription = FactoryDescriptionBuilder.Prototype(this.AnyRosterBgSpaceBottomPrefab)
+			var bgBottomSpaceDescription = FactoryDescriptionBuilder.Prototype(this.AnyRosterBgSpaceBottomPrefab)
 				.UseDefaultPrefabPosition().Parent(this.Background).Build();
-			this._externalPrefabFactory.Create(bgbottomspacedescription);
+			this._externalPrefabFactory.Create(bgBottomSpaceDescription);
 		}
 
 		private IEnumerator initWeapons()
