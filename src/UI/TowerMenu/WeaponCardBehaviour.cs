@@ -58,7 +58,7 @@ namespace Assets.Scripts.UI.TowerMenu
         #region Lifecycle
 
         [Inject]
-        public void InjectInWeaponStatsBehaviour(SpriteCache spriteCache, GameModelService gameModelService, BalanceService balanceService)
+        public void Inject(SpriteCache spriteCache, GameModelService gameModelService, BalanceService balanceService)
         {
             _spriteCache = spriteCache;
             _gameModelService = gameModelService;
