@@ -131,9 +131,9 @@ namespace Assets.Scripts.UI.TowerMenu
             // Picks the first owned weapon on the same floor as this card's weapon and assigns it
             // to that floor's tower zone. Both lookups assume a match exists; otherwise the
             // dereference below fails.
-            WeaponModel _sameFloorWeapon = _gameModelService.PlayerModel.Weapons.Select(w => _gameModelService.GetWeapon(w.Kind)).Where(w => w.ZoneType == _model.ZoneType).FirstOrDefault();
+            WeaponModel sameFloorWeapon = _gameModelService.PlayerModel.Weapons.Select(w => _gameModelService.GetWeapon(w.Kind)).Where(w => w.ZoneType == _model.ZoneType).FirstOrDefault();
             TowerZoneModel towerZone = _gameModelService.PlayerModel.TowerZones.Where(z => z.ZoneType == _model.ZoneType).FirstOrDefault();
-            towerZone.AssignedWeapon = _sameFloorWeapon.Kind;
+            towerZone.AssignedWeapon = sameFloorWeapon.Kind;
             // The reassignment is marked as not visible.
             towerZone.VisibleAssignment = false;
         }
@@ -164,11 +164,11 @@ namespace Assets.Scripts.UI.TowerMenu
                 WeaponImage.rectTransform.sizeDelta = new Vector2(WeaponImage.sprite.rect.size.x * 2f, WeaponImage.sprite.rect.size.y * 2f);
 
             // Penetration takes priority over any impact when choosing the special icon.
-            bool state = _model.Impact != null || _model.ArmorPenetration > 0;
-            SpecialIconWeapon.enabled = state;
-            SpecialDamage.enabled = state;
+            bool hasSpecial = _model.Impact != null || _model.ArmorPenetration > 0;
+            SpecialIconWeapon.enabled = hasSpecial;
+            SpecialDamage.enabled = hasSpecial;
 
-            if (state)
+            if (hasSpecial)
             {
                 if (_model.ArmorPenetration > 0)
                 {

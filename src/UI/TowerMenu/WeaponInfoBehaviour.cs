@@ -90,10 +90,10 @@ namespace Assets.Scripts.UI.TowerMenu
         
         protected override void handleInitialize()
         {
-            // A parameter of any other type makes prms null and initialization fails.
-            TowerMenuWeaponInfoParams prms = Parameter as TowerMenuWeaponInfoParams;
-            _model = prms.WeaponModel;
-            _persistent = prms.WeaponPersistent;
+            // A parameter of any other type makes parameters null and initialization fails.
+            TowerMenuWeaponInfoParams parameters = Parameter as TowerMenuWeaponInfoParams;
+            _model = parameters.WeaponModel;
+            _persistent = parameters.WeaponPersistent;
 
             Refresh();
         }
@@ -122,8 +122,8 @@ namespace Assets.Scripts.UI.TowerMenu
 
         public void HandleUpgradeButtonClick()
         {
-            TowerMenuWeaponInfoParams prms = new TowerMenuWeaponInfoParams(_model, _persistent);
-            _uiService.AddToBackstack("TowerMenu\\UpgradeWeapon", prms);
+            TowerMenuWeaponInfoParams parameters = new TowerMenuWeaponInfoParams(_model, _persistent);
+            _uiService.AddToBackstack("TowerMenu\\UpgradeWeapon", parameters);
         }
 
         private void Refresh()
@@ -157,17 +157,17 @@ namespace Assets.Scripts.UI.TowerMenu
             
             // All special-effect widgets, including two stat backgrounds, are shown or hidden
             // together.
-            bool state = _model.Impact != null || _model.ArmorPenetration > 0;
-            SpecialIcon.enabled = state;
-            SpecialChanceIcon.enabled = state;
-            SpecialLabel.enabled = state;
-            SpecialValue.enabled = state;
-            SpecialChanceValue.enabled = state;
-            SpecialChanceLabel.enabled = state;
-            StatsBg3.enabled = state;
-            StatsBg4.enabled = state;
+            bool hasSpecial = _model.Impact != null || _model.ArmorPenetration > 0;
+            SpecialIcon.enabled = hasSpecial;
+            SpecialChanceIcon.enabled = hasSpecial;
+            SpecialLabel.enabled = hasSpecial;
+            SpecialValue.enabled = hasSpecial;
+            SpecialChanceValue.enabled = hasSpecial;
+            SpecialChanceLabel.enabled = hasSpecial;
+            StatsBg3.enabled = hasSpecial;
+            StatsBg4.enabled = hasSpecial;
 
-            if (state)
+            if (hasSpecial)
             {
                 if (_model.ArmorPenetration > 0)
                 {
