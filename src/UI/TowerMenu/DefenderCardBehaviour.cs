@@ -124,11 +124,11 @@ namespace Assets.Scripts.UI.TowerMenu
                 GameObject.Destroy(skill.gameObject);
             }
 
-            foreach (var skillmodel in _model.Skills)
+            foreach (var skillModel in _model.Skills)
             {
                 var description = FactoryDescriptionBuilder
                     .Object(EFactoryType.UI)
-                    .Model(skillmodel)
+                    .Model(skillModel)
                     .Parent(SkillPanel.gameObject)
                     .Prefab("TowerMenu\\SkillMiniature")
                     .Build();

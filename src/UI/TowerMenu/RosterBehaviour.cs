@@ -156,20 +156,20 @@ namespace Assets.Scripts.UI.TowerMenu
 				_tabControl.TabIndex = arg.Index;
 
 				// QuickAssign was set from the parameters in Start, false when there were none.
-				var parameter = QuickAssign ? "select" : "info";
+				var mode = QuickAssign ? "select" : "info";
 
 				switch (arg.Index)
 				{
 					case DEFENDERS_TAB_INDEX:
-						Title.text = _localizationService.Localize("roster-" + parameter + "-defenders-title");
+						Title.text = _localizationService.Localize("roster-" + mode + "-defenders-title");
 						break;
 
 					case WEAPONS_TAB_INDEX:
-						Title.text = _localizationService.Localize("roster-" + parameter + "-weapons-title");
+						Title.text = _localizationService.Localize("roster-" + mode + "-weapons-title");
 						break;
 
 					case MAGIC_TAB_INDEX:
-						Title.text = _localizationService.Localize("roster-" + parameter + "-magic-title");
+						Title.text = _localizationService.Localize("roster-" + mode + "-magic-title");
 						break;
 				}
 			}

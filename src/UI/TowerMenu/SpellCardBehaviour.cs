@@ -70,8 +70,8 @@ namespace Assets.Scripts.UI.TowerMenu
 
 			// The slot tag carries a wrapped id under SPELL_KEY; the unwrapped value must parse as
 			// an integer slot index.
-			int tag = Convert.ToInt32(EventIdHelper.DewrapId(SPELL_KEY, slot.Tag));
-			_magicManager.AssignSpell(_model.Kind, tag);
+			int index = Convert.ToInt32(EventIdHelper.DewrapId(SPELL_KEY, slot.Tag));
+			_magicManager.AssignSpell(_model.Kind, index);
 		}
 
 		private void refresh()

@@ -131,12 +131,12 @@ namespace Assets.Scripts.UI.TowerMenu
 
             // Assumes the player owns a record for this spell; a missing one makes _persistent
             // null here.
-            int restPoint = _persistent.Count;
-            _wasted = restPoint == 0;
+            int count = _persistent.Count;
+            _wasted = count == 0;
             Dark.enabled = _wasted;
             Timer.enabled = _wasted;
-            CountLabel.text = _wasted ? string.Empty : restPoint.ToString();
-            renameForTutorial(restPoint);
+            CountLabel.text = _wasted ? string.Empty : count.ToString();
+            renameForTutorial(count);
 
             // A spell with no charges left is never shown as assigned, even when it sits in a
             // slot.
