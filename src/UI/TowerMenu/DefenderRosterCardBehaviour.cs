@@ -103,7 +103,7 @@ namespace Assets.Scripts.UI.TowerMenu
             // Health is projected from the last manager update and the regeneration rate, so the
             // bar fills without new persistent data.
             var healingData = HealingUtil.CalcHealingData(_defendersManager.LastUpdated, gameModelConfig.Regeneration, _persistent.Health, _model.Health.MaxValue);
-            refreshHealthBar(Mathf.RoundToInt((float) healingData.Health), _model.Health.MaxValue);
+            refreshHealthBar(Mathf.RoundToInt(healingData.Health), _model.Health.MaxValue);
             refreshHealingCaption(healingData.Time);
                 
             // Once healed, refresh swaps the card to its ready or assigned background.

@@ -127,7 +127,7 @@ namespace Assets.Scripts.UI.TowerMenu
 			// The price scales with remaining time; ReplenishCooldown is multiplied by 60 to match
 			// seconds. For example, cost 30, a 10 minute cooldown and 300 seconds left give 30 *
 			// 300 / 600 = 15.
-			int cost = Mathf.RoundToInt((float)_model.RechargeCost * (float)rechargeLeft / (_model.ReplenishCooldown * 60));
+			int cost = Mathf.RoundToInt((float)_model.RechargeCost * rechargeLeft / (_model.ReplenishCooldown * 60));
 			ScrollsText.text = cost.ToString();
 
 			// _enough gates the recharge button; it is only as fresh as the last Update.

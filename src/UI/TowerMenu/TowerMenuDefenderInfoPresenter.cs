@@ -132,7 +132,7 @@ namespace Assets.Scripts.UI.TowerMenu
                 _model.Health.MaxValue
             );
 
-            _view.UpdateHealthBar(Mathf.RoundToInt((float)healingData.Health), _model.Health.MaxValue);
+            _view.UpdateHealthBar(Mathf.RoundToInt(healingData.Health), _model.Health.MaxValue);
             _view.UpdateHealingCaption(healingData.Time, healingData.Health < _model.Health.MaxValue);
 
             // ScrollHeal is scaled by 60, so healingData.Time is divided into chunks of ScrollHeal
