@@ -305,7 +305,7 @@ namespace Assets.Scripts.Zones
 
         private bool handleSpellTargetEvent(SpellSearchTargetEvent e)
         {
-            if (e.Tower != ESpellTargetType.BattleSectors)
+            if (e.TargetType != ESpellTargetType.BattleSectors)
             {
                 return true;
             }

@@ -204,7 +204,7 @@ namespace Assets.Scripts.Zones
         private bool handleSpellTargetEvent(SpellSearchTargetEvent e)
         {
             // The spell marker shows only for spells aimed at the tower's rooms.
-            if (e.Tower != ESpellTargetType.TowerRooms)
+            if (e.TargetType != ESpellTargetType.TowerRooms)
             {
                 return true;
             }

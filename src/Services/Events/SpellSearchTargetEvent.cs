@@ -4,13 +4,13 @@ namespace Assets.Scripts.Services.Events
 {
     public class SpellSearchTargetEvent
     {
-        public SpellSearchTargetEvent(bool enableTarget, ESpellTargetType tower)
+        public SpellSearchTargetEvent(bool enableTarget, ESpellTargetType targetType)
         {
             EnableTarget = enableTarget;
-            Tower = tower;
+            TargetType = targetType;
         }
 
         public bool EnableTarget { get; }
-        public ESpellTargetType Tower { get; }
+        public ESpellTargetType TargetType { get; }
     }
 }
