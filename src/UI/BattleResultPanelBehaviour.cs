@@ -187,7 +187,7 @@ namespace Assets.Scripts.UI
         {
             _animation = true;
             _stopCoroutine = false;
-            _eventService.SendMessage(new UiMenuOpenedEvent(withButtonsPanel: false));
+            _eventService.SendMessage(new UiMenuOpenedEvent(showResourcesBar: false));
 
             // There is a 1.2 s pause before anything is prepared.
             yield return new WaitForSeconds(1.2f);

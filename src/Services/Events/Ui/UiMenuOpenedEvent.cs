@@ -2,13 +2,13 @@ namespace Assets.Scripts.Services.Events.Ui
 {
     public class UiMenuOpenedEvent
     {
-        public UiMenuOpenedEvent(bool withButtonsPanel = true)
+        public UiMenuOpenedEvent(bool showResourcesBar = true)
         {
-            ShowResourcesBar = withButtonsPanel;
+            ShowResourcesBar = showResourcesBar;
         }
 
         /// <summary>
-        /// Set from withButtonsPanel; false keeps the resources bar hidden while the menu is open.
+        /// Set from showResourcesBar; false keeps the resources bar hidden while the menu is open.
         /// </summary>
         public bool ShowResourcesBar { get; }
     }
