@@ -24,7 +24,7 @@ namespace Assets.Scripts.Services
         private readonly CameraService _cameraService;
 
         private readonly EventService _eventService;
-        private readonly SpellsPanelBehaviour _spellsManager;
+        private readonly SpellsPanelBehaviour _spellsPanel;
 
         private float _startTouchMagnitude;
         private float _startTouchZoom;
@@ -34,11 +34,11 @@ namespace Assets.Scripts.Services
 
         public InputController(CameraService cameraService,
       EventService eventService,
-      SpellsPanelBehaviour spellsManager)
+      SpellsPanelBehaviour spellsPanel)
         {
             _cameraService = cameraService;
             _eventService = eventService;
-            _spellsManager = spellsManager;
+            _spellsPanel = spellsPanel;
         }
 
         public void Touch(Vector2 position)
@@ -59,7 +59,7 @@ namespace Assets.Scripts.Services
                 touchedObject.SendMessage("OnTouch", null, SendMessageOptions.DontRequireReceiver);
             }
 
-            _eventService.SendMessage(new ObjectTouchedEvent(touchedObject, _spellsManager.Casting, false));
+            _eventService.SendMessage(new ObjectTouchedEvent(touchedObject, _spellsPanel.Casting, false));
         }
 
         /// <summary>
