@@ -72,7 +72,7 @@ namespace Assets.Scripts.Services
 
             foreach (var kind in entityKindCollection)
             {
-                var model = new List<T>();
+                var models = new List<T>();
                 var prices = new List<Dictionary<string, int>>();
                 
                 var kindContainer = _balanceData.Where(e => e["Kind"].ToString() == kind).ToList();                
@@ -119,10 +119,10 @@ namespace Assets.Scripts.Services
                     }
                     
                     var json = JsonConvert.SerializeObject(tempModel);
-                    model.Add(JsonConvert.DeserializeObject<T>(json, _deserializerSettings));
+                    models.Add(JsonConvert.DeserializeObject<T>(json, _deserializerSettings));
                 }
 
-                _upgradeModels[kind] = model;
+                _upgradeModels[kind] = models;
                 _upgradePrices[kind] = prices;
             }
         }
