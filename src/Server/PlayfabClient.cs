@@ -187,10 +187,10 @@ namespace Assets.Scripts.Server
         /// </summary>
         void IBackendClient.SaveAssignments(PlayerModel playerModel, Action<string> callback)
         {
-            var update = new PlayerAssignments();
-            update.Update(playerModel);
+            var assignments = new PlayerAssignments();
+            assignments.Update(playerModel);
 
-            var data = JsonConvert.SerializeObject(update);
+            var data = JsonConvert.SerializeObject(assignments);
             PlayFabClientAPI.UpdateUserData(
             new UpdateUserDataRequest()
             {
@@ -385,17 +385,17 @@ namespace Assets.Scripts.Server
                     // Each shop entry is stamped with the catalog it came from. That catalog
                     // travels back to the server with the item in Purchase and appears in the
                     // purchase log.
-                    foreach (var x in shop.Weapons)
+                    foreach (var weapon in shop.Weapons)
                     {
-                        x.Catalog = "Weapons";
+                        weapon.Catalog = "Weapons";
                     }
-                    foreach (var x in shop.Defenders)
+                    foreach (var defender in shop.Defenders)
                     {
-                        x.Catalog = "Defenders";
+                        defender.Catalog = "Defenders";
                     }
-                    foreach (var x in shop.Spells)
+                    foreach (var spell in shop.Spells)
                     {
-                        x.Catalog = "Spells";
+                        spell.Catalog = "Spells";
                     }
                     callback(null, shop);
                 },
@@ -892,13 +892,13 @@ namespace Assets.Scripts.Server
             {
                 // A persistent must match on both Id and Kind. A persistent with a matching Id but
                 // a different Kind is treated as not found.
-                var def = persistents.Defenders.Where(d => d.Id == defender.Id && d.Kind == defender.Kind).FirstOrDefault();
-                if (def == null)
+                var defenderPersistent = persistents.Defenders.Where(d => d.Id == defender.Id && d.Kind == defender.Kind).FirstOrDefault();
+                if (defenderPersistent == null)
                 {
                     Debug.LogError(string.Format("Persistent for defender with id = {0} not found on server", defender.Id));
                     continue;
                 }
-                var balance = _balanceService.GetDefenderModel(defender.Kind, def.UpgradeLevel);
+                var balance = _balanceService.GetDefenderModel(defender.Kind, defenderPersistent.UpgradeLevel);
                 if (balance == null)
                 {
                     Debug.LogError(string.Format("Balance for defender with id = {0} not found on server", defender.Id));
@@ -906,37 +906,37 @@ namespace Assets.Scripts.Server
                 }
                 // Stored health is capped at the balance maximum for the persisted upgrade level.
                 // For example, a stored 120 with a maximum of 100 gives 100.
-                defender.Health = Mathf.Min(def.Health, balance.Health.MaxValue);
-                defender.Statistics = def.Statistics;
+                defender.Health = Mathf.Min(defenderPersistent.Health, balance.Health.MaxValue);
+                defender.Statistics = defenderPersistent.Statistics;
                 // An upgrade level of 0 from the server is read as level 1. Balance is still
                 // looked up with the raw value before this mapping.
-                defender.UpgradeLevel = def.UpgradeLevel == 0 ? 1 : def.UpgradeLevel;
+                defender.UpgradeLevel = defenderPersistent.UpgradeLevel == 0 ? 1 : defenderPersistent.UpgradeLevel;
             }
             foreach (var weapon in playerModel.Weapons)
             {
-                var weap = persistents.Weapons.Where(w => w.Kind == weapon.Kind).FirstOrDefault();
-                if (weap == null)
+                var weaponPersistent = persistents.Weapons.Where(w => w.Kind == weapon.Kind).FirstOrDefault();
+                if (weaponPersistent == null)
                 {
                     Debug.LogError(string.Format("Persistent for weapon with kind = {0} not found on server", weapon.Kind));
                     continue;
                 }
-                var balance = _balanceService.GetWeaponModel(weapon.Kind, weap.UpgradeLevel);
+                var balance = _balanceService.GetWeaponModel(weapon.Kind, weaponPersistent.UpgradeLevel);
                 if (balance == null)
                 {
                     Debug.LogError(string.Format("Balance for weapon with kind = {0} not found on server", weapon.Kind));
                     continue;
                 }
-                weapon.UpgradeLevel = weap.UpgradeLevel == 0 ? 1 : weap.UpgradeLevel;
+                weapon.UpgradeLevel = weaponPersistent.UpgradeLevel == 0 ? 1 : weaponPersistent.UpgradeLevel;
             }
             foreach (var spell in playerModel.Spells)
             {
-                var sp = persistents.Spells.Where(s => s.Kind == spell.Kind).FirstOrDefault();
-                if (sp == null)
+                var spellPersistent = persistents.Spells.Where(s => s.Kind == spell.Kind).FirstOrDefault();
+                if (spellPersistent == null)
                 {
                     Debug.LogError(string.Format("Persistent for spell with kind = {0} not found on server", spell.Kind));
                     continue;
                 }
-                var balance = _balanceService.GetSpellModel(spell.Kind, sp.UpgradeLevel);
+                var balance = _balanceService.GetSpellModel(spell.Kind, spellPersistent.UpgradeLevel);
                 if (balance == null)
                 {
                     Debug.LogError(string.Format("Balance for spell with kind = {0} not found on server", spell.Kind));
@@ -944,19 +944,19 @@ namespace Assets.Scripts.Server
                 }
                 // Stored charges are capped at MaxCount for the spell's upgrade level. For
                 // example, 7 stored with MaxCount 5 gives 5.
-                spell.Count = Mathf.Min(sp.Count, balance.MaxCount);
-                spell.UpgradeLevel = sp.UpgradeLevel == 0 ? 1 : sp.UpgradeLevel;
+                spell.Count = Mathf.Min(spellPersistent.Count, balance.MaxCount);
+                spell.UpgradeLevel = spellPersistent.UpgradeLevel == 0 ? 1 : spellPersistent.UpgradeLevel;
             }
         }
 
         /// <summary>
         /// A new zone always starts at level 1 with every cell empty.
         /// </summary>
-        private void addZone(PlayerModel playerModel, EZoneType zone)
+        private void addZone(PlayerModel playerModel, EZoneType zoneType)
         {
             var model = new TowerZoneModel();
             model.Level = 1;
-            model.ZoneType = zone;
+            model.ZoneType = zoneType;
             // Each cell starts as the empty Guid string, meaning no defender. This gives the list
             // its full MaxCells length, so assignments can later write to any cell index.
             for (int i = 0; i < TowerZoneModel.MaxCells; i++)
