@@ -203,7 +203,7 @@ namespace Assets.Scripts.UI.TowerMenu
             {
                 BattleBannerBehaviour banner = _banners[i];
                 banner.Level = UnityEngine.Random.Range(1, 4);
-                banner.State = 0;
+                banner.State = BattleWaveState.Idle;
             }
         }
 
@@ -232,15 +232,15 @@ namespace Assets.Scripts.UI.TowerMenu
             {
                 if (i + 1 > _wave)
                 {
-                    _banners[i].State = 0;
+                    _banners[i].State = BattleWaveState.Idle;
                 }
                 else if (i + 1 == _wave)
                 {
-                    _banners[i].State = 1;
+                    _banners[i].State = BattleWaveState.Active;
                 }
                 else
                 {
-                    _banners[i].State = 2;
+                    _banners[i].State = BattleWaveState.Defeated;
                 }
             }
         }
